@@ -1,0 +1,31 @@
+using System.Windows;
+using System.Windows.Documents;
+using System.Xml;
+
+namespace Cocktail.ViewModel.Markup {
+
+    public class LineBreakViewModel : InlineViewModel {
+
+        #region Constructor
+
+        public LineBreakViewModel() {
+        }
+
+        #endregion
+        #region Public static functions
+
+        public static LineBreakViewModel FromMarkup(XmlReader reader, MarkupContext context) {
+            return new LineBreakViewModel();
+        }
+
+        #endregion
+
+        #region InlineViewModel implementation
+
+        public override FrameworkContentElement ToTextElement() {
+            return new LineBreak();
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,701 @@
+using Velmetix.Core;
+using Cocktail.Model;
+using Cocktail.Model.Layers;
+using Cocktail.Utility;
+using Cocktail.View;
+using Cocktail.ViewModel.LayoutEditor;
+using Microsoft.Win32;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using System.Xml.Serialization;
+using static Cocktail.ViewModel.MainWindowViewModel;
+using Velmetix.Core.Undo;
+using Cocktail.Utility.SvgRender.Color;
+
+namespace Cocktail.ViewModel
+{
+    public class LayoutViewModel : TabItemViewModel, IClipboardObject, IClipboardTarget, INotifyDataErrorInfo
+    {
+        private Property _listAPropertyLayoutsProperty;
+        private Property _listBPropertyLayoutsProperty;
+        private Layout _model;
+        private ToolViewModel _currentTool;
+        private ObservableCollection<ToolViewModel> _tools;
+        private SyncedCollection<LayerViewModel> _layers;
+        private double _scaleCenterX;
+        private double _scaleCenterY;
+        private ScrollInfoViewModel _scrollInfo = new ScrollInfoViewModel();
+        private readonly Dictionary<string, ICollection<string>> _validationErrors = new Dictionary<string, ICollection<string>>();
+
+        public LayoutViewModel() : base(null, new UndoContext(null))
+        {
+            InitTools();
+            SetupPropertyValidation();
+        }
+
+        public LayoutViewModel(Layout model, IUndoContext undoContext) : base(model, undoContext)
+        {
+            _validationErrors = new Dictionary<string, ICollection<string>>();
+
+            _model = model;
+
+            InitTools();
+
+            Layers = new SyncedCollection<LayerViewModel>(model.Layers, UndoContext, a => CreateLayerViewModel(a, this));
+            Layers.CollectionChanged += (a, b) =>
+            {
+                if (b.Action == NotifyCollectionChangedAction.Remove)
+                {
+                    foreach (LayerViewModel removedItem in b.OldItems)
+                    {
+                        if (Globals.Instance.SelectedItem == removedItem)
+                        {
+                            Globals.Instance.SelectedItem = null;
+                        }
+                        
+                        removedItem.ErrorsChanged -= (a, b) => OnErrorsChanged(a, b, removedItem.Model.Name);
+                        
+                        foreach (KeyValuePair<string, ICollection<string>> item in _validationErrors)
+                        {
+                            if (item.Key.StartsWith(removedItem.Model.Name, StringComparison.Ordinal))
+                            {
+                                _validationErrors.Remove(item.Key);
+                            }
+                        }
+                    }
+                }
+                else if (b.Action == NotifyCollectionChangedAction.Add)
+                {
+                    foreach (LayerViewModel newItem in b.NewItems)
+                    {
+                        newItem.ErrorsChanged += (a, b) => OnErrorsChanged(a, b, newItem.Model.Name);
+                        
+                        if (newItem.HasErrors)
+                        {
+                            foreach (KeyValuePair<string, ICollection<string>> item in newItem.ValidationErrors)
+                            {
+                                var tempString = newItem.Model.Name + Globals.PropValueSeperator + item.Key;
+
+                                _validationErrors[tempString] = item.Value;
+                            }
+                        }
+                    }
+                }
+
+                OnPropertyChanged(nameof(HasErrors));
+            };
+
+            PropertyCollection globalProps = Globals.Instance?.MainWindowVM?.Project?.Properties;
+            _listAPropertyLayoutsProperty = globalProps?.get_Properties("listAPropertyLayout");
+            _listBPropertyLayoutsProperty = globalProps?.get_Properties("listBPropertyLayout");
+
+            if (_listAPropertyLayoutsProperty != null)
+            {
+                _listAPropertyLayoutsProperty.ValueChanged += OnListXPropertyLayoutsPropertyChanged;
+            }
+            if (_listBPropertyLayoutsProperty != null)
+            {
+                _listBPropertyLayoutsProperty.ValueChanged += OnListXPropertyLayoutsPropertyChanged;
+            }
+
+            SetupPropertyValidation();
+        }
+
+        private void OnListXPropertyLayoutsPropertyChanged(object sender, ValueChangedEventArgs e)
+        {
+            Properties.get_Properties("listAProperties").UpdateValue();
+            Properties.get_Properties("listBProperties").UpdateValue();
+        }
+
+        public Layout Model
+        {
+            get
+            {
+                return _model;
+            }
+            set
+            {
+                _model = value;
+                Properties = new PropertyCollection(_model, UndoContext);
+                OnPropertyChanged(nameof(Model));
+            }
+        }
+
+        public double ScaleCenterX
+        {
+            get
+            {
+                return _scaleCenterX;
+            }
+            set
+            {
+                _scaleCenterX = value;
+                OnPropertyChanged(nameof(ScaleCenterX));
+            }
+        }
+
+        public double ScaleCenterY
+        {
+            get
+            {
+                return _scaleCenterY;
+            }
+            set
+            {
+                _scaleCenterY = value;
+                OnPropertyChanged(nameof(ScaleCenterY));
+            }
+        }
+
+        public SyncedCollection<LayerViewModel> Layers
+        {
+            get
+            {
+                return _layers;
+            }
+            set
+            {
+                _layers = value;
+                OnPropertyChanged(nameof(Layers));
+
+                if (_layers != null)
+                {
+                    foreach (LayerViewModel layer in _layers)
+                    {
+                        layer.ErrorsChanged += (a, b) => OnErrorsChanged(a, b, layer.Model.Name);
+                    }
+                }
+            }
+        }
+
+        public ObservableCollection<ToolViewModel> Tools
+        {
+            get { return _tools; }
+            set
+            {
+                _tools = value;
+                OnPropertyChanged(nameof(Tools));
+            }
+        }
+
+        public ToolViewModel CurrentTool
+        {
+            get { return _currentTool; }
+            set
+            {
+                _currentTool = value;
+                if (Globals.Instance?.MainWindowVM != null)
+                {
+                    Globals.Instance.MainWindowVM.ToolBarProperties = _currentTool?.Properties;
+                }
+                OnPropertyChanged(nameof(CurrentTool));
+            }
+        }
+
+        public ScrollInfoViewModel ScrollInfo
+        {
+            get
+            {
+                return _scrollInfo;
+            }
+            set
+            {
+                _scrollInfo = value;
+            }
+        }
+
+        public LayerViewModel AddLayer(Layer layer)
+        {
+            BaseGroupLayerViewModel edit = MainWindowVM.GetLayoutEditor();
+
+            if (edit != null && MainWindowVM.IsChildOf(edit, layer))
+            {
+                return edit.ChildLayers.FirstOrDefault(a => a.Model == layer);
+            }
+            else
+            {
+                Layers.Add(layer);
+
+                var layerVm = Layers.FirstOrDefault(a => a.Model == layer);
+
+                if (layerVm != null)
+                {
+                    layerVm.IsSelected = true;
+                }
+
+                return layerVm;
+            }
+        }
+
+        public bool MoveNewLayerToActiveGroup(Layer layer)
+        {
+            BaseGroupLayerViewModel edit = MainWindowVM.GetLayoutEditor();
+            
+            if (edit == null)
+            {
+                return false;
+            }
+
+            Layers.Remove(layer);
+            if(!MainWindowVM.IsChildOf(edit, layer))
+            {
+                Layers.Add(layer);
+
+                var layerVm = Layers.FirstOrDefault(a => a.Model == layer);
+
+                if (layerVm != null)
+                {
+                    layerVm.IsSelected = true;
+                }
+            }
+            return true;
+        }
+
+        public ClipboardType CliboardObjectType
+        {
+            get { return ClipboardType.CocktailLayout; }
+        }
+        
+        public bool CanPaste(ClipboardType clipboardType)
+        {
+            return clipboardType == ClipboardType.Everything || clipboardType == ClipboardType.CocktailLayout;
+        }
+
+        public void Paste(object obj)
+        {
+            if (obj is Layer)
+            {
+                Layers.Add(obj);
+
+                var layerVm = Layers.FirstOrDefault(a => a.Model == obj);
+
+                if (layerVm != null)
+                {
+                    layerVm.IsSelected = true;
+                }
+            }
+
+            if (obj is Layout)
+            {
+                int index = Globals.Instance.MainWindowVM.Project.Layouts.IndexOf(this.Model);
+                Globals.Instance.MainWindowVM.Project.Layouts.Insert(index, obj);
+
+                var layoutVm = Globals.Instance.MainWindowVM.Project.Layouts.FirstOrDefault(a => a.Model == obj);
+
+                if (layoutVm != null)
+                {
+                    layoutVm.IsSelected = true;
+                }
+            }
+        }
+
+        public override void Release()
+        {
+            if (_listAPropertyLayoutsProperty != null)
+            {
+                _listAPropertyLayoutsProperty.ValueChanged -= OnListXPropertyLayoutsPropertyChanged;
+                _listAPropertyLayoutsProperty = null;
+            }
+            if (_listBPropertyLayoutsProperty != null)
+            {
+                _listBPropertyLayoutsProperty.ValueChanged -= OnListXPropertyLayoutsPropertyChanged;
+                _listBPropertyLayoutsProperty = null;
+            }
+
+            foreach (ToolViewModel tool in Tools)
+            {
+                tool.PropertyChanged -= OnToolPropertyChanged;
+                tool.Release();
+            }
+            Tools.Clear();
+
+            foreach (LayerViewModel layer in Layers)
+            {
+                layer.Release();
+            }
+            Layers.Release();
+            Layers = null;
+
+            base.Release();
+        }
+
+        protected override void OnSelected()
+        {
+            Globals.Instance.SelectedItem = this;
+            Globals.Instance.MainWindowVM.SelectedLayoutVM = this;
+            Globals.Instance.MainWindowVM.ToolBarProperties = _currentTool.Properties;
+            Model.AddDefaultColorsToPalette();
+        }
+
+        internal LayerViewModel GetLayerById(string uniqueId)
+        {
+            foreach (LayerViewModel item in Layers)
+            {
+                if (item.Model.UniqueId.Equals(uniqueId))
+                {
+                    return item;
+                }
+                else if (item is BaseGroupLayerViewModel group)
+                {
+                    var nested = group.GetLayerById(uniqueId);
+                    if (nested != null)
+                    {
+                        return nested;
+                    }
+                }
+            }
+            return null;
+        }
+
+        protected void InitTools()
+        {
+            Tools = new ObservableCollection<ToolViewModel>
+            {
+                new SelectToolViewModel(this),
+                new TextToolViewModel(this),
+                new TextGeometryToolViewModel(this),
+                new ImageToolViewModel(this),
+                new SvgToolViewModel(this),
+                new RectangleToolViewModel(this),
+                new EllipseToolViewModel(this),
+                new PolygonToolViewModel(this),
+                new StarToolViewModel(this),
+                new LineToolViewModel(this),
+                new ShapeToolViewModel(this),
+                new QrCodeToolViewModel(this),
+                new GroupToolViewModel(this),
+                new GridToolViewModel(this),
+                new StackToolViewModel(this),
+                new WarpToolViewModel(this)
+            };
+            Tools[0].IsSelected = true;
+            CurrentTool = Tools[0];
+            foreach (ToolViewModel tool in Tools)
+            {
+                tool.PropertyChanged += OnToolPropertyChanged;
+            }
+        }
+
+        public LayerViewModel CreateLayerViewModel(object obj, ViewModelBase parent)
+        {
+            LayerViewModel result = null;
+
+            var tempDataContext = obj as RectangleLayer;
+            if (tempDataContext != null)
+            {
+                result = new RectangleLayerViewModel(tempDataContext, UndoContext, parent);
+            }
+
+            var tempDataContext2 = obj as EllipseLayer;
+            if (tempDataContext2 != null)
+            {
+                result = new EllipseLayerViewModel(tempDataContext2, UndoContext, parent);
+            }
+
+            var tempDataContext3 = obj as PolygonLayer;
+            if (tempDataContext3 != null)
+            {
+                result = new PolygonLayerViewModel(tempDataContext3, UndoContext, parent);
+            }
+
+            var tempDataContext4 = obj as StarLayer;
+            if (tempDataContext4 != null)
+            {
+                result = new StarLayerViewModel(tempDataContext4, UndoContext, parent);
+            }
+
+            var tempDataContext5 = obj as LineLayer;
+            if (tempDataContext5 != null)
+            {
+                result = new LineLayerViewModel(tempDataContext5, UndoContext, parent);
+            }
+            else if (obj is TextLayer tempDataContext6)
+            {
+                result = new TextLayerViewModel(tempDataContext6, UndoContext, parent);
+            }
+            else if (obj is TextGeometryLayer tempDataContext7)
+            {
+                result = new TextGeometryLayerViewModel(tempDataContext7, UndoContext, parent);
+            }
+            else if (obj is ImageLayer tempDataContext8)
+            {
+                result = new ImageLayerViewModel(tempDataContext8, UndoContext, parent);
+            }
+            else if (obj is SvgLayer tempDataContext9)
+            {
+                result = new SvgLayerViewModel(tempDataContext9, UndoContext, parent);
+            }
+            else if (obj is StackLayer tempDataContext10)
+            {
+                result = new StackLayerViewModel(tempDataContext10, UndoContext, parent);
+            }
+            else if (obj is GridLayer tempDataContext11)
+            {
+                result = new GridLayerViewModel(tempDataContext11, UndoContext, parent);
+            }
+            else if (obj is WarpLayer tempDataContext12)
+            {
+                result = new WarpLayerViewModel(tempDataContext12, UndoContext, parent);
+            }
+            else if (obj is GroupLayer tempDataContext13)
+            {
+                result = new GroupLayerViewModel(tempDataContext13, UndoContext, parent);
+            }
+            else if (obj is QrCodeLayer tempDataContext14)
+            {
+                result = new QrCodeLayerViewModel(tempDataContext14, UndoContext, parent);
+            }
+            else if (obj is ShapeLayer tempDataContext15)
+            {
+                result = new ShapeLayerViewModel(tempDataContext15, UndoContext, parent);
+            }
+
+            return result;
+        }
+
+        private void OnToolPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(ToolViewModel.IsSelected))
+            {
+                ToolViewModel toolViewModel = sender as ToolViewModel;
+                if (toolViewModel != null)
+                {
+                    if (CurrentTool == toolViewModel && !toolViewModel.IsSelected)
+                    {
+                        CurrentTool = null;
+
+                    }
+                    else if (CurrentTool != toolViewModel && toolViewModel.IsSelected)
+                    {
+                        ToolViewModel previous = CurrentTool;
+                        CurrentTool = toolViewModel;
+                        if (previous != null)
+                        {
+                            previous.IsSelected = false;
+                        }
+                    }
+                }
+            }
+        }
+        public override bool Save(bool saveAs = false)
+        {
+            if (saveAs || string.IsNullOrEmpty((string)_model.FileName))
+            {
+                SaveFileDialog saveFileDialog = new SaveFileDialog();
+                saveFileDialog.InitialDirectory = Globals.Instance.RootPath;
+                saveFileDialog.FileName = _model.Name ?? "Layout";
+                saveFileDialog.DefaultExt = ".tlayout";
+                saveFileDialog.Filter = "Template Layout files (.tlayout)|*.tlayout";
+
+                if (saveFileDialog.ShowDialog() == true)
+                {
+                    _model.FileName = (FilePath)saveFileDialog.FileName;
+                    _model.OnPropertyChanged(nameof(Cocktail.Model.Layout.FileName));
+                    Globals.Instance.MainWindowVM.Project.HasUntrackedChanges = true;
+                }
+                else
+                {
+                    return false;
+                }
+            }
+
+            try
+            {
+                ResilientFile.Write((string)_model.FileName, stream => WriteXml(stream));
+            }
+            catch (Exception ex)
+            {
+                Globals.Instance.Log.Error($"Unable to save '{_model.Name ?? "Unnamed"}' to '{(string)_model.FileName}'.", ex);
+                return false;
+            }
+
+            UndoContext.SetSaved();
+            return true;
+        }
+
+        private void WriteXml(Stream stream)
+        {
+            XmlSerializer serializer = new XmlSerializer(typeof(Layout), string.Empty);
+            serializer.Serialize(stream, Model);
+        }
+
+        internal void UpdateVersion()
+        {
+            _model.Version.CheckVersion((string)_model.FileName);
+        }
+
+        public void Export()
+        {
+            SaveFileDialog saveFileDialog = new SaveFileDialog();
+
+            saveFileDialog.DefaultExt = ".png";
+            saveFileDialog.Filter = "Png files (.png)|*.png";
+
+            if (!string.IsNullOrEmpty(Globals.Instance.RootPath))
+            {
+                saveFileDialog.InitialDirectory = Globals.Instance.RootPath;
+            }
+
+            if (saveFileDialog.ShowDialog() == true)
+            {
+                var path = saveFileDialog.FileName;
+                var cts = new CancellationTokenSource();
+                var ct = cts.Token;
+
+                ProgressDialog dialog;
+                dialog = new ProgressDialog() { Owner = Application.Current.MainWindow, Message = $"Generating Layout {Model.Name} and save it to {path}.", MaxValue = 1 };
+                dialog.Setup(cts);
+
+                var progress = new Progress<ProgressData>(data => dialog.SetData(data));
+
+                var t = ExportImageAsync(path, progress, ct);
+                t.ContinueWith(a => { Application.Current.Dispatcher.Invoke(new Action(() => { dialog.SetData(new ProgressData(1, (a.Result > 0))); if (a.Result == 1) { dialog.Message = $"Layout exported succesfully."; dialog.Target = path; dialog.IsFinished = true; } else if (a.Result > 1) { dialog.Message = $"{a.Result.ToString()} error(s) have occured."; dialog.Target = path; dialog.IsFinished = true; } else { dialog.Message = $"Unable to generate layout '{Model.Name}' and save it to {path}. See the log-file for more info."; dialog.Target = path; dialog.IsFinished = true; } })); });
+
+                dialog.ShowDialog();
+            }
+        }
+
+        async private Task<int> ExportImageAsync(string path, IProgress<ProgressData> progress, CancellationToken cts)
+        {
+            bool threadExceptionOccurred = false;
+
+            double rzls = Globals.Instance.CurrentProject.PixelDensity;
+            await StaTask.Start(() =>
+            {
+                if (cts.IsCancellationRequested)
+                {
+                    return;
+                }
+
+                var preview = new PreviewControl()
+                {
+                    AutoSetLayout = false,
+                    DataSource = null,
+                    ItemId = string.Empty,
+                    CurrentLanguage = (string)Globals.Instance.CurrentProject.DefaultLanguage,
+                    RenderTransform = new ScaleTransform(96.0 / rzls, 96.0 / rzls)
+                };
+
+                LayoutViewModel layout = new LayoutViewModel(Model, null);
+                try
+                {
+                    Layout model = Model;
+                    preview.SetLayout(layout);
+                    preview.Measure(new Size(model.Width, model.Height));
+                    preview.Arrange(new Rect(new Size(model.Width, model.Height)));
+                    preview.UpdateLayout();
+                    RenderTargetBitmap rtb = new RenderTargetBitmap((int)model.Width, (int)model.Height, rzls, rzls, System.Windows.Media.PixelFormats.Pbgra32);
+                    rtb.Render(preview);
+                    PngBitmapEncoder pngImage = new PngBitmapEncoder();
+                    pngImage.Frames.Add(BitmapFrame.Create(rtb));
+                    using (Stream fileStream = File.Create(path))
+                    {
+                        pngImage.Save(fileStream);
+                    } 
+                }
+                catch (Exception ex)
+                {
+                    threadExceptionOccurred = true;
+                    Globals.Instance.Log.Error($"Unable to export image for layout '{Model.Name}'.", ex);
+                }
+                finally
+                {
+                    preview.SetLayout(null);
+                    preview.DataContext = null;
+                    layout.Release();
+                }
+            });
+
+            return threadExceptionOccurred ? 1 : 0;
+        }
+
+        public Dictionary<string, ICollection<string>> ValidationErrors => _validationErrors;
+
+        public event EventHandler<DataErrorsChangedEventArgs> ErrorsChanged;
+
+        public void SetupPropertyValidation()
+        {
+            _validationErrors.Clear();
+
+            foreach (KeyValuePair<string, Property> entry in Properties)
+            {
+                var check = entry.Value;
+
+                check.ErrorsChanged += (a, b) => OnErrorsChanged(a, b, entry.Key);
+
+                if (check.HasErrors)
+                {
+                    _validationErrors.Add(entry.Key, (ICollection<string>)check.GetErrors(string.Empty));
+                    OnPropertyChanged(nameof(HasErrors));
+                }
+            }
+
+            foreach (LayerViewModel layer in Layers)
+            {
+                if (layer.HasErrors)
+                {
+                    foreach (KeyValuePair<string, ICollection<string>> item in layer.ValidationErrors)
+                    {
+                        var tempString = layer.Model.Name + Globals.PropValueSeperator + item.Key;
+
+                        _validationErrors[tempString] = item.Value;
+                    }
+                    OnPropertyChanged(nameof(HasErrors));
+                }
+            }
+        }
+
+        public IEnumerable GetErrors(string propertyName)
+        {
+            if (string.IsNullOrEmpty(propertyName) || !_validationErrors.ContainsKey(propertyName))
+            {
+                return null;
+            }
+
+            return _validationErrors[propertyName];
+        }
+
+        public bool HasErrors => _validationErrors.Count > 0;
+
+        private void OnErrorsChanged(object sender, DataErrorsChangedEventArgs e, string propName)
+        {
+            if (sender is Property property)
+            {
+                if (Properties.get_Properties(propName).HasErrors)
+                {
+                    _validationErrors[propName] = (ICollection<string>)Properties.get_Properties(propName).GetErrors(e.PropertyName);
+                }
+                else
+                {
+                    _validationErrors.Remove(propName);
+                }
+            }
+            else if (sender is LayerViewModel layer)
+            {
+                var tempstring = propName + Globals.PropValueSeperator + e.PropertyName;
+                
+                if (layer.HasErrors)
+                {
+                    _validationErrors[tempstring] = (ICollection<string>)layer.GetErrors(e.PropertyName);
+                }
+                else
+                {
+                    _validationErrors.Remove(tempstring);
+                }
+            }
+
+            OnPropertyChanged(nameof(HasErrors));
+        }
+    }
+}

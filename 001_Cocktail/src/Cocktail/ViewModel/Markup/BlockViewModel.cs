@@ -1,0 +1,10 @@
+using Cocktail.ViewModel.Data;
+using Velmetix.Core;
+
+namespace Cocktail.ViewModel.Markup
+{
+  public abstract class BlockViewModel : MarkupParser
+  {
+
+  }
+}

@@ -1,0 +1,29 @@
+using System;
+using System.Windows;
+using System.Windows.Data;
+
+namespace Cocktail.ViewModel.Markup
+{
+  public class FontHeightLeftPaddingConverter : IValueConverter
+  {    
+
+    public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+    {
+      var value2 = (double)value;
+
+      double padding = 1;
+
+      if (parameter != null)
+      {
+        padding = (double)parameter;
+      }
+
+      return new Thickness(value2 * padding, 0, 0, 0);
+    }
+
+    public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+    {
+      throw new NotImplementedException();
+    }
+  }
+}

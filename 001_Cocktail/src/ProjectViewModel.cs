@@ -1,0 +1,622 @@
+using Cocktail.Model;
+using Cocktail.Model.Data;
+using Cocktail.Model.Export;
+using Velmetix.Core;
+using Velmetix.Core.Undo;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Xml.Serialization;
+
+namespace App.Views
+{
+    //We are creating a 'special' version of the model class that includes a UI
+    //This allows us to more easily manipulate information in the UI and maintain a separation
+    //of the UI and model classes.
+    public sealed class ProjectViewModel : DocumentBase, IDocument
+    {
+        private Project _model;
+        private bool _hasUntrackedChanges = false;
+
+        /// <summary>
+        /// A blank constructor, largely for serialization.
+        /// </summary>
+        public ProjectViewModel() : base(null, new UndoContext()) { }
+        /// <summary>
+        /// A constructor to use a base Project Model to covert it to a ProjectViewModel
+        /// </summary>
+        /// <param name="model">The Project to use as the base.</param>
+        public ProjectViewModel(Project model) : base(model, new UndoContext())
+        {
+            _model = model;
+            Properties["BaseUnits"].ValueChanged += baseUnitChanged;
+            Properties["PixelDensity"].ValueChanged += pixelDensityChanged;
+        }
+
+        public void InitializeCollections()
+        {
+            Folders = new SyncedCollection<SortedItemsViewModel>(Model.Folders, UndoContext, x => x as SortedItemsViewModel);
+            ExportProfiles = new SyncedCollection<ExportProfileModel>(Model.ExportProfiles, UndoContext, x => exportProfileFactory(x));
+            Layouts = new SyncedCollection<LayoutViewModel>(Model.Layouts, UndoContext, x => layoutFactory(x));
+            DataSources = new SyncedCollection<DataSourceViewModel>(Model.DataSources, UndoContext, x => dataSourceFactory(x));
+            Sets = new SyncedCollection<SetEditorViewModel>(Model.Sets, UndoContext, x => setFactory(x));
+
+            MacroStore = new MacroStoreViewModel(Model.MacroStore, UndoContext);
+            ItemsByType = new List<SortedItemsViewModel>
+            {
+                new SortedItemsViewModel() { Name = "Layouts", Items = Layouts},
+                new SortedItemsViewModel() { Name = "Sets", Items = Sets},
+                new SortedItemsViewModel() { Name = "DataSources", Items = DataSources},
+                new SortedItemsViewModel() { Name = "ExportProfiles", Items = ExportProfiles},
+            };
+            HasUntrackedChanges = false;
+        }
+
+        /// <summary>
+        /// The underlying project.
+        /// </summary>
+        public Project Model
+        {
+            get
+            {
+                return _model;
+            }
+            set
+            {
+                _model = value;
+                Properties = new PropertyCollection(_model, UndoContext);
+                Properties["BaseUnits"].ValueChanged += pixelDensityChanged;
+                Properties["PixelDensity"].ValueChanged += pixelDensityChanged;
+                OnPropertyChanged("Model");
+            }
+        }
+
+        private List<SortedItemsViewModel> _itemsByType = new List<SortedItemsViewModel>();
+        public List<SortedItemsViewModel> ItemsByType
+        {
+            get
+            {
+                return _itemsByType;
+            }
+            protected set
+            {
+                _itemsByType = value;
+                OnPropertyChanged("ItemsByType");
+            }
+        }
+
+        private List<IBindableItem> _itemsByFolder = new List<IBindableItem>();
+        public List<IBindableItem> ItemsByFolder
+        {
+            get
+            {
+                return _itemsByFolder;
+            }
+            protected set
+            {
+                _itemsByFolder = value;
+                OnPropertyChanged("ItemsByFolder");
+            }
+        }
+
+        private SyncedCollection<DataSourceViewModel> _dataSources;
+        public SyncedCollection<DataSourceViewModel> DataSources
+        {
+            get
+            {
+                return _dataSources;
+            }
+            private set
+            {
+                _dataSources = value;
+                OnPropertyChanged("DataSources");
+            }
+        }
+
+        private SyncedCollection<ExportProfileModel> _exportProfiles;
+
+        public SyncedCollection<ExportProfileModel> ExportProfiles
+        {
+            get
+            {
+                return _exportProfiles;
+            }
+            private set
+            {
+                _exportProfiles = value;
+                OnPropertyChanged("ExportProfiles");
+            }
+        }
+
+        private SyncedCollection<SetEditorViewModel> _sets;
+
+        public SyncedCollection<SetEditorViewModel> Sets
+        {
+            get
+            {
+                return _sets;
+            }
+            private set
+            {
+                _sets = value;
+                OnPropertyChanged("Sets");
+            }
+        }
+
+        private SyncedCollection<LayoutViewModel> _layouts;
+        public SyncedCollection<LayoutViewModel> Layouts
+        {
+            get { return _layouts; }
+            private set
+            {
+                _layouts = value;
+                OnPropertyChanged("Layouts");
+            }
+        }
+
+        private MacroStoreViewModel _macroStore;
+        public MacroStoreViewModel MacroStore
+        {
+            get
+            {
+                return _macroStore;
+            }
+            private set
+            {
+                _macroStore = value;
+                OnPropertyChanged("MacroStore");
+            }
+        }
+
+        /// <summary>
+        /// Gets the ratio for the number of pixels in the desired unit
+        /// </summary>
+        public double PixelsPerUnit
+        {
+            get
+            {
+                return Model.Base == BaseUnits.Pixels ? 1 : Model.PixelDensity;
+            }
+        }
+
+        /// <summary>
+        /// Gets the ratio for the number of pixels in a point
+        /// </summary>
+        public double PixelsPerPoint
+        {
+            get
+            {
+                switch (Model.Base)
+                {
+                    case BaseUnits.Pixels: return 1;
+                    case BaseUnits.Inches: return Model.PixelDensity / 72;
+                    case BaseUnits.Centimeters: return Model.PixelDensity * 2.54 / 72;
+                    default: return 1;
+                }
+            }
+        }
+        private void baseUnitChanged(object sender, ValueChangedEventArgs e)
+        {
+            if (e.OldValue is BaseUnits && e.NewValue is BaseUnits)
+            {
+                BaseUnits oldunit = (BaseUnits)e.OldValue;
+                BaseUnits newUnit = (BaseUnits)e.NewValue;
+                if (oldunit == BaseUnits.Centimeters && newUnit != BaseUnits.Centimeters)
+                {
+                    _model.PixelDensity *= 2.54;
+                    _model.OnPropertyChanged("PixelDensity");
+                }
+                else if (oldunit != BaseUnits.Centimeters && newUnit == BaseUnits.Centimeters)
+                {
+                    _model.PixelDensity /= 2.54;
+                    _model.OnPropertyChanged("PixelDensity");
+                }
+            }
+            OnPropertyChanged("PixelsPerPoint");
+            OnPropertyChanged("PixelsPerUnit");
+        }
+
+        private void pixelDensityChanged(object sender, ValueChangedEventArgs e)
+        {
+            OnPropertyChanged("PixelsPerPoint");
+            OnPropertyChanged("PixelsPerUnit");
+        }
+
+        private SyncedCollection<SortedItemsViewModel> _folders;
+        public SyncedCollection<SortedItemsViewModel> Folders
+        {
+            get
+            {
+                return _folders;
+            }
+            set
+            {
+                _folders = value;
+                OnPropertyChanged("Folders");
+            }
+        }
+        public override bool IsSelected
+        {
+            get
+            {
+                return m_isSelected;
+            }
+            set
+            {
+                m_isSelected = value;
+                if (m_isSelected)
+                {
+                    AppSession.Instance.SelectedItem = this;
+                }
+                OnPropertyChanged("IsSelected");
+            }
+        }
+        public bool HasUntrackedChanges
+        {
+            get
+            {
+                return _hasUntrackedChanges;
+            }
+            set
+            {
+                _hasUntrackedChanges = value;
+                OnPropertyChanged("HasUntrackedChanges");
+            }
+        }
+        /// <summary>
+        /// Determines whether items of the specified kind can be added to this project.
+        /// </summary>
+        /// <param name="kind">The kind of item.</param>
+        /// <returns>
+        ///   <c>true</c> if items of the specified kind can be added; otherwise, <c>false</c>.
+        /// </returns>
+        public bool IsSupportedItemKind(ClipboardObjectKind kind)
+        {
+            return 
+                (  kind == ClipboardObjectKind.CocktailLayout
+                || kind == ClipboardObjectKind.CocktailSet
+                || kind == ClipboardObjectKind.CocktailDataSource
+                || kind == ClipboardObjectKind.CocktailExportProfile);
+        }
+        /// <summary>
+        /// Adds the item to the project and selects it.
+        /// </summary>
+        /// <param name="item">The item.</param>
+        public void AddItem(object item)
+        {
+            if (item is Layout)
+            {
+                Layouts.Add(item as Layout);
+                LayoutViewModel model = Layouts.FirstOrDefault(x => x.Model == item as Layout);
+                if (model != null)
+                {
+                    model.IsSelected = true;
+                }
+            }
+            if (item is Set)
+            {
+                Sets.Add(item as Set);
+                SetEditorViewModel model = Sets.FirstOrDefault(x => x.Model == item as Set);
+                if (model != null)
+                {
+                    model.IsSelected = true;
+                }
+            }
+            if (item is DataSource)
+            {
+                DataSources.Add(item as DataSource);
+                DataSourceViewModel model = DataSources.FirstOrDefault(x => x.Model == item as DataSource);
+                if (model != null)
+                {
+                    model.IsSelected = true;
+                }
+            }
+            if (item is ExportProfile)
+            {
+                ExportProfiles.Add(item as ExportProfile);
+                ExportProfileModel model = ExportProfiles.FirstOrDefault(x => x.Model == item as ExportProfile);
+                if (model != null)
+                {
+                    model.IsSelected = true;
+                }
+            }
+        }
+        /// <summary>
+        /// Finds the view model that wraps the specified layout.
+        /// </summary>
+        /// <returns>
+        /// The <see cref="LayoutViewModel"/>.
+        /// </returns>
+        public LayoutViewModel FindLayout(Layout layout)
+        {
+            Layout _layout = layout;
+            return Layouts.FirstOrDefault(x => x.Model == _layout);
+        }
+        /// <summary>
+        /// Finds the view model that wraps the specified set.
+        /// </summary>
+        /// <returns>
+        /// The <see cref="SetEditorViewModel"/>.
+        /// </returns>
+        public SetEditorViewModel FindSet(Set set)
+        {
+            return Sets.FirstOrDefault(x => x.Model == set);
+        }
+        internal ExportProfileModel FindExportProfile(ExportProfile profile)
+        {
+            return ExportProfiles.FirstOrDefault(x => x.Model == profile);
+        }
+        /// <summary>
+        /// Finds the view model that wraps the specified data source.
+        /// </summary>
+        /// <returns>
+        /// The <see cref="DataSourceViewModel"/>.
+        /// </returns>
+        public DataSourceViewModel FindDataSource(DataSource source)
+        {
+            DataSource _source = source;
+            return DataSources.FirstOrDefault(x => x.Model == _source);
+        }
+        /// <summary>
+        /// Removes the layout.
+        /// </summary>
+        /// <param name="layoutModel">The layout model.</param>
+        public void RemoveLayout(LayoutViewModel layoutModel)
+        {
+            foreach(DataSourceViewModel dsm in DataSources)
+            {
+                if(dsm.Model.DefaultLayout == layoutModel.Model)
+                {
+                    dsm.Model.DefaultLayout = null;
+                    dsm.Model.OnPropertyChanged(nameof(DataSource.DefaultLayout));
+                    AppSession.Instance.Log.Info("Removed '" + layoutModel.Model.Name + "' from Default Layout of '" + dsm.Model.Name + "'");
+                }
+                IEnumerable< ColumnValueToLayoutMap > collection = dsm.Model.DataSourceLayoutMap.ColumnToLayoutMap.Where(x => x.Layout == layoutModel.Model).ToList();
+                foreach (var item in collection)
+                {
+                    dsm.Model.DataSourceLayoutMap.ColumnToLayoutMap.Remove(item);
+                    AppSession.Instance.Log.Info("Removed '" + layoutModel.Model.Name + "' from Default Layouts of '" + dsm.Model.Name + "'");
+                }
+
+                if (dsm.Model.DefaultBackLayout == layoutModel.Model)
+                {
+                    dsm.Model.DefaultBackLayout = null;
+                    dsm.Model.OnPropertyChanged(nameof(DataSource.DefaultBackLayout));
+                    AppSession.Instance.Log.Info("Removed '" + layoutModel.Model.Name + "' from Default Back Layout of '" + dsm.Model.Name + "'");
+                }
+                IEnumerable<ColumnValueToLayoutMap> collection1 = dsm.Model.DataSourceBackLayoutMap.ColumnToLayoutMap.Where(x => x.Layout == layoutModel.Model).ToList();
+                foreach (var item in collection1)
+                {
+                    dsm.Model.DataSourceBackLayoutMap.ColumnToLayoutMap.Remove(item);
+                    AppSession.Instance.Log.Info("Removed '" + layoutModel.Model.Name + "' from Default Back Layouts of '" + dsm.Model.Name + "'");
+                }
+            }
+            Layouts.Remove(layoutModel.Model);
+            HasUntrackedChanges = true;
+        }
+        /// <summary>
+        /// Removes the set.
+        /// </summary>
+        /// <param name="setModel">The set model.</param>
+        public void RemoveSet(SetEditorViewModel setModel)
+        {
+            Sets.Remove(setModel.Model);
+            HasUntrackedChanges = true;
+        }
+        /// <summary>
+        /// Removes the export profile.
+        /// </summary>
+        /// <param name="profile">The profile.</param>
+        public void RemoveExportProfile(ExportProfileModel profile)
+        {
+            foreach (DataSourceViewModel dsm in DataSources)
+            {
+                if (dsm.Model.DefaultExportProfile == profile.Model)
+                {
+                    dsm.Model.DefaultExportProfile = null;
+                    dsm.Model.OnPropertyChanged(nameof(DataSource.DefaultExportProfile));
+                    AppSession.Instance.Log.Info("Removed '" + profile.Model.Name + "' from Default Export Profile of '" + dsm.Model.Name + "'");
+                }
+            }
+            foreach (SetEditorViewModel sm in Sets)
+            {
+                if(sm.Model.DefaultExportProfile == profile.Model)
+                {
+                    sm.Model.DefaultExportProfile = null;
+                    sm.Model.OnPropertyChanged(nameof(Set.DefaultExportProfile));
+                    AppSession.Instance.Log.Info("Removed '" + profile.Model.Name + "' from Default Export Profile of '" + sm.Model.Name + "'");
+                }
+            }
+            ExportProfiles.Remove(profile.Model);
+            HasUntrackedChanges = true;
+        }
+        /// <summary>
+        /// Removes the data source.
+        /// </summary>
+        /// <param name="dataSourceModel">The data source model.</param>
+        public void RemoveDataSource(DataSourceViewModel dataSourceModel)
+        {
+            foreach(LayoutViewModel lm in Layouts)
+            {
+                lm.Model.RemoveDataSourceReference(dataSourceModel.Model);
+            }
+            DataSources.Remove(dataSourceModel.Model);
+            HasUntrackedChanges = true;
+        }
+        /// <summary>
+        /// Saves the project, asking for a file name when none is set or when forced.
+        /// </summary>
+        /// <param name="forceSaveAs">If set to <c>true</c>, we will force the SaveAs Dialog to show</param>
+        /// <returns><c>true</c> if the project was saved; otherwise, <c>false</c>.</returns>
+        public bool TrySave(bool forceSaveAs)
+        {
+
+            // should do this first as saves UI objects
+            foreach (LayoutViewModel model in Layouts)
+            {
+                if (!model.SaveLayoutImages(false)) { return false; }
+            }
+            foreach (SetEditorViewModel model in Sets)
+            {
+                if (!model.SaveAtlasData(false)) { return false; }
+            }
+            foreach (ExportProfileModel model in ExportProfiles)
+            {
+                if (!model.SaveAtlasData(false)) { return false; }
+            }
+
+            if (forceSaveAs || String.IsNullOrEmpty(Model.FileName))
+            {
+                // Configure save file dialog box
+                Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog();
+                dlg.FileName = Model.Name ?? "cocktail"; // Default file name
+                dlg.DefaultExt = ".xml"; // Default file extension
+                dlg.Filter = "JalroRio (.xml)|*.xml"; // Filter files by extension
+                if (!string.IsNullOrEmpty(AppSession.Instance.RootPath))
+                {
+                    dlg.InitialDirectory = AppSession.Instance.RootPath;
+                }
+                // Show save file dialog box
+                bool? result = dlg.ShowDialog();
+
+                // Process save file dialog box results
+                if (result == true)
+                {
+                    // Save document
+                    Model.FileName = dlg.FileName;
+                    Model.OnPropertyChanged("FileName");
+                }
+                else
+                {
+                    return false;
+                }
+            }
+            using (var stream = new FileStream(Model.FileName, FileMode.Create))
+            {
+                XmlSerializer xmlSerializer = new XmlSerializer(typeof(Project), string.Empty);
+                xmlSerializer.Serialize(stream, Model);
+            }
+            foreach(DataSourceViewModel source in DataSources)
+            {
+                source.UndoContext.SetSaved();
+            }
+            MacroStore.UndoContext.SetSaved();
+            HasUntrackedChanges = false;
+            UndoContext.SetSaved();
+            return true;
+        }
+
+        /// <summary>
+        /// Like TrySave, but without a SaveAs dialog and without marking anything as saved.
+        /// </summary>
+        /// <param name="dest_path">The destination path.</param>
+        /// <returns><c>true</c> if the project was written; otherwise, <c>false</c>.</returns>
+        public bool SaveToPath(string dest_path)
+        {
+
+            // should do this first as saves UI objects
+            foreach (LayoutViewModel model in Layouts)
+            {
+                if (!model.SaveLayoutImages(false)) { return false; }
+            }
+            foreach (SetEditorViewModel model in Sets)
+            {
+                if (!model.SaveAtlasData(false)) { return false; }
+            }
+            foreach (ExportProfileModel model in ExportProfiles)
+            {
+                if (!model.SaveAtlasData(false)) { return false; }
+            }
+
+            using (var stream = new FileStream(Model.FileName, FileMode.Create))
+            {
+                XmlSerializer xmlSerializer = new XmlSerializer(typeof(Project), string.Empty);
+                xmlSerializer.Serialize(stream, Model);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Reads a ProjectViewModel from a file, with the FileName property already set.
+        /// </summary>
+        /// <param name="filename">A string containing the full path to the file to open.</param>
+        public static ProjectViewModel Load(string filename)
+        {
+            Cocktail.Model.Project p = null;
+            using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                XmlSerializer xmlSerializer = new XmlSerializer(typeof(Project), string.Empty);
+                p = (xmlSerializer.Deserialize(stream)) as Project;
+            }
+            p.FileName = filename;
+            return new ProjectViewModel(p);
+        }
+        /// <summary>
+        /// Warns the user if this file has a higher Version number
+        /// than supported by this editor, then lets each layout check its version.
+        /// </summary>
+        internal void CheckVersionAndRefresh()
+        {
+            if (Model.Version != null && Model.Version.Number > AppSession.Instance.EditorVersion)
+            {
+                AppSession.Instance.Log.Warning($"{Model.FileName} has a file format version {Model.Version.Number} newer than this editor supports. Features may not behave as expected. Consider downloading the latest build of the editor from https://www.jalrorio.com/ ");
+                VersionMismatchDialog warning = new VersionMismatchDialog()
+                {
+                    Owner = Application.Current.MainWindow,
+                    DataVersion = Model.Version,
+                    FileName = Model.FileName
+                };
+                warning.ShowDialog();
+            }
+            foreach (LayoutViewModel layout in Layouts)
+            {
+                layout.CheckVersion();
+            }
+        }
+
+        private DataSourceViewModel dataSourceFactory(object x)
+        {
+            DataSource source = x as DataSource;
+            if(source != null)
+            {
+                HasUntrackedChanges = true;
+                return new DataSourceViewModel(source, new UndoContext());
+            }
+            return null;
+        }
+
+        private static LayoutViewModel layoutFactory(object x)
+        {
+            Layout layout = x as Layout;
+            if(layout != null)
+            {
+                LayoutViewModel returnValue = new LayoutViewModel(layout, new UndoContext());
+                return returnValue;
+            }
+            return null;
+        }
+
+        private SetEditorViewModel setFactory(object x)
+        {
+            Set set = x as Set;
+            if (set != null)
+            {
+                HasUntrackedChanges = true;
+                return new SetEditorViewModel(set, new UndoContext());
+            }
+            return null;
+        }
+        private ExportProfileModel exportProfileFactory(object x)
+        {
+            ExportProfile p = x as ExportProfile;
+            if (p != null)
+            {
+                HasUntrackedChanges = true;
+                return new ExportProfileModel(p, new UndoContext());
+            }
+            return null;
+        }
+    }
+}

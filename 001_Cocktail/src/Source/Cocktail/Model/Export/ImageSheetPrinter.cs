@@ -1,0 +1,173 @@
+using System.Windows;
+using System.Windows.Ink;
+
+using Velmetix.Core;
+
+using PointModel = Cocktail.Model.BrushModel.PointModel;
+
+namespace Cocktail.Model.Export
+{
+    /// <summary>
+    /// Image-sheet print settings.
+    /// </summary>
+    public class ImageSheetPrinter : ModelBase, ImageSheetSettings
+    {
+        private bool m_autoLayout = true;
+        private bool m_exportBacks = false;
+        private int m_columns = 1;
+        private int m_rows = 1;
+        private bool m_duplexMode;
+        private bool m_removeBorders;
+        private bool m_drawCutLines;
+
+        private ExportSortType m_sortType;
+        private int m_maxItems = 0;
+        private string m_language = null;
+        private double m_scale = 1.0;
+
+        private RotationType m_rotateLandscape;
+        private double m_horizontalMargin;  // In inches.
+        private double m_verticalMargin;  // In inches.
+        private double m_gap;  // In inches.
+
+        private PointModel m_firstRowOffset = new PointModel() { X = 0.0, Y = 0.0 };
+        private PointModel m_oddRowOffset = new PointModel() { X = 0.0, Y = 0.0 };
+        private PointModel m_evenRowOffset = new PointModel() { X = 0.0, Y = 0.0 };
+
+        public ImageSheetPrinter() { }
+
+        [Property("Automatic Layout", Editor = "BooleanTemplate")]
+        public bool AutoLayout
+        {
+            get { return m_autoLayout; }
+            set { m_autoLayout = value; }
+        }
+
+        [RangedIntProperty( "Columns", Min = 1, Max = 1024 )]
+        [Dependant( "AutoLayout", false, DependantAttribute.DependantType.Visible )]
+        public int Columns
+        {
+            get { return m_columns; }
+            set { m_columns = value; }
+        }
+
+        [RangedIntProperty( "Rows", Min = 1, Max = 1024 )]
+        [Dependant( "AutoLayout", false, DependantAttribute.DependantType.Visible )]
+        public int Rows
+        {
+            get { return m_rows; }
+            set { m_rows = value; }
+        }
+
+        [Property( "Export Backs", Editor = "BooleanTemplate" )]
+        public bool ExportBacks
+        {
+            get { return m_exportBacks; }
+            set { m_exportBacks = value; }
+        }
+
+        [Property( "Duplex Mode", Editor = "BooleanTemplate" )]
+        public bool DuplexMode
+        {
+            get { return m_duplexMode; }
+            set { m_duplexMode = value; }
+        }
+
+        [Property( "Remove Bleed", Editor = "BooleanTemplate" )]
+        public bool RemoveBleed
+        {
+            get { return m_removeBorders; }
+            set { m_removeBorders = value; }
+        }
+
+        [Property( "Draw Cut Lines", Editor = "BooleanTemplate" )]
+        public bool DrawCutLines
+        {
+            get { return m_drawCutLines; }
+            set { m_drawCutLines = value; }
+        }
+
+        [EnumProperty( "Sort By", typeof( ExportSortType ) )]
+        public ExportSortType SortBy
+        {
+            get { return m_sortType; }
+            set { m_sortType = value; }
+        }
+
+        [RangedIntProperty( "Max Items", Editor = "StringTemplate", Min = 0 )]
+        public int MaxItems
+        {
+            get { return m_maxItems; }
+            set { m_maxItems = value; }
+        }
+
+        [Property( "Language", Editor = "LanguageSelectionTemplate" )]
+        public string Language
+        {
+            get { return m_language; }
+            set { m_language = value; }
+        }
+
+        [FloatProperty( "Scale", Editor = "PercentTemplate", Min = 0.1, Max = 2.0 )]
+        public double Scale
+        {
+            get { return m_scale; }
+            set { m_scale = value; }
+        }
+
+        [EnumProperty( "Rotate Landscape Layouts", typeof( RotationType ) )]
+        public RotationType RotateLandscape
+        {
+            get { return m_rotateLandscape; }
+            set { m_rotateLandscape = value; }
+        }
+
+        [UnitProperty( "Horizontal Page Margin" )]
+        [Dependant( "AutoLayout", false, DependantAttribute.DependantType.Visible )]
+        public double HorizontalPageMargin
+        {
+            get { return m_horizontalMargin; }
+            set { m_horizontalMargin = value; }
+        }
+
+        [UnitProperty( "Vertical Page Margin" )]
+        [Dependant( "AutoLayout", false, DependantAttribute.DependantType.Visible )]
+        public double VerticalPageMargin
+        {
+            get { return m_verticalMargin; }
+            set { m_verticalMargin = value; }
+        }
+
+        [UnitProperty( "Image Spacing" )]
+        [Dependant( "AutoLayout", false, DependantAttribute.DependantType.Visible )]
+        public double ImageSpacing
+        {
+            get { return m_gap; }
+            set { m_gap = value; }
+        }
+
+        [PointProperty( "First Row Offset" )]
+        [Dependant( "AutoLayout", false, DependantAttribute.DependantType.Visible )]
+        public PointModel FirstRowOffset
+        {
+            get { return m_firstRowOffset; }
+            set { m_firstRowOffset = value; }
+        }
+
+        [PointProperty( "Odd Row Offset" )]
+        [Dependant( "AutoLayout", false, DependantAttribute.DependantType.Visible )]
+        public PointModel OddRowOffset
+        {
+            get { return m_oddRowOffset; }
+            set { m_oddRowOffset = value; }
+        }
+
+        [PointProperty( "Even Row Offset" )]
+        [Dependant( "AutoLayout", false, DependantAttribute.DependantType.Visible )]
+        public PointModel EvenRowOffset
+        {
+            get { return m_evenRowOffset; }
+            set { m_evenRowOffset = value; }
+        }
+    }
+}
