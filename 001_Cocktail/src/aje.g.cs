@@ -72,7 +72,7 @@ namespace App.Views
                 DataSourceElementViewModel viewModel = element.DataContext as DataSourceElementViewModel;
                 if (viewModel != null)
                 {
-                    viewModel.Properties.get_Properties(ResourceStrings.Lookup(66526662)).Value = ((int)(viewModel.Properties.get_Properties(ResourceStrings.Lookup(66526662)).Value)) + 1;
+                    viewModel.Properties[ResourceStrings.Lookup(66526662)].Value = ((int)(viewModel.Properties[ResourceStrings.Lookup(66526662)].Value)) + 1;
                 }
             }
         }
@@ -85,7 +85,7 @@ namespace App.Views
                 DataSourceElementViewModel viewModel = element.DataContext as DataSourceElementViewModel;
                 if (viewModel != null)
                 {
-                    e.CanExecute = ((int)(viewModel.Properties.get_Properties(ResourceStrings.Lookup(66526662)).Value)) > 0;
+                    e.CanExecute = ((int)(viewModel.Properties[ResourceStrings.Lookup(66526662)].Value)) > 0;
                 }
             }
         }
@@ -98,7 +98,7 @@ namespace App.Views
                 DataSourceElementViewModel viewModel = element.DataContext as DataSourceElementViewModel;
                 if (viewModel != null)
                 {
-                    viewModel.Properties.get_Properties(ResourceStrings.Lookup(66526662)).Value = ((int)(viewModel.Properties.get_Properties(ResourceStrings.Lookup(66526662)).Value)) - 1;
+                    viewModel.Properties[ResourceStrings.Lookup(66526662)].Value = ((int)(viewModel.Properties[ResourceStrings.Lookup(66526662)].Value)) - 1;
                 }
             }
         }

@@ -3,9 +3,6 @@ using System.Windows;
 
 using Velmetix.Core;
 using Velmetix.Core.Undo;
-using Velmetix.Data;
-using Velmetix.Geometry;
-using Velmetix.Utility;
 
 namespace Cocktail.ViewModel
 {

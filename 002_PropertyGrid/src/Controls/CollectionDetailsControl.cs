@@ -75,6 +75,18 @@ namespace Velmetix.Controls
 
         #region Events
 
+        private void CollectionDetailsControl_AddButton_Click(object sender, RoutedEventArgs e)
+        {
+            var typesComboBox = GetTemplateChild(S.COLLECTION_DETAILS_CONTROL_TYPES_COMBO_BOX_PART) as ComboBox;
+            var type = typesComboBox?.SelectedItem as Type ?? ItemTypes?.FirstOrDefault();
+            var item = CreateInstance(type);
+
+            if (ItemsCollection != null && item != null)
+            {
+                ItemsCollection.Add(item);
+            }
+        }
+
         private void CollectionDetailsControl_RemoveButton_Click(object sender, RoutedEventArgs e)
         {
             var listBox = (GetTemplateChild(S.COLLECTION_DETAILS_CONTROL_ITEMS_LIST_PART) as ListBox);

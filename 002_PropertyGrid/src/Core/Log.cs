@@ -268,6 +268,12 @@ namespace Velmetix.Core {
         }
 
         protected void WriteOutput(string text, MessageType messageType) {
+            if (messageLookup.TryGetValue((text, messageType), out LogMessage repeated)) {
+                repeated.Count++;
+                MessageUpdated?.Invoke(this, repeated);
+                return;
+            }
+
             LogMessage logMessage = new LogMessage(text, messageType);
             
             // Messages can be the same, so look up per type

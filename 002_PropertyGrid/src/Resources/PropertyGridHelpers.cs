@@ -8,10 +8,26 @@ using System.Windows;
 using System.Windows.Controls;
 
 // Groups several undoable operations into one.
-internal class CompositeUndoOperation : IUndoableOperation
+public class AtomicOperationGroup : IUndoableOperation
 {
     private List<IUndoableOperation> operations = new List<IUndoableOperation>();
     private readonly Dictionary<(object, PropertyInfo), PropertyChangeOperation> propertyChanges = new Dictionary<(object, PropertyInfo), PropertyChangeOperation>();
+
+    public void AddOperation(IUndoableOperation operation)
+    {
+        operations.Add(operation);
+    }
+
+    public void RemoveOperation(IUndoableOperation operation)
+    {
+        operations.Remove(operation);
+    }
+
+    // True when the group holds an executed operation, also inside a nested group.
+    public bool DidExecute()
+    {
+        return operations.Any(o => !(o is AtomicOperationGroup group) || group.DidExecute());
+    }
 
     public void Execute()
     {

@@ -97,8 +97,8 @@ namespace Cocktail.ViewModel
             };
 
             PropertyCollection globalProps = Globals.Instance?.MainWindowVM?.Project?.Properties;
-            _listAPropertyLayoutsProperty = globalProps?.get_Properties("listAPropertyLayout");
-            _listBPropertyLayoutsProperty = globalProps?.get_Properties("listBPropertyLayout");
+            _listAPropertyLayoutsProperty = globalProps?["listAPropertyLayout"];
+            _listBPropertyLayoutsProperty = globalProps?["listBPropertyLayout"];
 
             if (_listAPropertyLayoutsProperty != null)
             {
@@ -114,8 +114,8 @@ namespace Cocktail.ViewModel
 
         private void OnListXPropertyLayoutsPropertyChanged(object sender, ValueChangedEventArgs e)
         {
-            Properties.get_Properties("listAProperties").UpdateValue();
-            Properties.get_Properties("listBProperties").UpdateValue();
+            Properties["listAProperties"].UpdateValue();
+            Properties["listBProperties"].UpdateValue();
         }
 
         public Layout Model
@@ -672,9 +672,9 @@ namespace Cocktail.ViewModel
         {
             if (sender is Property property)
             {
-                if (Properties.get_Properties(propName).HasErrors)
+                if (Properties[propName].HasErrors)
                 {
-                    _validationErrors[propName] = (ICollection<string>)Properties.get_Properties(propName).GetErrors(e.PropertyName);
+                    _validationErrors[propName] = (ICollection<string>)Properties[propName].GetErrors(e.PropertyName);
                 }
                 else
                 {

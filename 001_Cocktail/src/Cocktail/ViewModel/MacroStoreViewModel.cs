@@ -231,8 +231,8 @@ namespace Cocktail.ViewModel
       UpdateMacroRecognizer();
       UpdateRegularExpression();
 
-      Properties.Properties["InFormat"].ValueChanged += MacroViewModel_ValueChanged;
-      Properties.Properties["OutFormat"].ValueChanged += (sender, e) =>
+      Properties["InFormat"].ValueChanged += MacroViewModel_ValueChanged;
+      Properties["OutFormat"].ValueChanged += (sender, e) =>
       {
         UpdateRegularExpression();
       };

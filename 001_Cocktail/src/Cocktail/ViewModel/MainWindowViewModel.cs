@@ -8,7 +8,6 @@ using Microsoft.Win32;
 using Cocktail.Render;
 using Cocktail.Model;
 using System.Linq;
-using Velmetix.Core.CustomControl.BatchProgress;
 using System.Windows;
 using Cocktail.View;
 using Cocktail.Model.Data;

@@ -4,8 +4,6 @@ using Cocktail.Model.Data;
 using Cocktail.Model.Page;
 using Velmetix;
 using Velmetix.Core;
-using Velmetix.Core.Undo.Action;
-using Velmetix.Engines;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,7 +16,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media.Effects;
 using Velmetix.Core.Undo;
-using Velmetix.Util;
 using System.Net.NetworkInformation;
 
 namespace Cocktail.ViewModel

@@ -66,7 +66,7 @@ namespace Cocktail.ViewModel
 
             _dataSources = Globals.Instance.MainWindowVM.Project.DataSources;
             _layouts = Globals.Instance.MainWindowVM.Project.Layouts;
-            _exportPropertySheet = Globals.Instance.MainWindowVM.Project.Properties.get_Properties("ExportProperties");
+            _exportPropertySheet = Globals.Instance.MainWindowVM.Project.Properties["ExportProperties"];
 
             _dataSources.CollectionChanged += DataSources_CollectionChanged;
 
@@ -86,7 +86,7 @@ namespace Cocktail.ViewModel
 
             DefaultExportProfile = Globals.Instance.MainWindowVM.Project.ExportProfiles.FirstOrDefault(a => a.Model == m_Model.DefaultExportProfile);
 
-            Properties.get_Properties("DefaultExportProfile").ValueChanged += DefaultExportProfile_ValueChanged;
+            Properties["DefaultExportProfile"].ValueChanged += DefaultExportProfile_ValueChanged;
 
             SetupPropertyValidation();
 
@@ -240,7 +240,7 @@ namespace Cocktail.ViewModel
                 if (viewModel != null) return viewModel;
 
                 viewModel = new SetElementViewModel(item, UndoContext);
-                viewModel.Properties.get_Properties("Enabled").ValueChanged += SetItem_ValueChanged;
+                viewModel.Properties["Enabled"].ValueChanged += SetItem_ValueChanged;
 
                 return viewModel;
             }
@@ -657,9 +657,9 @@ namespace Cocktail.ViewModel
         {
             foreach (var dataSource in dataSources)
             {
-                dataSource.Properties.get_Properties("TableName").ValueChanged += OldDataSource_ValueChanged;
-                dataSource.Properties.get_Properties("IdColumn").ValueChanged += OldDataSource_ValueChanged;
-                dataSource.Properties.get_Properties("CsvFileName").ValueChanged += OldDataSource_ValueChanged;
+                dataSource.Properties["TableName"].ValueChanged += OldDataSource_ValueChanged;
+                dataSource.Properties["IdColumn"].ValueChanged += OldDataSource_ValueChanged;
+                dataSource.Properties["CsvFileName"].ValueChanged += OldDataSource_ValueChanged;
                 dataSource.UndoContext.StateChanged += delegate (object sender, EventArgs e)
                 {
                     var undoContext = sender as UndoContext;
@@ -894,7 +894,7 @@ namespace Cocktail.ViewModel
                         }, undoContext);
 
                         viewModel.RefreshLayoutAndTemplate();
-                        viewModel.Properties.get_Properties("Enabled").ValueChanged += SetItem_ValueChanged;
+                        viewModel.Properties["Enabled"].ValueChanged += SetItem_ValueChanged;
                         AllItems.Add(viewModel);
                     });
                 }
@@ -935,7 +935,7 @@ namespace Cocktail.ViewModel
         {
             foreach (var propertyPair in Properties)
             {
-                var property = Properties.get_Properties(propertyPair.Key);
+                var property = Properties[propertyPair.Key];
                 property.ErrorsChanged += (sender, args) =>
                 {
                     OnPropertyErrorsChanged(sender, args, propertyPair.Key);
@@ -969,9 +969,9 @@ namespace Cocktail.ViewModel
             {
                 ErrorsChanged?.Invoke(this, new DataErrorsChangedEventArgs(args.PropertyName));
 
-                if (Properties.get_Properties(property).HasErrors)
+                if (Properties[property].HasErrors)
                 {
-                    validationErrors[property] = (ICollection<string>)Properties.get_Properties(property).GetErrors(args.PropertyName);
+                    validationErrors[property] = (ICollection<string>)Properties[property].GetErrors(args.PropertyName);
                     OnPropertyChanged("ValidationErrors");
                 }
                 else

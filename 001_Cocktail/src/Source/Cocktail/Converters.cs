@@ -18,7 +18,6 @@ using Cocktail.Utility;
 using Cocktail.ViewModel.LayoutEditor;
 using System.Runtime.CompilerServices;
 using System.Net.Http;
-using Velmetix.Core.Serialization;
 using SharpVectors.Renderers.Wpf;
 using SharpVectors.Converters;
 using Google.Apis.Sheets.v4;

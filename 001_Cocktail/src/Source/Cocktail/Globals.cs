@@ -26,7 +26,6 @@ using System.Xml;
 using System.Xml;
 using Formatting = Newtonsoft.Json.Formatting;
 using Cocktail.Model.Data;
-using Velmetix.Core.NewCommand;
 using Cocktail.ViewModel;
 using Cocktail.Model;
 using Cocktail.ViewModel.LayoutEditor;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Input;
 
 using Velmetix.Core;
-using Velmetix.Core.Controls;
 using Velmetix.Core.Undo;
 
 using Cocktail.Model.Tools;

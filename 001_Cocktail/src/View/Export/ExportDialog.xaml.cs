@@ -1,7 +1,6 @@
 using Cocktail.Model.Export;
 using Cocktail.Model.Layer;
 using Cocktail.ViewModel.Export;
-using Velmetix.Core.Measurement;
 using Velmetix.Core.Undo;
 using System.Collections.Generic;
 using System.IO;

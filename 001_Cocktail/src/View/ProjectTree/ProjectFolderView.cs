@@ -10,7 +10,6 @@ using Cocktail.ViewModel;
 using Cocktail.View;
 using Velmetix.Core;
 using Velmetix.Core.Undo;
-using Velmetix.Utility;
 using System.Collections.Generic;
 using Cocktail.Model;
 using Cocktail.Utility;

@@ -141,6 +141,7 @@ namespace Velmetix.Controls
 
                         if (settingProp.Dependencies != null && settingProp.Dependencies.Count > 0 && !_dependencyPropHandled[settingProp])
                         {
+                            _dependencyPropHandled[settingProp] = true;
                             Application.Current.Dispatcher.BeginInvoke(new Action(async () =>
                             {
                                 await Task.Delay(200);

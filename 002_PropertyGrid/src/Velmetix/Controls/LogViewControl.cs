@@ -130,7 +130,7 @@ namespace Velmetix.Controls
       {
         Log.MessageType.Error => ErrorForeground,
         Log.MessageType.Warning => WarningForeground,
-        Log.MessageType.Informational => InfoForeground,
+        Log.MessageType.Info => InfoForeground,
         _ => InfoForeground,
       };
     }
@@ -141,7 +141,7 @@ namespace Velmetix.Controls
       {
         Log.MessageType.Error => "Error:   ",
         Log.MessageType.Warning => "Warning: ",
-        Log.MessageType.Informational => "Info:    ",
+        Log.MessageType.Info => "Info:    ",
         _ => "Info:    ",
       };
     }
@@ -180,7 +180,7 @@ namespace Velmetix.Controls
       if (Log != null)
       {
         // Append each message
-        foreach (var LogMsg in Log.FilteredOutput)
+        foreach (Log.LogMessage LogMsg in Log.FilteredOutput)
         {
           AppendLogMessage(LogMsg);
         }
@@ -240,7 +240,7 @@ namespace Velmetix.Controls
     {
       var StringBuilder = new StringBuilder();
 
-      foreach (var LogMessage in Log.FilteredOutput)
+      foreach (Log.LogMessage LogMessage in Log.FilteredOutput)
       {
         StringBuilder.Append(GetLabelFromLogType(LogMessage.Type)).Append(CreateMessage(LogMessage)).Append('\n');
       }

@@ -9,7 +9,6 @@ using System.Windows;
 using Velmetix.Core.Undo;
 using System.Windows.Documents;
 using Cocktail.Model.Export;
-using Velmetix.Elements;
 
 namespace App.Views;
 
@@ -55,10 +54,10 @@ public sealed class DataSourceViewModel : DocumentBase, IModelHost, IClipboardSo
         DefaultExportProfile = AppSession.Instance.MainWindowVM.Project.ExportProfiles.FirstOrDefault(p => p.Model == _dataSource.DefaultExportProfile);
 
 
-        Properties.get_Properties(nameof(DefaultExportProfile)).ValueChanged += DataSourceViewModel_ValueChanged;
-        Properties.get_Properties(nameof(Model.NameColumn)).ValueChanged += OnColumnChanged;
-        Properties.get_Properties(nameof(Model.IdColumn)).ValueChanged += OnColumnChanged;
-        Properties.get_Properties(nameof(Model.CountColumn)).ValueChanged += OnColumnChanged;
+        Properties[nameof(DefaultExportProfile)].ValueChanged += DataSourceViewModel_ValueChanged;
+        Properties[nameof(Model.NameColumn)].ValueChanged += OnColumnChanged;
+        Properties[nameof(Model.IdColumn)].ValueChanged += OnColumnChanged;
+        Properties[nameof(Model.CountColumn)].ValueChanged += OnColumnChanged;
 
     }
 

@@ -4,7 +4,6 @@ using System.Xml.Schema;
 using System.Xml;
 using System.Xml.Xsl;
 using Velmetix.Core;
-using Velmetix.Core.Serialization;
 using Velmetix.Core.Undo;
 using System.Collections.Generic;
 using System.IO;

@@ -224,7 +224,7 @@ namespace Cocktail.View
 							//--Collapse it...
 							string rawPath = new FilePath { RelativePath = dlg.FileName }.RelativePath;
 
-							Property property = languageSheetMapViewModel.Properties.Properties["Path"];
+							Property property = languageSheetMapViewModel.Properties["Path"];
 							if (property != null)
 							{
 								property.Value = rawPath;

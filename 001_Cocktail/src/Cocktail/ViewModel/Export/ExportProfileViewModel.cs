@@ -28,7 +28,7 @@ namespace Cocktail.ViewModel.Export
             LayoutExporterMaps = new SyncedCollection<LayoutExporterMapViewModel>( model.LayoutExporterMaps, UndoContext, o => WrapLayoutExporterMap(o) );
 
             SetExporter();
-            Properties.Properties[ "DefaultExporterType" ].ValueChanged += ( s, e ) => { SetExporter(); };
+            Properties[ "DefaultExporterType" ].ValueChanged += ( s, e ) => { SetExporter(); };
         }
         #region Public members
 

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Collections.Specialized;
 using Cocktail.Model.Layers;
 using Velmetix.Core;
-using Velmetix.Utility;
 using System.Linq;
 using Velmetix.Core.Undo;
 using Cocktail.ViewModel.LayoutEditor;

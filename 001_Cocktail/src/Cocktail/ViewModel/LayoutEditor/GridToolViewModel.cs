@@ -7,7 +7,6 @@ using Cocktail.Model.Tools;
 using Velmetix.Core;
 using Velmetix.Core.Undo;
 
-using Velmetix.Editor.Icons;
 
 namespace Cocktail.ViewModel.LayoutEditor
 {

@@ -6,7 +6,6 @@ using Cocktail.LayoutEditor.View;
 using Velmetix.Core;
 using Cocktail.Model.Layers;
 using Velmetix.Core.Undo;
-using Velmetix.Core.Properties;
 using Polygon = System.Windows.Shapes.Polygon;
 using Rectangle = System.Windows.Shapes.Rectangle;
 

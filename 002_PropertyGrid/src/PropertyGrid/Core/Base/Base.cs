@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace Velmetix.Core
 {
@@ -10,7 +11,7 @@ namespace Velmetix.Core
 
         public event PropertyChangedEventHandler? PropertyChanged;
 
-        public void OnPropertyChanged(string name)
+        public void OnPropertyChanged([CallerMemberName] string name = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
         }

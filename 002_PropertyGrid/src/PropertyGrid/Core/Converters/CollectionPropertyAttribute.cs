@@ -7,7 +7,7 @@ namespace Velmetix.Core
     {
         private Type[] _itemTypes;
 
-        public CollectionPropertyAttribute(string displayName, Type[] itemTypes) : base(displayName)
+        public CollectionPropertyAttribute(string displayName, params Type[] itemTypes) : base(displayName)
         {
             Editor = "CollectionEditor";
             ItemTypes = itemTypes;

@@ -8,7 +8,9 @@ namespace Velmetix.Core
         public enum DependantType
         {
             Hide,
-            Disable
+            Disable,
+            Visible = Hide,
+            Default = Hide
         }
 
         private string _propName;

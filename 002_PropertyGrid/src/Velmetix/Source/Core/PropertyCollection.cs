@@ -58,7 +58,7 @@ namespace Velmetix.Core
                 }
             }
 
-            foreach(var kvp in addedProperties.OrderBy(n => (int)n.Value.Metadata.MetadataToken)) // order by metadata order (order properties were declared in source code)
+            foreach(var kvp in addedProperties.OrderBy(n => n.Value.Metadata.Priority)) // order by metadata order (order properties were declared in source code)
             {
                 Add(kvp);
             }

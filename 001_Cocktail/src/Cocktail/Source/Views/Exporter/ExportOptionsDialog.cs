@@ -6,7 +6,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 
 using Velmetix;
-using Velmetix.OSFunctions;
 using Cocktail.Model.File;
 using Cocktail.Model.Config;
 using Cocktail.Model.Layers;

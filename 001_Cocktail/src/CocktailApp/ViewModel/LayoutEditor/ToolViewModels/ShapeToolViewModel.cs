@@ -6,7 +6,6 @@ using Cocktail.Model.BrushModel;
 using Cocktail.Model.Tools;
 using Velmetix.Core;
 using Velmetix.Core.Undo;
-using Velmetix.FilePath;
 
 namespace Cocktail.ViewModel.LayoutEditor;
 

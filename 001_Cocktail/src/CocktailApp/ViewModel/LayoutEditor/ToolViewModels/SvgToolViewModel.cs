@@ -4,7 +4,6 @@ using Cocktail.Model.Layers;
 using Cocktail.Model.Tools;
 using Velmetix.Core;
 using Velmetix.Core.Undo;
-using Velmetix.FilePath;
 
 namespace Cocktail.ViewModel.LayoutEditor;
 

@@ -50,7 +50,7 @@ public class WarpManipulatorViewModel : ManipulatorViewModel, ISculptManipulator
 
   private double GetLocal(PointViewModel point, string name)
   {
-    return GetMeshSpace().ToLocal(name, (double) point.Properties.get_Properties(name).Value);
+    return GetMeshSpace().ToLocal(name, (double) point.Properties[name].Value);
   }
 
   private void SetLocal(PointViewModel point, string name, double value)
@@ -58,7 +58,7 @@ public class WarpManipulatorViewModel : ManipulatorViewModel, ISculptManipulator
     WarpMeshSpace space = GetMeshSpace();
     if(space.IsValid)
     {
-      point.Properties.get_Properties(name).Value = space.ToNormalized(name, value);
+      point.Properties[name].Value = space.ToNormalized(name, value);
     }
   }
 
@@ -271,7 +271,7 @@ public class WarpManipulatorViewModel : ManipulatorViewModel, ISculptManipulator
         if(IsValidIndex(index))
         {
           PointViewModel pointViewModel = points![index];
-          pointViewModel.Properties.get_Properties(name).Value = smooth;
+          pointViewModel.Properties[name].Value = smooth;
           if(smooth)
           {
             normalize(pointViewModel);
@@ -296,7 +296,7 @@ public class WarpManipulatorViewModel : ManipulatorViewModel, ISculptManipulator
     {
       if(IsValidIndex(item))
       {
-        object? value = points[item].Properties.get_Properties(name).Value;
+        object? value = points[item].Properties[name].Value;
         if(!(value is bool smooth && smooth))
         {
           return false;
@@ -456,8 +456,8 @@ public class WarpManipulatorViewModel : ManipulatorViewModel, ISculptManipulator
     SetLocal(d, co.zv(1382854740), downX);
     SetLocal(d, co.zv(1382854744), downY);
 
-    d.Properties.get_Properties(co.zv(1382855055)).Value = s.Properties.get_Properties(co.zv(1382855055)).Value;
-    d.Properties.get_Properties(co.zv(1382855078)).Value = s.Properties.get_Properties(co.zv(1382855078)).Value;
+    d.Properties[co.zv(1382855055)].Value = s.Properties[co.zv(1382855055)].Value;
+    d.Properties[co.zv(1382855078)].Value = s.Properties[co.zv(1382855078)].Value;
   }
 
   public void StraightenSelection()
@@ -646,7 +646,7 @@ public class WarpManipulatorViewModel : ManipulatorViewModel, ISculptManipulator
           BlendLocal(pointViewModel, co.zv(1382855770), dy, strength);
           BlendLocal(pointViewModel, co.zv(1382855867), -dx, strength);
           BlendLocal(pointViewModel, co.zv(1382855853), -dy, strength);
-          pointViewModel.Properties.get_Properties(co.zv(1382855055)).Value = true;
+          pointViewModel.Properties[co.zv(1382855055)].Value = true;
         }
         if (r > 0 && r < rows - 1)
         {
@@ -656,7 +656,7 @@ public class WarpManipulatorViewModel : ManipulatorViewModel, ISculptManipulator
           BlendLocal(pointViewModel, co.zv(1382854744), dy, strength);
           BlendLocal(pointViewModel, co.zv(1382854840), -dx, strength);
           BlendLocal(pointViewModel, co.zv(1382854818), -dy, strength);
-          pointViewModel.Properties.get_Properties(co.zv(1382855078)).Value = true;
+          pointViewModel.Properties[co.zv(1382855078)].Value = true;
         }
         double anchorXNeighborhoodTotal = 0.0;
         double anchorYNeighborhoodTotal = 0.0;
@@ -797,8 +797,8 @@ public class WarpManipulatorViewModel : ManipulatorViewModel, ISculptManipulator
   {
     this.bodyDragging = true;
     this.bodyDragStart = modelPoint;
-    this.bodyStartX = (double)this.Layer.Properties.get_Properties(co.zv(1382830870))[co.zv(1382814949)].Value;
-    this.bodyStartY = (double)this.Layer.Properties.get_Properties(co.zv(1382830873))[co.zv(1382814949)].Value;
+    this.bodyStartX = (double)this.Layer.Properties[co.zv(1382830870)][co.zv(1382814949)].Value;
+    this.bodyStartY = (double)this.Layer.Properties[co.zv(1382830873)][co.zv(1382814949)].Value;
     this.RestartAtomicOperation();
   }
 
@@ -816,8 +816,8 @@ public class WarpManipulatorViewModel : ManipulatorViewModel, ISculptManipulator
     if(bodyDragging)
     {
       Point point = SnapPoint(new Point(bodyStartX + (modelPoint.X - bodyDragStart.X), bodyStartY + (modelPoint.Y - bodyDragStart.Y)));
-      Layer.Properties.get_Properties(co.zv(1382830870))[co.zv(1382814949)].Value = point.X;
-      Layer.Properties.get_Properties(co.zv(1382830873))[co.zv(1382814949)].Value = point.Y;
+      Layer.Properties[co.zv(1382830870)][co.zv(1382814949)].Value = point.X;
+      Layer.Properties[co.zv(1382830873)][co.zv(1382814949)].Value = point.Y;
       return;
     }
     if(boxHandle != ManipulatorHandle.None)
@@ -915,12 +915,12 @@ public class WarpManipulatorViewModel : ManipulatorViewModel, ISculptManipulator
 
   private static bool IsSmoothHorizontal(PointViewModel point)
   {
-    return point.Properties.get_Properties(co.zv(1382855055)).Value is bool smooth && smooth;
+    return point.Properties[co.zv(1382855055)].Value is bool smooth && smooth;
   }
 
   private static bool IsSmoothVertical(PointViewModel point)
   {
-    return point.Properties.get_Properties(co.zv(1382855078)).Value is bool smooth && smooth;
+    return point.Properties[co.zv(1382855078)].Value is bool smooth && smooth;
   }
 
   private bool HasNeighbor(int index, int dCol, int dRow)
@@ -1054,12 +1054,12 @@ public class WarpManipulatorViewModel : ManipulatorViewModel, ISculptManipulator
 
   private double GetRotation()
   {
-    return (double)this.Layer.Properties.get_Properties(co.zv(1382833332))[co.zv(1382814949)].Value;
+    return (double)this.Layer.Properties[co.zv(1382833332)][co.zv(1382814949)].Value;
   }
 
   private void SetRotation(double degrees)
   {
-    this.Layer.Properties.get_Properties(co.zv(1382833332))[co.zv(1382814949)].Value = degrees;
+    this.Layer.Properties[co.zv(1382833332)][co.zv(1382814949)].Value = degrees;
   }
 
   private static double SnapRotation(double degrees)

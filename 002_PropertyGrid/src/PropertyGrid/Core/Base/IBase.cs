@@ -1,0 +1,7 @@
+namespace Velmetix.Core
+{
+    public interface IBase
+    {
+        void OnPropertyChanged(string name);
+    }
+}

@@ -1,0 +1,6 @@
+namespace Velmetix.Core.Undo {
+  public interface IUndoableOperation {
+    void Execute ();
+    void Undo ();
+  }
+}
