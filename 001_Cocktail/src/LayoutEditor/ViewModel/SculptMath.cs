@@ -5,6 +5,9 @@ namespace Cocktail.ViewModel.LayoutEditor;
 
 public static class SculptMath
 {
+    public const string XProp = "X";
+    public const string YProp = "Y";
+
     public static double Falloff(double t)
     {
         if (t >= 1) return 0;
@@ -35,6 +38,14 @@ public sealed class SculptPointPlan
     public Point Anchor;
     public double AnchorDist;
     public List<SculptHandle> Handles;
+}
+
+public sealed class SculptHandle
+{
+    public string OffsetXProp;
+    public string OffsetYProp;
+    public Point Endpoint;
+    public double Dist;
 }
 
 public static class SculptRelax

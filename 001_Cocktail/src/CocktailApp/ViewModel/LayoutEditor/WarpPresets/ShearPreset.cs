@@ -28,7 +28,7 @@ public class ShearPreset : WarpPreset
     public override Point Position(double u, double v, double width, double height)
     {
         var percent = Amount / 100;
-        if (Orientation == WarpAxis.Y)
+        if (Orientation == WarpAxis.Vertical)
         {
             return new Point(u * width, v * height + percent * (u - 0.5) * height);
         }

@@ -26,26 +26,26 @@ namespace Cocktail.ViewModel.LayoutEditor
 
 		protected double Top
 		{
-			get { return (double)Properties.GetPropOrNull(ElementNames.Top).Value; }
-			set { Properties.GetPropOrNull(ElementNames.Top).Value = value; }
+			get { return (double)Properties[ElementNames.Top].Value; }
+			set { Properties[ElementNames.Top].Value = value; }
 		}
 
 		protected double Left
 		{
-			get { return (double)Properties.GetPropOrNull(ElementNames.Left).Value; }
-			set { Properties.GetPropOrNull(ElementNames.Left).Value = value; }
+			get { return (double)Properties[ElementNames.Left].Value; }
+			set { Properties[ElementNames.Left].Value = value; }
 		}
 
 		protected double Width
 		{
-			get { return (double)Properties.GetPropOrNull(ElementNames.Width).Value; }
-			set { Properties.GetPropOrNull(ElementNames.Width).Value = value; }
+			get { return (double)Properties[ElementNames.Width].Value; }
+			set { Properties[ElementNames.Width].Value = value; }
 		}
 
 		protected double Height
 		{
-			get { return (double)Properties.GetPropOrNull(ElementNames.Height).Value; }
-			set { Properties.GetPropOrNull(ElementNames.Height).Value = value; }
+			get { return (double)Properties[ElementNames.Height].Value; }
+			set { Properties[ElementNames.Height].Value = value; }
 		}
 
 		protected double m_top, m_left, m_width, m_height;
