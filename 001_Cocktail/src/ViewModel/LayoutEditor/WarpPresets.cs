@@ -277,14 +277,14 @@ namespace Cocktail.ViewModel.LayoutEditor
                 properties[nameof(PointViewModel.OutY)].Value = p.OutY;
                 properties[nameof(PointViewModel.InX)].Value = p.InX;
                 properties[nameof(PointViewModel.InY)].Value = p.InY;
-                properties[nameof(PointViewModel.DownX)].Value = p.DownX;
-                properties[nameof(PointViewModel.DownY)].Value = p.DownY;
-                properties[nameof(PointViewModel.UpX)].Value = p.UpX;
-                properties[nameof(PointViewModel.UpY)].Value = p.UpY;
+                properties[nameof(Cocktail.Model.Layers.WarpPoint.DownX)].Value = p.DownX;
+                properties[nameof(Cocktail.Model.Layers.WarpPoint.DownY)].Value = p.DownY;
+                properties[nameof(Cocktail.Model.Layers.WarpPoint.UpX)].Value = p.UpX;
+                properties[nameof(Cocktail.Model.Layers.WarpPoint.UpY)].Value = p.UpY;
 
                 // Keep the handles colinear in both directions
-                properties[nameof(PointViewModel.ForceHorizontalColinear)].Value = true;
-                properties[nameof(PointViewModel.ForceVerticalColinear)].Value = true;
+                properties[nameof(Cocktail.Model.Layers.WarpPoint.SmoothHorizontal)].Value = true;
+                properties[nameof(Cocktail.Model.Layers.WarpPoint.SmoothVertical)].Value = true;
             }
         }
     }

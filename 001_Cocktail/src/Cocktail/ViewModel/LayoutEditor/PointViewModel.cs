@@ -15,6 +15,14 @@ namespace Cocktail.ViewModel.LayoutEditor {
 		}
 		
 		public Cocktail.Model.Layers.ShapePoint Model { get { return _model; } }
+		// The point's values; they are edited through Properties under these names.
+		public double X { get { return _model.X; } }
+		public double Y { get { return _model.Y; } }
+		public double InX { get { return _model.InX; } }
+		public double InY { get { return _model.InY; } }
+		public double OutX { get { return _model.OutX; } }
+		public double OutY { get { return _model.OutY; } }
+		public bool Smooth { get { return _model.Smooth; } }
 		public override string DisplayName { get { return _displayName; } }
 		public void SetDisplayName(string displayName) {
 			if (_displayName != displayName) {

@@ -330,7 +330,7 @@ namespace Cocktail.ViewModel.LayoutEditor
                         continue;
 
                     PointViewModel p = points[i];
-                    p.Properties[nameof(PointViewModel.SmoothCurvature)].Value = smooth;
+                    p.Properties[nameof(PointViewModel.Smooth)].Value = smooth;
                     if (smooth)
                         // Reflect the opposite handle of the now-smooth pair.
                         MirrorOppositeHandle(p);
@@ -362,7 +362,7 @@ namespace Cocktail.ViewModel.LayoutEditor
 
         private static bool IsSmooth(PointViewModel p)
         {
-            return p.Properties[nameof(PointViewModel.SmoothCurvature)].Value is bool b && b;
+            return p.Properties[nameof(PointViewModel.Smooth)].Value is bool b && b;
         }
 
         /// <summary>
@@ -792,13 +792,13 @@ namespace Cocktail.ViewModel.LayoutEditor
             if (Layer is not ShapeLayerViewModel layer)
                 return 0.0;
 
-            return (double)layer.Properties[nameof(ShapeLayerViewModel.Rotation)][""].Value;
+            return (double)layer.Properties[nameof(ShapeLayer.Rotation)][ElementNames.DesignValue].Value;
         }
 
         private void SetLayerRotation(double degrees)
         {
             if (Layer is ShapeLayerViewModel layer)
-                layer.Properties[nameof(ShapeLayerViewModel.Rotation)][""].Value = degrees;
+                layer.Properties[nameof(ShapeLayer.Rotation)][ElementNames.DesignValue].Value = degrees;
         }
 
         /// <summary>
@@ -840,7 +840,7 @@ namespace Cocktail.ViewModel.LayoutEditor
                     if (subPath.Points.Count == 0)
                         continue;
 
-                    bool closed = (bool)subPath.Properties[nameof(SubPathViewModel.Closed)].Value;
+                    bool closed = (bool)subPath.Properties[SubPathViewModel.ClosedPropertyName].Value;
                     Rect bounds = Rect.Empty;
                     if (subPath.Points.Count >= 2)
                     {
@@ -923,7 +923,7 @@ namespace Cocktail.ViewModel.LayoutEditor
         private bool CurrentSubpathClosed()
         {
             return shapeLayer?.ActiveSubPath is not null
-                   && (bool)shapeLayer.ActiveSubPath.Properties[nameof(SubPathViewModel.Closed)].Value;
+                   && (bool)shapeLayer.ActiveSubPath.Properties[SubPathViewModel.ClosedPropertyName].Value;
         }
 
         /// <summary>Builds the un-rotated outline geometry for an arbitrary anchor list and closed flag.</summary>
@@ -1391,7 +1391,7 @@ namespace Cocktail.ViewModel.LayoutEditor
                 SculptRelax.Blend(point, nameof(PointViewModel.OutY), midY, h);
                 SculptRelax.Blend(point, nameof(PointViewModel.InX), -midX, h);
                 SculptRelax.Blend(point, nameof(PointViewModel.InY), -midY, h);
-                point.Properties[nameof(PointViewModel.SmoothCurvature)].Value = true;
+                point.Properties[nameof(PointViewModel.Smooth)].Value = true;
 
                 double m = fall * 0.02;
                 point.Properties[nameof(PointViewModel.X)].Value = original[i].X + (((original[p1].X + original[n].X) / 2.0) - original[i].X) * m;

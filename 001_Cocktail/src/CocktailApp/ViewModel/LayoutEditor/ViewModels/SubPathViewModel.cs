@@ -4,6 +4,8 @@ namespace Cocktail.ViewModel.LayoutEditor;
 
 public class SubPathViewModel : Velmetix.Core.ViewModelBase
 {
+    public const string ClosedPropertyName = nameof(Cocktail.Model.Layers.ShapeSubPath.IsClosed);
+
     private Velmetix.Core.SyncedCollection<PointViewModel> m_points;
 
     public Model.Layers.ShapeSubPath Model
@@ -12,6 +14,8 @@ public class SubPathViewModel : Velmetix.Core.ViewModelBase
         private set;
     }
     
+    public double Rotation => Model.Rotation;
+
     public Velmetix.Core.SyncedCollection<PointViewModel> Points
     {
         get { return m_points; }
