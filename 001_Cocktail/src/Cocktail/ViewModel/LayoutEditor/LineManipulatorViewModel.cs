@@ -40,10 +40,10 @@ namespace Cocktail.ViewModel.LayoutEditor
         {
             DraggingHandle = controlPoint;
             Layout.UndoContext.StartAtomicOperation();
-            m_x1 = (double)X1Property["Value"].Value;
-            m_y1 = (double)Y1Property["Value"].Value;
-            m_x2 = (double)X2Property["Value"].Value;
-            m_y2 = (double)Y2Property["Value"].Value;
+            m_x1 = (double)X1Property["DesignValue"].Value;
+            m_y1 = (double)Y1Property["DesignValue"].Value;
+            m_x2 = (double)X2Property["DesignValue"].Value;
+            m_y2 = (double)Y2Property["DesignValue"].Value;
             lastPoint = point;
         }  //  LeftButtonDown
         #endregion
@@ -76,8 +76,8 @@ namespace Cocktail.ViewModel.LayoutEditor
                 case ManipulatorHandle.FirstPoint:
 
                     {
-                        double x1 = (double)X1Property["Value"].Value + delta.X;
-                        double y1 = (double)Y1Property["Value"].Value + delta.Y;
+                        double x1 = (double)X1Property["DesignValue"].Value + delta.X;
+                        double y1 = (double)Y1Property["DesignValue"].Value + delta.Y;
                         Point newPoint = SnapPoint(new Point(x1, y1));
                         if (newPoint == lastPoint)
                         {
@@ -86,16 +86,16 @@ namespace Cocktail.ViewModel.LayoutEditor
                         x1 = newPoint.X;
                         y1 = newPoint.Y;
                         lastPoint = newPoint;
-                        X1Property["Value"].Value = x1;
-                        Y1Property["Value"].Value = y1;
+                        X1Property["DesignValue"].Value = x1;
+                        Y1Property["DesignValue"].Value = y1;
                         m_x1 = x1;
                         m_y1 = y1;
                     }
                     break;
                 case ManipulatorHandle.SecondPoint:
                     {
-                        double x2 = (double)X2Property["Value"].Value + delta.X;
-                        double y2 = (double)Y2Property["Value"].Value + delta.Y;
+                        double x2 = (double)X2Property["DesignValue"].Value + delta.X;
+                        double y2 = (double)Y2Property["DesignValue"].Value + delta.Y;
                         Point newPoint = SnapPoint(new Point(x2, y2));
                         if (newPoint == lastPoint)
                         {
@@ -104,16 +104,16 @@ namespace Cocktail.ViewModel.LayoutEditor
                         x2 = newPoint.X;
                         y2 = newPoint.Y;
                         lastPoint = newPoint;
-                        X2Property["Value"].Value = x2;
-                        Y2Property["Value"].Value = y2;
+                        X2Property["DesignValue"].Value = x2;
+                        Y2Property["DesignValue"].Value = y2;
                         m_x2 = x2;
                         m_y2 = y2;
                     }
                     break;
                 case ManipulatorHandle.Center:
                     {
-                        double x1 = (double)X1Property["Value"].Value + delta.X;
-                        double y1 = (double)Y1Property["Value"].Value + delta.Y;
+                        double x1 = (double)X1Property["DesignValue"].Value + delta.X;
+                        double y1 = (double)Y1Property["DesignValue"].Value + delta.Y;
                         double width = m_x2 - m_x1;
                         double height = m_y2 - m_y1;
                         Point newPoint = SnapPoint(new Point(x1, y1));
@@ -126,10 +126,10 @@ namespace Cocktail.ViewModel.LayoutEditor
                             double y2 = newPoint.Y + height;
                             lastPoint.X += newPoint.X - m_x1;
                             lastPoint.Y += newPoint.Y - m_y1;
-                            X1Property["Value"].Value = x1;
-                            Y1Property["Value"].Value = y1;
-                            X2Property["Value"].Value = x2;
-                            Y2Property["Value"].Value = y2;
+                            X1Property["DesignValue"].Value = x1;
+                            Y1Property["DesignValue"].Value = y1;
+                            X2Property["DesignValue"].Value = x2;
+                            Y2Property["DesignValue"].Value = y2;
                             m_x1 = x1;
                             m_x2 = x2;
                             m_y1 = y1;

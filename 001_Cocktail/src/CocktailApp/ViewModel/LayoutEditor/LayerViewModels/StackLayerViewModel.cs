@@ -23,10 +23,10 @@ public class StackLayerViewModel : BaseGroupLayerViewModel
     public StackLayerViewModel(StackLayer layer, IUndoContext undoContext, Velmetix.Core.ViewModelBase parent)
         : base (layer, undoContext, parent)
     {
-        Properties["HorizontalContentAlignment"]["Value"].ValueChanged += HorizontalAlignmentChange;
-        Properties["VerticalContentAlignment"]["Value"].ValueChanged += VerticalAlignmentChange;
+        Properties["HorizontalContentAlignment"]["DesignValue"].ValueChanged += HorizontalAlignmentChange;
+        Properties["VerticalContentAlignment"]["DesignValue"].ValueChanged += VerticalAlignmentChange;
 
-        Properties["Orientation"]["Value"].ValueChanged += (a, b) =>
+        Properties["Orientation"]["DesignValue"].ValueChanged += (a, b) =>
         {
             foreach (var c in ChildLayers)
             {
@@ -38,12 +38,12 @@ public class StackLayerViewModel : BaseGroupLayerViewModel
                         if (baseRect.HorizontalAlignment.DesignValue != stackNew.HorizontalContentAlignment.DesignValue)
                         {
                             baseRect.HorizontalAlignment.DesignValue = stackNew.HorizontalContentAlignment.DesignValue;
-                            baseRect.HorizontalAlignment.OnPropertyChanged("Value");
+                            baseRect.HorizontalAlignment.OnPropertyChanged("DesignValue");
                         }
                         if (baseRect.VerticalAlignment != stackNew.VerticalContentAlignment)
                         {
                             baseRect.VerticalAlignment.DesignValue = stackNew.VerticalContentAlignment.DesignValue;
-                            baseRect.VerticalAlignment.OnPropertyChanged("Value");
+                            baseRect.VerticalAlignment.OnPropertyChanged("DesignValue");
                         }
                     }
                 }
@@ -85,8 +85,8 @@ public class StackLayerViewModel : BaseGroupLayerViewModel
                 var newItem = item as LayerViewModel;
                 if (newItem != null && newItem.Model is BaseRectangleLayer baseRect)
                 {
-                    newItem.Properties["HorizontalAlignment"]["Value"].Enabled = true;
-                    newItem.Properties["VerticalAlignment"]["Value"].Enabled = true;
+                    newItem.Properties["HorizontalAlignment"]["DesignValue"].Enabled = true;
+                    newItem.Properties["VerticalAlignment"]["DesignValue"].Enabled = true;
                 }
             }
         }
@@ -106,16 +106,16 @@ public class StackLayerViewModel : BaseGroupLayerViewModel
                             if (stackNew.Orientation.DesignValue == Orientation.Horizontal)
                             {
                                 baseNewItem.HorizontalAlignment.DesignValue = stackNew.HorizontalContentAlignment.DesignValue;
-                                baseNewItem.HorizontalAlignment.OnPropertyChanged("Value");
-                                newItem.Properties["HorizontalAlignment"]["Value"].Enabled = false;
-                                newItem.Properties["VerticalAlignment"]["Value"].Enabled = true;
+                                baseNewItem.HorizontalAlignment.OnPropertyChanged("DesignValue");
+                                newItem.Properties["HorizontalAlignment"]["DesignValue"].Enabled = false;
+                                newItem.Properties["VerticalAlignment"]["DesignValue"].Enabled = true;
                             }
                             else
                             {
                                 baseNewItem.VerticalAlignment.DesignValue = stackNew.VerticalContentAlignment.DesignValue;
-                                baseNewItem.VerticalAlignment.OnPropertyChanged("Value");
-                                newItem.Properties["HorizontalAlignment"]["Value"].Enabled = true;
-                                newItem.Properties["VerticalAlignment"]["Value"].Enabled = false;
+                                baseNewItem.VerticalAlignment.OnPropertyChanged("DesignValue");
+                                newItem.Properties["HorizontalAlignment"]["DesignValue"].Enabled = true;
+                                newItem.Properties["VerticalAlignment"]["DesignValue"].Enabled = false;
                             }
                         }
                     }
@@ -137,7 +137,7 @@ public class StackLayerViewModel : BaseGroupLayerViewModel
                     if (baseRect.VerticalAlignment != stack.VerticalContentAlignment)
                     {
                         baseRect.VerticalAlignment.DesignValue = stack.VerticalContentAlignment.DesignValue;
-                        baseRect.VerticalAlignment.OnPropertyChanged("Value");
+                        baseRect.VerticalAlignment.OnPropertyChanged("DesignValue");
                     }
                 }
             }
@@ -156,7 +156,7 @@ public class StackLayerViewModel : BaseGroupLayerViewModel
                     if (baseRect.HorizontalAlignment.DesignValue != stack.HorizontalContentAlignment.DesignValue)
                     {
                         baseRect.HorizontalAlignment.DesignValue = stack.HorizontalContentAlignment.DesignValue;
-                        baseRect.HorizontalAlignment.OnPropertyChanged("Value");
+                        baseRect.HorizontalAlignment.OnPropertyChanged("DesignValue");
                     }
                 }
             }
@@ -169,13 +169,13 @@ public class StackLayerViewModel : BaseGroupLayerViewModel
         {
             if (stack.Orientation.DesignValue == Orientation.Horizontal)
             {
-                item.Properties["HorizontalAlignment"]["Value"].Enabled = false;
-                item.Properties["VerticalAlignment"]["Value"].Enabled = true;
+                item.Properties["HorizontalAlignment"]["DesignValue"].Enabled = false;
+                item.Properties["VerticalAlignment"]["DesignValue"].Enabled = true;
             }
             if (stack.Orientation.DesignValue == Orientation.Vertical)
             {
-                item.Properties["HorizontalAlignment"]["Value"].Enabled = true;
-                item.Properties["VerticalAlignment"]["Value"].Enabled = false;
+                item.Properties["HorizontalAlignment"]["DesignValue"].Enabled = true;
+                item.Properties["VerticalAlignment"]["DesignValue"].Enabled = false;
             }
         }
     }
