@@ -21,11 +21,10 @@ using System.Windows.Media.Imaging;
 using System.Xml.Serialization;
 using static Cocktail.ViewModel.MainWindowViewModel;
 using Velmetix.Core.Undo;
-using Cocktail.Utility.SvgRender.Color;
 
 namespace Cocktail.ViewModel
 {
-    public class LayoutViewModel : TabItemViewModel, IClipboardObject, IClipboardTarget, INotifyDataErrorInfo
+    public class LayoutViewModel : TabItemViewModel, IClipboardObject, IClipboardTarget, INotifyDataErrorInfo, IExportable
     {
         private Property _listAPropertyLayoutsProperty;
         private Property _listBPropertyLayoutsProperty;
@@ -97,8 +96,8 @@ namespace Cocktail.ViewModel
             };
 
             PropertyCollection globalProps = Globals.Instance?.MainWindowVM?.Project?.Properties;
-            _listAPropertyLayoutsProperty = globalProps?["listAPropertyLayout"];
-            _listBPropertyLayoutsProperty = globalProps?["listBPropertyLayout"];
+            _listAPropertyLayoutsProperty = globalProps?["PixelDensity"];
+            _listBPropertyLayoutsProperty = globalProps?["Base"];
 
             if (_listAPropertyLayoutsProperty != null)
             {
@@ -114,8 +113,9 @@ namespace Cocktail.ViewModel
 
         private void OnListXPropertyLayoutsPropertyChanged(object sender, ValueChangedEventArgs e)
         {
-            Properties["listAProperties"].UpdateValue();
-            Properties["listBProperties"].UpdateValue();
+            Properties["Width"].UpdateValue();
+            Properties["Height"].UpdateValue();
+            OnPropertyChanged(nameof(PixelsPerUnit));
         }
 
         public Layout Model
@@ -155,6 +155,17 @@ namespace Cocktail.ViewModel
             {
                 _scaleCenterY = value;
                 OnPropertyChanged(nameof(ScaleCenterY));
+            }
+        }
+
+        /// <summary>
+        /// Pixels per unit of the project's base unit (changes with the unit and the pixel density).
+        /// </summary>
+        public double PixelsPerUnit
+        {
+            get
+            {
+                return Globals.Instance?.MainWindowVM?.Project?.PixelsPerUnit ?? 1.0;
             }
         }
 
@@ -217,9 +228,9 @@ namespace Cocktail.ViewModel
 
         public LayerViewModel AddLayer(Layer layer)
         {
-            BaseGroupLayerViewModel edit = MainWindowVM.GetLayoutEditor();
+            BaseGroupLayerViewModel edit = LayerOperations.GetTargetGroup();
 
-            if (edit != null && MainWindowVM.IsChildOf(edit, layer))
+            if (edit != null && LayerOperations.AddLayerToGroup(edit, layer))
             {
                 return edit.ChildLayers.FirstOrDefault(a => a.Model == layer);
             }
@@ -240,7 +251,7 @@ namespace Cocktail.ViewModel
 
         public bool MoveNewLayerToActiveGroup(Layer layer)
         {
-            BaseGroupLayerViewModel edit = MainWindowVM.GetLayoutEditor();
+            BaseGroupLayerViewModel edit = LayerOperations.GetTargetGroup();
             
             if (edit == null)
             {
@@ -248,7 +259,7 @@ namespace Cocktail.ViewModel
             }
 
             Layers.Remove(layer);
-            if(!MainWindowVM.IsChildOf(edit, layer))
+            if(!LayerOperations.AddLayerToGroup(edit, layer))
             {
                 Layers.Add(layer);
 
@@ -334,11 +345,11 @@ namespace Cocktail.ViewModel
         {
             Globals.Instance.SelectedItem = this;
             Globals.Instance.MainWindowVM.SelectedLayoutVM = this;
-            Globals.Instance.MainWindowVM.ToolBarProperties = _currentTool.Properties;
+            Globals.Instance.MainWindowVM.ToolBarProperties = _currentTool?.Properties;
             Model.AddDefaultColorsToPalette();
         }
 
-        internal LayerViewModel GetLayerById(string uniqueId)
+        public LayerViewModel GetLayerById(string uniqueId)
         {
             foreach (LayerViewModel item in Layers)
             {
@@ -348,7 +359,7 @@ namespace Cocktail.ViewModel
                 }
                 else if (item is BaseGroupLayerViewModel group)
                 {
-                    var nested = group.GetLayerById(uniqueId);
+                    var nested = group.FindLayer(uniqueId);
                     if (nested != null)
                     {
                         return nested;
@@ -530,7 +541,7 @@ namespace Cocktail.ViewModel
             serializer.Serialize(stream, Model);
         }
 
-        internal void UpdateVersion()
+        internal void CheckVersion()
         {
             _model.Version.CheckVersion((string)_model.FileName);
         }
@@ -560,7 +571,7 @@ namespace Cocktail.ViewModel
                 var progress = new Progress<ProgressData>(data => dialog.SetData(data));
 
                 var t = ExportImageAsync(path, progress, ct);
-                t.ContinueWith(a => { Application.Current.Dispatcher.Invoke(new Action(() => { dialog.SetData(new ProgressData(1, (a.Result > 0))); if (a.Result == 1) { dialog.Message = $"Layout exported succesfully."; dialog.Target = path; dialog.IsFinished = true; } else if (a.Result > 1) { dialog.Message = $"{a.Result.ToString()} error(s) have occured."; dialog.Target = path; dialog.IsFinished = true; } else { dialog.Message = $"Unable to generate layout '{Model.Name}' and save it to {path}. See the log-file for more info."; dialog.Target = path; dialog.IsFinished = true; } })); });
+                t.ContinueWith(a => { Application.Current.Dispatcher.Invoke(new Action(() => { dialog.SetData(new ProgressData(1, (a.Result > 0))); if (a.Result == 0) { dialog.Message = $"Layout exported succesfully."; dialog.Target = path; dialog.IsFinished = true; } else if (a.Result > 1) { dialog.Message = $"{a.Result.ToString()} error(s) have occured."; dialog.Target = path; dialog.IsFinished = true; } else { dialog.Message = $"Unable to generate layout '{Model.Name}' and save it to {path}. See the log-file for more info."; dialog.Target = path; dialog.IsFinished = true; } })); });
 
                 dialog.ShowDialog();
             }

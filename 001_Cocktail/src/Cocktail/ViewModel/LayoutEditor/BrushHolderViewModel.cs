@@ -158,7 +158,7 @@ namespace Cocktail.ViewModel.LayoutEditor
                         }
                     }
 
-                    m_tileLayer = newLayout.GetLayer(vis.LayerId);
+                    m_tileLayer = newLayout.GetLayerById(vis.LayerId);
 
                     if (m_tileLayer != null)
                     {
