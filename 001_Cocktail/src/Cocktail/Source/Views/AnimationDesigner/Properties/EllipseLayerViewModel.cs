@@ -2,63 +2,63 @@ using Cocktail.Model.Layers;
 using Velmetix.Core.Undo;
 using Velmetix.Core;
 
-namespace App.Views
+namespace Cocktail.ViewModel.LayoutEditor
 {
     /// <summary>
     /// Represents the properties of an ellipse layer.
     /// </summary>
-    internal sealed class EllipseLayerViewModel : AnimatorLayerPropertiesVM
+    internal sealed class EllipseLayerViewModel : LayerViewModel
     {
         public EllipseLayerViewModel(EllipseLayer layer, IUndoContext context, ViewModelBase parent)
             : base(layer, context, parent)
         {
 
-            Manipulator = new BoundsDragManipulator(this, ParentLayout)
+            Manipulator = new RectangleManipulatorViewModel(this, ParentLayout)
             {
-                TopProperty = Properties[EllipseLayer.TopPropertyName],
-                LeftProperty = Properties[EllipseLayer.LeftPropertyName],
-                WidthProperty = Properties[EllipseLayer.WidthPropertyName],
-                HeightProperty = Properties[EllipseLayer.HeightPropertyName],
-                RotationProperty = Properties[EllipseLayer.RotationPropertyName]
+                TopProperty = Properties[Cocktail.Properties.Layout.TopProperty],
+                LeftProperty = Properties[Cocktail.Properties.Layout.LeftProperty],
+                WidthProperty = Properties[Cocktail.Properties.Layout.WidthProperty],
+                HeightProperty = Properties[Cocktail.Properties.Layout.HeightProperty],
+                RotationProperty = Properties[Cocktail.Properties.Layout.RotationProperty]
             };
 
-            this.Fill = new BrushPropertyViewModel(layer.Fill.DesignValue, context, this);
-            this.Stroke = new BrushPropertyViewModel(layer.Stroke.DesignValue, context, this);
-            this.OpacityMask = new BrushPropertyViewModel(layer.OpacityMask.DesignValue, context, this);
+            this.Fill = new BrushHolderViewModel(layer.Fill.DesignValue, context, this);
+            this.Stroke = new BrushHolderViewModel(layer.Stroke.DesignValue, context, this);
+            this.OpacityMask = new BrushHolderViewModel(layer.OpacityMask.DesignValue, context, this);
         }
 
 
         /// <summary>
         /// Gets or sets the fill VM.
         /// </summary>
-        public BrushPropertyViewModel Fill
+        public BrushHolderViewModel Fill
         {
             get { return fill; }
             set { fill = value; }
         }
-        private BrushPropertyViewModel fill = null;
+        private BrushHolderViewModel fill = null;
 
 
         /// <summary>
         /// Gets or sets the stroke VM.
         /// </summary>
-        public BrushPropertyViewModel Stroke
+        public BrushHolderViewModel Stroke
         {
             get { return stroke; }
             set { stroke = value; }
         }
-        private BrushPropertyViewModel stroke = null;
+        private BrushHolderViewModel stroke = null;
 
 
         /// <summary>
         /// Gets or sets the opacity mask VM.
         /// </summary>
-        public BrushPropertyViewModel OpacityMask
+        public BrushHolderViewModel OpacityMask
         {
             get { return opacityMask; }
             set { opacityMask = value; }
         }
-        private BrushPropertyViewModel opacityMask = null;
+        private BrushHolderViewModel opacityMask = null;
 
 
 
