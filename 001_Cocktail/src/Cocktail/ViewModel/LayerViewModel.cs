@@ -7,7 +7,6 @@ using System.Linq;
 using System.Threading;
 using Velmetix;
 using Velmetix.Core;
-using Cocktail.Events;
 using Cocktail.Utility;
 using Cocktail.ViewModel.LayoutEditor;
 using Velmetix.Core.Undo;

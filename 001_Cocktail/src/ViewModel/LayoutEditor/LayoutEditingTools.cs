@@ -1,7 +1,6 @@
 using Cocktail.Model;
 using Cocktail.Model.Layers;
 using Cocktail.Model.Tools;
-using ManageClosedXmlHelper;
 using Velmetix;
 using Velmetix.Core;
 using Velmetix.Core.Undo;
@@ -39,7 +38,7 @@ namespace Cocktail.ViewModel.LayoutEditor
             _tool = new WarpTool();
 
             // Add properties
-            Properties = new PropertyCollection(_tool);
+            Properties = new PropertyCollection(_tool, UndoManager.NullContext);
         }
 
         protected int Rows => (int)Properties[WarpTool.WarpToolPropRows].Value;

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
-using Cocktail.LayoutEditor.View;
 using Velmetix.Core;
 using Cocktail.Model.Layers;
 using Velmetix.Core.Undo;

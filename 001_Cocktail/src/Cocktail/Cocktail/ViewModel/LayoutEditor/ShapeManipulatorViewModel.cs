@@ -7,9 +7,7 @@ namespace Cocktail.ViewModel.LayoutEditor
     using System.Linq;
     using System.Windows.Input;
     using System.Windows.Media;
-    using Cocktail.Layout;
     using Cocktail.Model.Layers;
-    using Cocktail.Util;
     using Velmetix.Core;
 
     /// <summary>

@@ -1,4 +1,3 @@
-using Cocktail.View.Services;
 using Velmetix.Core;
 using System;
 using System.Collections;
