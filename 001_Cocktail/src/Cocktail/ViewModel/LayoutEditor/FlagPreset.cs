@@ -20,7 +20,7 @@ namespace Cocktail.ViewModel.LayoutEditor
         [RangedFloatProperty("Frequency", Min = 0.5, Max = 6, Step = 0.5)]
         public double Frequency { get => frequency; set => frequency = value; }
 
-        public override string Name => "Wave"; 
+        public override string Name => "Flag"; 
 
         public override Point Position(double u, double v, double width, double height)
         {
