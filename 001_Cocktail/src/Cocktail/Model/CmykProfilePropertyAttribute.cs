@@ -31,7 +31,7 @@ namespace Cocktail.Model
 					return true;
 			}
 
-			if (!base.Validate(value, ref validationErrors))
+			if (!base.Validate(value, out validationErrors))
 				return false;
 
 			string relativePath = (value as FilePath)?.FullPath ?? value as string;

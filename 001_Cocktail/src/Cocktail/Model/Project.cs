@@ -3,6 +3,7 @@ using Cocktail.Utility;
 using QRCoder;
 using Velmetix.Core;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Windows;
 using System.Xml;
 using System.Xml.Schema;
@@ -126,7 +127,7 @@ namespace Cocktail.Model {
 
         [CmykProfileProperty("Working Color Profile",
             "DefaultColorSpace",
-            colorSpace: ProjectColorSpace.Cmyk,
+            activeWhenValue: ProjectColorSpace.Cmyk,
             Filter =
             "Color Profiles|*.icc;*.icm|" +
             "All Files|*.*",

@@ -53,6 +53,7 @@ namespace Cocktail.ViewModel.LayoutEditor
         /// <summary>
         /// Properties used to tailor a specific preset
         /// </summary>
+        [XmlIgnore]
         public PropertyCollection Properties { get; }
 
         /// <summary>

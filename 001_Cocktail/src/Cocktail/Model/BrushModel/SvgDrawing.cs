@@ -61,5 +61,15 @@ namespace Cocktail.Model.BrushModel
 
 			return new DrawingBrush();
 		}
+
+		// A drawing brush does not know its SVG file: only its layout carries over.
+		public static implicit operator SvgDrawing(DrawingBrush rhs)
+		{
+			return new SvgDrawing
+			{
+				Stretch = rhs.Stretch,
+				TileMode = rhs.TileMode
+			};
+		}
 	}
 }

@@ -36,6 +36,17 @@ namespace Cocktail.Model.Layers
             return subPath;
         }
 
+        /// <summary>
+        /// The box around the shape's points (Rect.Empty when it has none).
+        /// </summary>
+        public System.Windows.Rect GetBounds()
+        {
+            System.Windows.Rect bounds = System.Windows.Rect.Empty;
+            foreach (ShapePoint point in AllPoints)
+                bounds.Union(new System.Windows.Point(point.X, point.Y));
+            return bounds;
+        }
+
         [EnumProperty("Fill Rule", typeof(FillRule))]
         public FillRule FillRule { get; set; }
 
@@ -47,6 +58,15 @@ namespace Cocktail.Model.Layers
                 return SubPaths.SelectMany(a => a.Points);
             }
         }
+    }
+
+    /// <summary>
+    /// Property-grid keys of a shape point's coordinates.
+    /// </summary>
+    public static class ShapePointProperties
+    {
+        public const string XProperty = nameof(ShapePoint.X);
+        public const string YProperty = nameof(ShapePoint.Y);
     }
 
     [Serializable]

@@ -14,10 +14,10 @@ namespace Cocktail.Model.Layers
     public class SvgLayer : BaseRectangleLayer
     {
         [DataLinkEnumProperty("Horizontal Content Alignment", typeof(HorizontalAlignment))]
-        public DataLink<HorizontalAlignment> HorizontalContentAlignment { get; set; } = new DataLink<HorizontalAlignment>(HorizontalAlignment.Left);
+        public DataLink<HorizontalAlignment> HorizontalContentAlignment { get; set; } = new DataLink<HorizontalAlignment>(System.Windows.HorizontalAlignment.Left);
 
         [DataLinkEnumProperty("Vertical Content Alignment", typeof(VerticalAlignment))]
-        public DataLink<VerticalAlignment> VerticalContentAlignment { get; set; } = new DataLink<VerticalAlignment>(VerticalAlignment.Top);
+        public DataLink<VerticalAlignment> VerticalContentAlignment { get; set; } = new DataLink<VerticalAlignment>(System.Windows.VerticalAlignment.Top);
 
         [DataLinkFilePathProperty("Svg File", Filter = "Svg Files|*.svg|All Files|*.*", OpenMode = true)]
         public DataLink<FilePath> FileName { get; set; } = new DataLink<FilePath>(new FilePath());

@@ -107,7 +107,7 @@ namespace Cocktail.Model.Layers
             {
                 bool c = m_presetType != value;
                 m_presetType = value;
-                CurrentPreset = m_presetType == WarpPresetType.Custom ? null : AllPresets[m_presetType];
+                CurrentPreset = m_presetType == WarpPresetType.Custom || m_presetType == WarpPresetType.None ? null : AllPresets[m_presetType];
                 OnPropertyChanged(nameof(PresetType));
                 OnPropertyChanged(nameof(CurrentPreset));
                 if (c) PresetTypeChanged?.Invoke(this, EventArgs.Empty);

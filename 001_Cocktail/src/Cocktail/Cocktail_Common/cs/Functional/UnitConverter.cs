@@ -4,7 +4,7 @@ namespace Cocktail.Model
 {
     public class UnitConverter : IPropertyTextConverter
     {
-        private static double NPixelsPerUnit()
+        public static double unitsPerInch()
         {
             var Value = Globals.Instance?.MainWindowVM?.Project?.PixelsPerUnit;
             return Value == 0 ? 1 : Value ?? 1;
@@ -14,13 +14,13 @@ namespace Cocktail.Model
         {
             if (double.TryParse(text, out var Value))
             {
-                value = Value * NPixelsPerUnit();
+                value = Value * unitsPerInch();
                 return true;
             }
             value = null;
             return false;
         }
 
-        public string ToText(object value) => ((double)value / NPixelsPerUnit()).ToString();
+        public string ToText(object value) => ((double)value / unitsPerInch()).ToString();
     }
 }

@@ -16,6 +16,22 @@ namespace Cocktail.Model
     {
         [Velmetix.Core.PropertyAttribute(DataLink_002.del1)]
         public ObservableCollection<ValueMap> ValueMap { get; set; } = new ObservableCollection<ValueMap>();
+
+        /// <summary>
+        /// Key of the child property (in a property grid) that holds the value.
+        /// </summary>
+        [XmlIgnore]
+        public string ValueType => nameOf.DesignValue;
+
+        /// <summary>
+        /// Names of the data link's properties.
+        /// </summary>
+        public static class nameOf
+        {
+            public const string DesignValue = "DesignValue";
+            public const string LinkedColumn = "LinkedColumn";
+            public const string LinkType = "LinkType";
+        }
     }
 
     [Serializable]
@@ -82,6 +98,8 @@ namespace Cocktail.Model
         {
             string tmp = reader.GetAttribute(DataLink_002.del8);
             DesignValue = ReadT(tmp);
+            if (DesignValue is INotifyPropertyChanged p)
+                p.PropertyChanged += DesignValue_PropertyChanged;
             LinkedColumn = reader.GetAttribute(DataLink_002.del9);
             tmp = reader.GetAttribute(DataLink_002.del10);
             LinkType = XmlValue.ReadEnum<LinkType>(tmp, LinkType, DataLink_002.del11);
@@ -262,7 +280,7 @@ namespace Cocktail.Model
         }
         public static implicit operator DataLink<T>(T rhs)
         {
-            return new DataLink<T> { DesignValue = rhs };
+            return new DataLink<T>(rhs);
         }
         #endregion
     }

@@ -21,7 +21,7 @@ namespace Cocktail.Model
 
             if (value is FontFamily fontFamily)
             {
-                if (!Fonts.SystemFontFamilies.Contains(fontFamily))
+                if (!System.Windows.Media.Fonts.SystemFontFamilies.Contains(fontFamily))
                 {
                     validationErrors.Add(DataLinkFontFamilyPropertyAttribute_002.del50 +
                         fontFamily.Source + DataLinkFontFamilyPropertyAttribute_002.del51);
@@ -36,7 +36,7 @@ namespace Cocktail.Model
                     FontFamily ff = linked.DesignValue;
                     if (ff != null)
                     {
-                        if (!Fonts.SystemFontFamilies.Contains(ff))
+                        if (!System.Windows.Media.Fonts.SystemFontFamilies.Contains(ff))
                         {
                             validationErrors.Add(DataLinkFontFamilyPropertyAttribute_002.del50 +
                                 ff.Source + DataLinkFontFamilyPropertyAttribute_002.del51);

@@ -550,6 +550,8 @@ namespace Cocktail.Model.Tools
     
     public class WarpTool : ModelBase
     {
+        public const string WarpToolPropRows = nameof(Rows);
+        public const string WarpToolPropColumns = nameof(Columns);
         private double _top = 0;
         private double _left = 0;
         private double _width = 0;

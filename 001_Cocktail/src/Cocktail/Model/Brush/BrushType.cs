@@ -1,0 +1,12 @@
+namespace Cocktail.Model.BrushModel
+{
+	public enum BrushType
+	{
+		SolidColor,
+		LinearGradient,
+		RadialGradient,
+		Image,
+		SVG,
+		Visual
+	}
+}

@@ -1,0 +1,10 @@
+namespace Cocktail.Model.Encoders
+{
+    public enum ImageEncoderType
+    {
+        PNG,
+        JPG,
+        BMP,
+        TIFF
+    }
+}

@@ -1,0 +1,10 @@
+namespace Cocktail.Model.Export
+{
+	public enum CmykRenderingIntent
+	{
+		Perceptual,
+		RelativeColorimetric,
+		Saturation,
+		AbsoluteColorimetric
+	}
+}

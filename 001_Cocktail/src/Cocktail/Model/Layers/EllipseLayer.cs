@@ -1,0 +1,24 @@
+using System;
+using Velmetix.Core;
+using System.Windows.Media;
+using Cocktail.Model.BrushModel;
+
+namespace Cocktail.Model.Layers
+{
+    [Serializable]
+    [Identifier("Name", Type = "Ellipse", Default = "Ellipse *")]
+    public class EllipseLayer : BaseRectangleLayer
+    {
+        [DataLinkBrushProperty("Fill")]
+        public DataLink<BrushHolder> Fill { get; set; } = new DataLink<BrushHolder>(Brushes.Transparent);
+
+        [DataLinkBrushProperty("Stroke")]
+        public DataLink<BrushHolder> Stroke { get; set; } = new DataLink<BrushHolder>(Brushes.Black);
+
+        [DataLinkUnitProperty("Stroke Thickness")]
+        public DataLink<double> StrokeThickness { get; set; } = 1.0;
+
+        [DataLinkBrushProperty("Opacity Mask")]
+        public DataLink<BrushHolder> OpacityMask { get; set; } = new DataLink<BrushHolder>(Brushes.Black);
+    }
+}
