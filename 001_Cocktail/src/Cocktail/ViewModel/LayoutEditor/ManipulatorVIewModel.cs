@@ -64,7 +64,7 @@ namespace Cocktail.ViewModel.LayoutEditor {
 				System.Windows.Point currentPoint = point;
 				
 				// Handle grid alignment logic.
-				if ((Cocktail.View.GridAlignmentMode)Globals.Instance.Settings.Properties[Cocktail.Properties.ViewOptions.GridAlignmentModeProperty].Value == Cocktail.View.GridAlignmentMode.Relative) {
+				if ((Cocktail.View.GridAlignmentMode)Globals.Instance.Settings.Properties[Cocktail.Properties.ViewOptions.GridAlignmentModeProperty].Value == Cocktail.View.GridAlignmentMode.Parent) {
 					// Relative Mode! (Align with respect to parent's origin).
 					// Example: Say if the parent layer has a width of one inch, and the selected layer's position is 0.05 inches,
 					// then the grid will snap the selected layer to the closest 0.1 inch location relative to the parent, in this case 0.1.
@@ -87,11 +87,11 @@ namespace Cocktail.ViewModel.LayoutEditor {
 								// Halve the width of the parent because the alignment is towards the center.
 								parentTopLeft.X += parentWidth * 0.5;
 								// Halve the width of our layer because of the center alignment.
-								parentTopLeft.X -= (double)Layout.Properties[Cocktail.Properties.Layout.WidthProperty].Value * 0.5;
+								parentTopLeft.X -= eLayer.Width.DesignValue * 0.5;
 							} else if (eLayer.HorizontalAlignment.DesignValue == System.Windows.HorizontalAlignment.Right)	{
 								// Align with the right side of the parent AND our layer.
 								parentTopLeft.X += parentWidth;
-								parentTopLeft.X -= (double)Layout.Properties[Cocktail.Properties.Layout.WidthProperty].Value;
+								parentTopLeft.X -= eLayer.Width.DesignValue;
 							}
 							// For Left, no changes are needed because left is already 0.
 							// Vertical
@@ -99,11 +99,11 @@ namespace Cocktail.ViewModel.LayoutEditor {
 								// Halve the height of the parent because the alignment is towards the center.
 								parentTopLeft.Y += parentHeight * 0.5;
 								// Halve the height of our layer because of the center alignment.
-								parentTopLeft.Y -= (double)Layout.Properties[Cocktail.Properties.Layout.HeightProperty].Value * 0.5;
+								parentTopLeft.Y -= eLayer.Height.DesignValue * 0.5;
 							} else if (eLayer.VerticalAlignment.DesignValue == System.Windows.VerticalAlignment.Bottom)	{
 								// Align with the bottom side of the parent AND our layer.
 								parentTopLeft.Y += parentHeight;
-								parentTopLeft.Y -= (double)Layout.Properties[Cocktail.Properties.Layout.HeightProperty].Value;
+								parentTopLeft.Y -= eLayer.Height.DesignValue;
 							}
 							// For Top, no changes are needed because top is already 0.
 						}
