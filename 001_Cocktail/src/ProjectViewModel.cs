@@ -31,7 +31,7 @@ namespace App.Views
         public ProjectViewModel(Project model) : base(model, new UndoContext())
         {
             _model = model;
-            Properties["BaseUnits"].ValueChanged += baseUnitChanged;
+            Properties["Base"].ValueChanged += baseUnitChanged;
             Properties["PixelDensity"].ValueChanged += pixelDensityChanged;
         }
 
@@ -67,7 +67,7 @@ namespace App.Views
             {
                 _model = value;
                 Properties = new PropertyCollection(_model, UndoContext);
-                Properties["BaseUnits"].ValueChanged += pixelDensityChanged;
+                Properties["Base"].ValueChanged += baseUnitChanged;
                 Properties["PixelDensity"].ValueChanged += pixelDensityChanged;
                 OnPropertyChanged("Model");
             }
@@ -450,7 +450,7 @@ namespace App.Views
         /// </summary>
         /// <param name="forceSaveAs">If set to <c>true</c>, we will force the SaveAs Dialog to show</param>
         /// <returns><c>true</c> if the project was saved; otherwise, <c>false</c>.</returns>
-        public bool TrySave(bool forceSaveAs)
+        public bool Save(bool forceSaveAs = false)
         {
 
             // should do this first as saves UI objects
@@ -472,8 +472,8 @@ namespace App.Views
                 // Configure save file dialog box
                 Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog();
                 dlg.FileName = Model.Name ?? "cocktail"; // Default file name
-                dlg.DefaultExt = ".xml"; // Default file extension
-                dlg.Filter = "JalroRio (.xml)|*.xml"; // Filter files by extension
+                dlg.DefaultExt = ".cocktail"; // Default file extension
+                dlg.Filter = "Cocktail Project (.cocktail)|*.cocktail"; // Filter files by extension
                 if (!string.IsNullOrEmpty(AppSession.Instance.RootPath))
                 {
                     dlg.InitialDirectory = AppSession.Instance.RootPath;
@@ -530,7 +530,7 @@ namespace App.Views
                 if (!model.SaveAtlasData(false)) { return false; }
             }
 
-            using (var stream = new FileStream(Model.FileName, FileMode.Create))
+            using (var stream = new FileStream(dest_path, FileMode.Create))
             {
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(Project), string.Empty);
                 xmlSerializer.Serialize(stream, Model);

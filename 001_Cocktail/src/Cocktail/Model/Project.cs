@@ -11,7 +11,7 @@ using System.Xml.Serialization;
 
 namespace Cocktail.Model {
     [Identifier("Name", Type = "Project", Default = "Project *")]
-    public class Project : ModelBase {
+    public class Project : ModelBase, IXmlSerializable {
         private DataVersion version = new DataVersion();
 
         // Identification
@@ -288,7 +288,7 @@ namespace Cocktail.Model {
             Layout? existingLayout = Layouts.FirstOrDefault(m =>
                     m.UniqueId.Equals(layout!.UniqueId));
             if (existingLayout != null) {
-                if (existingLayout.FileName.FullPath != fileName) {
+                if (existingLayout.FileName.FullPath != ((FilePath)fileName).FullPath) {
                     layout!.UniqueId = Guid.NewGuid().ToString("B");
                 } else {
                     Globals.Instance.Log.Error(
@@ -299,7 +299,7 @@ namespace Cocktail.Model {
             }
 
             layout!.FileName.RelativePath = fileName;
-            Application.Current.Dispatcher.Invoke(() =>
+            InvokeOnDispatcher(() =>
             {
                 Layouts.Add(layout);
             });
@@ -316,7 +316,7 @@ namespace Cocktail.Model {
                     ExportProfiles.FirstOrDefault(m =>
                     m.UniqueId.Equals(exportProfile!.UniqueId));
             if (existingExportProfile != null) {
-                if (existingExportProfile.FileName.FullPath != fileName) {
+                if (existingExportProfile.FileName.FullPath != ((FilePath)fileName).FullPath) {
                     exportProfile!.UniqueId = Guid.NewGuid().ToString("B");
                 } else {
                     Globals.Instance.Log.Error(
@@ -327,7 +327,7 @@ namespace Cocktail.Model {
             }
 
             exportProfile!.FileName.RelativePath = fileName;
-            Application.Current.Dispatcher.Invoke(() =>
+            InvokeOnDispatcher(() =>
             {
                 ExportProfiles.Add(exportProfile);
             });
@@ -340,7 +340,7 @@ namespace Cocktail.Model {
                         typeof(Cocktail.Model.Set), string.Empty);
                 set = serializer.Deserialize(stream) as Set;
                 set!.FileName.RelativePath = fileName;
-                Application.Current.Dispatcher.Invoke(() =>
+                InvokeOnDispatcher(() =>
                 {
                     Sets.Add(set);
                 });
@@ -406,8 +406,9 @@ namespace Cocktail.Model {
         }
 
         // Loads the project together with its referenced layouts, profiles and sets.
-        public async Task ReadXml(XmlReader reader) {
+        public void ReadXml(XmlReader reader) {
             ReadXml(reader, loadAuxFiles: true);
+            PostDeserialize();
         }
 
         // Counts the elements that ReadXml reports progress for, so a progress report
@@ -459,6 +460,7 @@ namespace Cocktail.Model {
         internal void ReadXml(XmlReader r, bool loadAuxFiles,
                 IProgress<ProgressData>? progress = null) {
             r.MoveToContent();
+            int depth = r.Depth;
             Name = r.GetAttribute("Name")!;
             UniqueId = r.GetAttribute("UniqueId")!;
 
@@ -519,7 +521,7 @@ namespace Cocktail.Model {
             }
 
             int progressSteps = 0;
-            while (r.Read()) {
+            while (r.Read() && r.Depth > depth) {
                 if (r.NodeType == XmlNodeType.Element) {
                     switch (r.Name) {
                         case "Version":
@@ -542,7 +544,7 @@ namespace Cocktail.Model {
                             }
                             break;
                         case "Languages":
-                            Application.Current.Dispatcher.Invoke(()=>
+                            InvokeOnDispatcher(()=>
                                     Languages.Clear());
 
                             if (r.ReadToDescendant("Language")) {
@@ -550,7 +552,7 @@ namespace Cocktail.Model {
                                     StringWrapper locProfileFile = new StringWrapper();
                                     progress?.Report(new ProgressData(++progressSteps,false));
                                     locProfileFile.Text = r.GetAttribute("Name")!;
-                                    Application.Current.Dispatcher.Invoke(() =>
+                                    InvokeOnDispatcher(() =>
                                     {
                                         Languages.Add(locProfileFile);
                                     });
@@ -659,7 +661,6 @@ namespace Cocktail.Model {
                                         locStringMacros) as MacroStore;
                             }
 
-                            progressSteps++;
                             progress?.Report(new ProgressData(++progressSteps,false));
                             break;
                         case "Sets":
@@ -692,7 +693,6 @@ namespace Cocktail.Model {
         }
 
         public void WriteXml(XmlWriter writer) {
-            writer.WriteStartElement("OLD_CocktailProject");
             writer.WriteAttributeString("Name", Name);
             writer.WriteAttributeString("UniqueId", UniqueId);
             writer.WriteAttributeString("BaseUnits", Base.ToString());
@@ -787,8 +787,6 @@ namespace Cocktail.Model {
 
                 writer.WriteEndElement();
             }
-
-            writer.WriteEndElement();
         }
 
         public void PostDeserialize() {

@@ -133,7 +133,7 @@ namespace Cocktail.ViewModel
     {
       var ofd = new OpenFileDialog()
       {
-        DefaultExt = ".lyt",
+        DefaultExt = ".tlayout",
         Filter = AppConstants.ProjectLayoutFilter,
         InitialDirectory = Globals.Instance.RootPath
       };
@@ -165,7 +165,7 @@ namespace Cocktail.ViewModel
     {
       var ofd = new OpenFileDialog()
       {
-        DefaultExt = ".cst",
+        DefaultExt = ".cts",
         Filter = AppConstants.ProjectSetFilter,
         InitialDirectory = Globals.Instance.RootPath
       };
@@ -296,7 +296,7 @@ namespace Cocktail.ViewModel
           Directory.SetCurrentDirectory(projectDirectory);
         }
 
-        ProjectViewModel vm = await ProjectViewModel.Load(filePath);
+        ProjectViewModel vm = ProjectViewModel.Load(filePath);
         
         if (vm != null)
         {

@@ -336,8 +336,8 @@ namespace Cocktail.ViewModel
                 {
                     InitialDirectory = Globals.Instance.RootPath,
                     FileName = Model.Name ?? Resources.mnuFileNewSet,
-                    DefaultExt = ".xml",
-                    Filter = "Set Files (*.xml)|*.xml|All Files (*.*)|*.*",
+                    DefaultExt = ".cts",
+                    Filter = "Set Files (*.cts)|*.cts|All Files (*.*)|*.*",
                 };
 
                 if (saveFileDlg.ShowDialog() == true)

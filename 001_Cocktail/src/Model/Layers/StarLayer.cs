@@ -1,21 +1,21 @@
 using Velmetix.Core.Undo;
 using Velmetix.Core;
 
-namespace App.Views;
+namespace Cocktail.ViewModel.LayoutEditor;
 
 /// <summary>
-/// Star layer editor.
+/// Star layer view model.
 /// </summary>
-internal sealed class StarLayerEditor : LayerEditor
+public class StarLayerViewModel : LayerViewModel
 {
-    private DesignValueBinding fill;
+    private BrushHolderViewModel fill;
 
-    private DesignValueBinding stroke;
+    private BrushHolderViewModel stroke;
 
-    private DesignValueBinding opacityMask;
+    private BrushHolderViewModel opacityMask;
 
     /// <summary>The fill.</summary>
-    public DesignValueBinding Fill
+    public BrushHolderViewModel Fill
     {
         get
         {
@@ -28,7 +28,7 @@ internal sealed class StarLayerEditor : LayerEditor
     }
 
     /// <summary>The stroke.</summary>
-    public DesignValueBinding Stroke
+    public BrushHolderViewModel Stroke
     {
         get
         {
@@ -41,7 +41,7 @@ internal sealed class StarLayerEditor : LayerEditor
     }
 
     /// <summary>The opacity mask.</summary>
-    public DesignValueBinding OpacityMask
+    public BrushHolderViewModel OpacityMask
     {
         get
         {
@@ -53,19 +53,19 @@ internal sealed class StarLayerEditor : LayerEditor
         }
     }
 
-    public StarLayerEditor(Cocktail.Model.Layers.StarLayer starLayer, IUndoContext undoContext, ViewModelBase layout) : base(starLayer, undoContext, layout)
+    public StarLayerViewModel(Cocktail.Model.Layers.StarLayer starLayer, IUndoContext undoContext, ViewModelBase layout) : base(starLayer, undoContext, layout)
     {
-        Manipulator = new BoundsDragManipulator(this, ParentLayout)
+        Manipulator = new RectangleManipulatorViewModel(this, ParentLayout)
         {
-            TopProperty = base.Properties[ResourceStrings.Lookup(66532080)],
-            LeftProperty = base.Properties[ResourceStrings.Lookup(66532094)],
-            WidthProperty = base.Properties[ResourceStrings.Lookup(66527029)],
-            HeightProperty = base.Properties[ResourceStrings.Lookup(66527009)],
-            RotationProperty = base.Properties[ResourceStrings.Lookup(66532069)]
+            TopProperty = base.Properties["Top"],
+            LeftProperty = base.Properties["Left"],
+            WidthProperty = base.Properties["Width"],
+            HeightProperty = base.Properties["Height"],
+            RotationProperty = base.Properties["Rotation"]
         };
-        Fill = new DesignValueBinding(starLayer.Fill.DesignValue, undoContext, this);
-        Stroke = new DesignValueBinding(starLayer.Stroke.DesignValue, undoContext, this);
-        OpacityMask = new DesignValueBinding(starLayer.OpacityMask.DesignValue, undoContext, this);
+        Fill = new BrushHolderViewModel(starLayer.Fill.DesignValue, undoContext, this);
+        Stroke = new BrushHolderViewModel(starLayer.Stroke.DesignValue, undoContext, this);
+        OpacityMask = new BrushHolderViewModel(starLayer.OpacityMask.DesignValue, undoContext, this);
     }
 
     public override void Release()

@@ -2,6 +2,7 @@ using Velmetix.Core;
 using System.Windows;
 using System.Windows.Media;
 using System.Xml.Serialization;
+using System.Collections.ObjectModel;
 
 namespace Cocktail.Model.BrushModel
 {
@@ -164,9 +165,9 @@ namespace Cocktail.Model.BrushModel
 					{
 						var newLinearGradient = new LinearGradient
 						{
-							Start = oldLinearGradient.Start,
-							End = oldLinearGradient.End,
-							GradientStops = oldLinearGradient.GradientStops
+							Start = (Point)oldLinearGradient.Start,
+							End = (Point)oldLinearGradient.End,
+							GradientStops = CopyStops(oldLinearGradient.GradientStops)
 						};
 						holder.BrushModels[BrushType.LinearGradient] = newLinearGradient;
 						holder.BrushType = BrushType.LinearGradient;
@@ -179,9 +180,9 @@ namespace Cocktail.Model.BrushModel
 					{
 						var newRadialGradient = new RadialGradient
 						{
-							Center = oldRadialGradient.Center,
-							Origin = oldRadialGradient.Origin,
-							GradientStops = oldRadialGradient.GradientStops,
+							Center = (Point)oldRadialGradient.Center,
+							Origin = (Point)oldRadialGradient.Origin,
+							GradientStops = CopyStops(oldRadialGradient.GradientStops),
 							RadiusX = oldRadialGradient.RadiusX,
 							RadiusY = oldRadialGradient.RadiusY
 						};
@@ -195,7 +196,7 @@ namespace Cocktail.Model.BrushModel
 					{
 						var newImage = new Image
 						{
-							FileName = oldImage.FileName,
+							FileName = oldImage.FileName.Clone(),
 							Stretch = oldImage.Stretch,
 							TileMode = oldImage.TileMode
 						};
@@ -210,7 +211,7 @@ namespace Cocktail.Model.BrushModel
 					{
 						var newSvgDrawing = new SvgDrawing
 						{
-							FileName = oldSvgDrawing.FileName,
+							FileName = oldSvgDrawing.FileName.Clone(),
 							Stretch = oldSvgDrawing.Stretch,
 							TileMode = oldSvgDrawing.TileMode
 						};
@@ -235,6 +236,15 @@ namespace Cocktail.Model.BrushModel
 					break;
 			}
 			return holder;
+		}
+
+		private static ObservableCollection<GradientStop> CopyStops(ObservableCollection<GradientStop> stops)
+		{
+			return new ObservableCollection<GradientStop>(stops.Select(a => new GradientStop
+			{
+				Identifier = a.Identifier, Color = a.Color, Stop = a.Stop, CmykAuthored = a.CmykAuthored,
+				AuthoredC = a.AuthoredC, AuthoredM = a.AuthoredM, AuthoredY = a.AuthoredY, AuthoredK = a.AuthoredK
+			}));
 		}
 
      	// Add custom conversion operators

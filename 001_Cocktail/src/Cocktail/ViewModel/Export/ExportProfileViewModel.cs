@@ -88,8 +88,8 @@ namespace Cocktail.ViewModel.Export
                 SaveFileDialog dlg = new SaveFileDialog();
                 dlg.InitialDirectory = Globals.Instance.RootPath; // App's directory
                 dlg.FileName = Model.Name ?? Globals.cDefaultProfileName; 
-                dlg.DefaultExt = ".xml"; 
-                dlg.Filter = "Cocktail export profile files (.xml)|*.xml";
+                dlg.DefaultExt = ".cex"; 
+                dlg.Filter = "Cocktail export profile files (.cex)|*.cex";
 
                 if (dlg.ShowDialog() == true)
                 {

@@ -17,7 +17,16 @@ namespace Cocktail.Model
         public Edition Edition { get; set; }
 
         [Velmetix.Core.PropertyAttribute(DataVersion_002.del23)]
+        [System.Xml.Serialization.XmlIgnore]
         public Version Number { get; set; }
+
+        // System.Version has no settable parts, so XmlSerializer keeps the number as text.
+        [System.Xml.Serialization.XmlElement("Number")]
+        public string NumberText
+        {
+            get => Number?.ToString();
+            set => Number = XmlValue.ReadVersion(value, Number, "Version");
+        }
 
         public static DataVersion Current
         {

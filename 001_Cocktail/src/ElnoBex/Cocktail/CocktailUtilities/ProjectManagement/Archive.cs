@@ -49,7 +49,7 @@ namespace Cocktail.Utility
             }
             else
             {
-                ZipFile.ExtractToDirectory(filePath, destination);
+                ZipFile.ExtractToDirectory(filePath, destination, true);
                 var projLocation = destination + "\\" + projFile;
                 if (projectName != null)
                 {
@@ -87,10 +87,12 @@ namespace Cocktail.Utility
                 var tempFilePath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
                 StringBuilder sb = new StringBuilder();
                 using (var writer = XmlWriter.Create(sb, new XmlWriterSettings { Indent = true }))
-                    project.Model.WriteXml(writer);
+                    new XmlSerializer(typeof(Project), string.Empty).Serialize(writer, project.Model);
                 //Copy the project then fix the file paths manually
                 var tempString = sb.ToString();
+                var currentProject = Globals.Instance.CurrentProject;
                 var projectCopy = new Project();
+                Globals.Instance.CurrentProject = currentProject;
                 using (var reader = XmlReader.Create(new StringReader(tempString)))
                     projectCopy.ReadXml(reader, false, null);
                 var projectCopyVM = new ProjectViewModel(projectCopy);
@@ -173,7 +175,7 @@ namespace Cocktail.Utility
                                     worksheet.Column(i + 1).Delete();
                                 }
                             }
-                            for (int i = rowCountsForSheet.Length - 16; i >= 0; i--)
+                            for (int i = rowCountsForSheet.Length - 1; i >= 0; i--)
                             {
                                 if (rowCountsForSheet[i] == 0)
                                 {
@@ -246,7 +248,7 @@ namespace Cocktail.Utility
                 projectCopy.FileName = projectFileLocation + projectFileName;
                 using (var writer = new FileStream(projectCopy.FileName, FileMode.Create))
                 using (var xmlWriter = XmlWriter.Create(writer, new XmlWriterSettings { Indent = true }))
-                    project.Model.WriteXml(xmlWriter);
+                    new XmlSerializer(typeof(Project), string.Empty).Serialize(xmlWriter, projectCopy);
 
                 //copy the image files to new location
                 foreach (var file in imageLinks.Distinct())
@@ -277,7 +279,7 @@ namespace Cocktail.Utility
         {
             FilePath newPath = new FilePath();
             newPath.RelativePath = origPath.RelativePath.Replace(@"\", @"/");
-            newPath.RelativePath = origPath.RelativePath.Replace(@"..", string.Empty);
+            newPath.RelativePath = newPath.RelativePath.Replace(@"..", string.Empty).TrimStart('\\', '/');
             return newPath;
         }
 
@@ -369,7 +371,7 @@ namespace Cocktail.Utility
 
         private static void PopulateImageLinks(ProjectViewModel project, LayoutViewModel layout, DataLink<FilePath> filePathLink, List<string> imageLinks)
         {
-            if (filePathLink.DesignValue.FileExists)
+            if (filePathLink.DesignValue?.FileExists == true)
                 imageLinks.Add(filePathLink.DesignValue.RelativePath);
             if (filePathLink.IsLinked)
             {
