@@ -3,7 +3,6 @@ using Velmetix.Core;
 using Cocktail.Model.Export;
 using System.Collections.ObjectModel;
 using Cocktail.View;
-using Cocktail.View.UserControls;
 using System.IO;
 using System.Linq;
 using static System.Net.Mime.MediaTypeNames;
@@ -14,6 +13,9 @@ namespace Cocktail.Model
     [Serializable]
     public class SetElement : ModelBase
     {
+        // Key of the Count property in the element's property collection
+        public const string countProperties = nameof(Count);
+
         int m_count;
 
         public SetElement()

@@ -2,7 +2,6 @@ namespace Cocktail.ViewModel;
 using Cocktail.Model;
 using Cocktail.Model.Data;
 using Cocktail.Model.Export;
-using Cocktail.Model.Tiles.Template;
 using Cocktail.ViewModel.Export;
 using Cocktail.Utility;
 using Cocktail.View;
@@ -29,7 +28,7 @@ using System.Windows.Threading;
 /// Keeps track of the model's settings for this data set: what to display, how to display it, etc.
 /// Most notably the mapping from IDs or field values to layout objects.
 /// </summary>
-public class DataSourceViewModel : TabItemViewModel, IClipboardObject, IClipboardTarget, INotifyDataErrorInfo
+public class DataSourceViewModel : TabItemViewModel, IClipboardObject, IClipboardTarget, INotifyDataErrorInfo, IExportable, IPrintable
 {
     #region Fields
 
@@ -220,7 +219,7 @@ public class DataSourceViewModel : TabItemViewModel, IClipboardObject, IClipboar
         Properties[nameof(DefaultExportProfile)].ValueChanged += OnProjectDefaultExportProfileChanged;
         Properties[nameof(Cocktail.Model.Data.DataSource.IdColumn)].ValueChanged += Values_ErrorCheckedPropertyValueChanged;
         Properties[nameof(Cocktail.Model.Data.DataSource.NameColumn)].ValueChanged += Values_ErrorCheckedPropertyValueChanged;
-        Properties["DatasourceLayoutColumn"].ValueChanged += Values_ErrorCheckedPropertyValueChanged;
+        Properties[nameof(Cocktail.Model.Data.DataSource.DataSourceLayoutMap)].ValueChanged += Values_ErrorCheckedPropertyValueChanged;
 
         SetupPropertyValidation();
 
@@ -237,7 +236,7 @@ public class DataSourceViewModel : TabItemViewModel, IClipboardObject, IClipboar
     private void RegisterForDefaultLanguageValidation()
     {
         //Register for Project default language changes to ensure we revalidate
-        defaultLanguageProperty = Globals.Instance?.MainWindowVM?.Project?.Properties?[nameof(CocktailModel.DefaultLanguage)];
+        defaultLanguageProperty = Globals.Instance?.MainWindowVM?.Project?.Properties?[nameof(Project.DefaultLanguage)];
         if (defaultLanguageProperty != null)
         {
             defaultLanguageProperty.ValueChanged += DefaultLangChanged;
@@ -434,7 +433,7 @@ public class DataSourceViewModel : TabItemViewModel, IClipboardObject, IClipboar
     /// <param name="e">Event Args</param>
     private void ColumnToLayoutMap_PropertyChanged(object? sender, PropertyChangedEventArgs e)
     {
-        if (e.PropertyName == nameof(ColumnValueToLayoutMap.Column) || e.PropertyName == nameof(ColumnValueToLayoutMap.ColumnValue) || e.PropertyName == nameof(ColumnValueToLayoutMap.Layout))
+        if (e.PropertyName == nameof(ColumnValueToLayoutMap.LayoutId) || e.PropertyName == nameof(ColumnValueToLayoutMap.ColumnValue) || e.PropertyName == nameof(ColumnValueToLayoutMap.Layout))
         {
             ValidateFrontLayoutResolution();
         }
@@ -627,10 +626,10 @@ public class DataSourceViewModel : TabItemViewModel, IClipboardObject, IClipboar
 
                 //Create a version of the name for display that includes the resource file key in brackets: name (resKey) if the resource file column is used
                 string? displayName = name;
-                if (Model.UseLocalizationFile())
+                if (Model.HasVariants())
                 {
-                    string? resourceFileKey = Model.GetCell(Cocktail.Model.Data.DataSource.LocalizationFieldColumn, id) as string;
-                    if (!String.IsNullOrEmpty(resourceFileKey) && !resourceFileKey.Equals(Cocktail.Model.Data.DataSource.NoLocalizationKeyString))
+                    string? resourceFileKey = Model.GetCell(StandardColumns.Variants, id) as string;
+                    if (!String.IsNullOrEmpty(resourceFileKey) && !resourceFileKey.Equals("Default"))
                     {
                         displayName += $" ({resourceFileKey})";
                     }
@@ -662,7 +661,7 @@ public class DataSourceViewModel : TabItemViewModel, IClipboardObject, IClipboar
             if (dataModel.SheetNames.Count == 0)
             {
                 //Initialize the model asyncronously, which will request authentication as needed if user needs to grant permissions from the Google cloud console
-                dataModel.Initialize().ContinueWith(t => { if (t.IsFaulted) Log.Current?.Error($"Failed to initialize data source: {dataModel.Name}.  Please attempt to refresh the data.", t.Exception?.GetBaseException()); }, TaskScheduler.Default);
+                dataModel.Initialize().ContinueWith(t => { if (t.IsFaulted) Log.Current?.Error($"Failed to initialize data source: {dataModel.Name}.  Please attempt to refresh the data.", t.Exception?.GetBaseException()); else Refresh(false); }, TaskScheduler.FromCurrentSynchronizationContext());
                 return;
             }
 

@@ -165,7 +165,7 @@ namespace Cocktail.ViewModel
     {
       var ofd = new OpenFileDialog()
       {
-        DefaultExt = ".cst",
+        DefaultExt = ".cts",
         Filter = AppConstants.ProjectSetFilter,
         InitialDirectory = Globals.Instance.RootPath
       };

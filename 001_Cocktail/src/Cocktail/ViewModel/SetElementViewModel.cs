@@ -1,7 +1,5 @@
 using Cocktail.Model;
-using Cocktail.Model.Action;
 using Cocktail.Model.Data;
-using Cocktail.Model.Page;
 using Velmetix;
 using Velmetix.Core;
 using System;
@@ -72,6 +70,13 @@ namespace Cocktail.ViewModel
 			}
 		}
 
+		// How many copies of the item the set holds; set through the property so that it is undoable
+		public int Count
+		{
+			get => Model.Count;
+			set => Properties[SetElement.countProperties].Value = value;
+		}
+
 		public DataSourceViewModel DataSource
 		{
 			get => _dataSource;
@@ -129,7 +134,7 @@ namespace Cocktail.ViewModel
 				foreach (var column in DataSource.Model.Columns)
 				{
 					var header = column.Value.Header;
-					DataSourceCellValues.Add(header, DataSource.Model.GetCell(header, Model.ItemId, null, true));
+					DataSourceCellValues.Add(header, DataSource.Model.GetCell(header, Model.ItemId, null, true) as string);
 				}
 			}
 		}

@@ -441,7 +441,7 @@ namespace Cocktail
 			DataSourceViewModel dsvm = Globals.Instance.SelectedItem as DataSourceViewModel;
 			if (dsvm != null)
 			{
-				dsvm.InitializeAsync(true);
+				dsvm.Refresh(true);
 			}
 		}
 
@@ -575,7 +575,7 @@ namespace Cocktail
 						if (i >= 0)
 						{
 							i += 3;
-							int j = id.LastIndexOf(Strings.slash);
+							int j = (id + Strings.slash).IndexOf(Strings.slash, i);
 							if (j >= 0)
 							{
 								j -= i;

@@ -274,7 +274,7 @@ namespace Cocktail.Model.Data
 				if (variantsCol >= 0 && variantsCol < row.Length)
 					rowVariants = row[variantsCol].Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries);
 				if (rowVariants is null || !rowVariants.Any())
-					rowVariants = new List<string> { string.Empty };
+					rowVariants = new List<string> { "Default" };
 
 				foreach (string variantName in rowVariants)
 				{

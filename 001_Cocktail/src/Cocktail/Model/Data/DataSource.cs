@@ -14,7 +14,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.Serialization;
-using Cocktail.Search;
 
 namespace Cocktail.Model.Data;
 
@@ -24,6 +23,16 @@ namespace Cocktail.Model.Data;
 [XmlInclude(typeof(CsvDataSource))]
 public abstract class DataSource : ModelBase
 {
+    // XML element of a data source inside the project file
+    public const string ElementName = "DataSource";
+
+    // The columns a data source adds itself: the variant of each row and the data source's name
+    public const string idColumn = StandardColumns.Variants;
+    public const string nameColumn = StandardColumns.Name;
+
+    // Joins an item's ID and its variant into the row key
+    protected const string InnerRowDelimiter = "|";
+
     private int m_numRows = 0;
     private string m_defaultLayoutId;
     private Layout m_defaultLayout = null;
@@ -117,7 +126,7 @@ public abstract class DataSource : ModelBase
         {
             m_name = value;
             m_cleanName = FileUtility.CleanFileName(m_name);
-            var nameCol = Columns[nameof(NameColumn)];
+            var nameCol = Columns[nameColumn];
             if (nameCol != null)
             {
                 nameCol.UniqueValues.Clear();
@@ -603,6 +612,12 @@ public abstract class DataSource : ModelBase
     {
         return !string.IsNullOrEmpty(columnName) && !columnName.Equals(ProjectLayerMap.NoLayer);
     }
+
+    // Runs once a data source read from the project file is initialized
+    public void LoadLogo() => SyncColumnValueMapReferences();
+
+    // Runs once a pasted data source is initialized
+    public void ReloadData() => SyncColumnValueMapReferences();
 
     // Required for GoogleSheetsDataSource, give it here for consistency
     public virtual Task<bool> Initialize()

@@ -12,6 +12,8 @@ namespace Cocktail.Model.Data;
 [Identifier("Name", Type = "Excel", Default = "Excel *")]
 public class ExcelDataSource : DataSource
 {
+    private const string CopyId = idColumn;
+
     [FilePathProperty("File Name", Filter = "Excel 2007+ Files|*.xlsx;*.xlsm|All Files|*.*", ReadOnly = true)]
     public FilePath FileName { get; set; } = new FilePath();
 
@@ -76,14 +78,14 @@ public class ExcelDataSource : DataSource
         List<DataSourceColumn> added = new List<DataSourceColumn>();
         Dictionary<string, DataSourceColumn> unadded = new Dictionary<string, DataSourceColumn>();
 
-        DataSourceColumn idColumn = Columns[IdColumn];
+        DataSourceColumn idColumn = Columns[nameColumn];
         if (idColumn != null)
         {
             unadded.Add(idColumn.Header, idColumn);
         }
         else
         {
-            idColumn = new DataSourceColumn() { Header = IdColumn, SourceIndex = -1 };
+            idColumn = new DataSourceColumn() { Header = nameColumn, SourceIndex = -1 };
             added.Add(idColumn);
             idColumn.UniqueValues.Add(Name);
         }
@@ -103,33 +105,33 @@ public class ExcelDataSource : DataSource
             headers.Add(headerRow.Cell(j).GetString());
         }
 
-        ColumnMap columnMap = ColumnMap.FromHeaders(headers);
-        if (!columnMap.LogInvalidAndMissingColumns(Name))
+        ColumnMap columnMap = ColumnMap.Create(headers);
+        if (!columnMap.Emit(Name))
         {
             return false;
         }
 
         var rows = ws.RowsUsed().Skip(1).ToList();
 
-        foreach (var columnEntry in columnMap.Entries)
+        foreach (var columnEntry in columnMap.AllEntries())
         {
-            DataSourceColumn column = Columns[columnEntry.Header];
+            DataSourceColumn column = Columns[columnEntry.Name()];
             if (column != null)
             {
-                column.SourceIndex = columnEntry.Index;
+                column.SourceIndex = columnEntry.Index();
                 unadded.Add(column.Header, column);
                 column.UniqueValues.Clear();
             }
             else
             {
-                column = new DataSourceColumn() { Header = columnEntry.Header, SourceIndex = columnEntry.Index };
+                column = new DataSourceColumn() { Header = columnEntry.Name(), SourceIndex = columnEntry.Index() };
                 added.Add(column);
             }
 
             var values = new HashSet<string>();
             foreach (var row in rows)
             {
-                var cell = row.Cell(columnEntry.Index + 1);
+                var cell = row.Cell(columnEntry.Index() + 1);
 
                 try
                 {
@@ -281,16 +283,16 @@ public class ExcelDataSource : DataSource
             {
                 headerRow.Add(rows[0].Cell(j).GetString());
             }
-            ColumnMap columnMap = ColumnMap.FromHeaders(headerRow);
+            ColumnMap columnMap = ColumnMap.Create(headerRow);
 
-            int idIndex = columnMap.GetHeaderIndex(idColumn.Header);
+            int idIndex = columnMap.Index(idColumn.Header);
             if (idIndex < 0)
             {
                 Globals.Instance.Log.Error("ID Column '" + idColumn.Header + "' not found in Excel sheet '" + languageMap.Sheet + "' of Data Source '" + Name + "', skipping this language");
                 return;
             }
 
-            int variantIndex = variantsColumn != null ? columnMap.GetHeaderIndex(VariantsColumn) : -1;
+            int variantIndex = variantsColumn != null ? columnMap.Index(VariantsColumn) : -1;
             List<string> copies = new List<string>();
 
             var dataRows = rows.Skip(1);
@@ -339,10 +341,10 @@ public class ExcelDataSource : DataSource
                     // other sheet may supply its own ID, but ours wins if both have it.
                     if (isDefaultLanguageSource)
                     {
-                        copyCells.Add(IdColumn, Name);
+                        copyCells.Add(nameColumn, Name);
                     }
 
-                    foreach (var cell in columnMap.MapCells(cells))
+                    foreach (var cell in columnMap.Row(cells))
                     {
                         // add if doesn't exist, otherwise leave alone
                         if (!copyCells.ContainsKey(cell.Key))
@@ -356,7 +358,7 @@ public class ExcelDataSource : DataSource
                         copyCells.Add(CopyId, name);
                     }
 
-                    string fullId = id + ".#" + name;
+                    string fullId = id + InnerRowDelimiter + name;
 
                     try
                     {

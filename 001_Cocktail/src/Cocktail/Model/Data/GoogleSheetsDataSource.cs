@@ -311,22 +311,22 @@ namespace Cocktail.Model.Data
           var row = rows[i];
           headerValues.Add(row.Count > 0 ? row[0]?.ToString() : null);
         }
-        var headers = ColumnMap.FromHeaders(headerValues);
+        var headers = ColumnMap.Create(headerValues);
 
-        if (!headers.RequireColumn(Name))
+        if (!headers.Emit(Name))
         {
           return;
         }
 
         // Columns are defined as the intersection between sheet columns and previously defined columns,
         // which may originate with another data source
-        foreach (var mapping in headers.Columns)
+        foreach (var mapping in headers.AllEntries())
         {
-          var sheetColumn = rows[mapping.Index];
-          column = Columns[mapping.Header];
+          var sheetColumn = rows[mapping.Index()];
+          column = Columns[mapping.Name()];
           if (column != null)
           {
-            column.SourceIndex = mapping.Index;
+            column.SourceIndex = mapping.Index();
             usedColumns.Add(column.Header, column);
             column.UniqueValues.Clear();
           }
@@ -335,8 +335,8 @@ namespace Cocktail.Model.Data
             // Brand new column
             column = new DataSourceColumn()
             {
-              Header = mapping.Header,
-              SourceIndex = mapping.Index
+              Header = mapping.Name(),
+              SourceIndex = mapping.Index()
             };
             newColumns.Add(column);
           }
@@ -568,9 +568,9 @@ namespace Cocktail.Model.Data
         {
           headerTexts.Add(value?.ToString());
         }
-        var sheetColumns = ColumnMap.FromHeaders(headerTexts);
+        var sheetColumns = ColumnMap.Create(headerTexts);
 
-        int idIndex = sheetColumns.IndexOf(idColumn.Header);
+        int idIndex = sheetColumns.Index(idColumn.Header);
         if (idIndex < 0)
         {
           Globals.Instance.Log.Error("Column " + idColumn.Header + " was not found in sheet " + map.Sheet + " of data source " + Name + ".");
@@ -580,7 +580,7 @@ namespace Cocktail.Model.Data
         // Any variants values specified in the sheet for a row will take precedence over those
         // defined in the Default sheet. If there is no "Variants" column on the non-default sheet,
         // the non-default sheet will inherit from the default sheet
-        int variantsIndex = variantsColumn != null ? sheetColumns.IndexOf(VariantsColumn) : -1;
+        int variantsIndex = variantsColumn != null ? sheetColumns.Index(VariantsColumn) : -1;
 
         List<string> allVariants = new List<string>();
 
@@ -654,7 +654,7 @@ namespace Cocktail.Model.Data
             }
 
             // Compute the unique ID for this variant
-            string id2 = id + "|" + variant;
+            string id2 = id + InnerRowDelimiter + variant;
 
             // Add it!
             try

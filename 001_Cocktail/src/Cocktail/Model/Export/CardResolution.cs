@@ -72,20 +72,20 @@ namespace Cocktail.Model.Export
 			if (!dataSource.AllIds.Contains(id))
 				return CardResolution.Unresolved(id, $"Item '{id}' could not be found in data source '{dataSource.Name}'.");
 
-			var layoutId = dataSource.GetLayoutId(id);
+			var layoutId = dataSource.GetFrontLayoutAddress(id);
 
 			var layout = string.IsNullOrEmpty(layoutId) ? null : project.Layouts.FirstOrDefault(l => l.UniqueId == layoutId);
 			if (layout == null)
-				return CardResolution.Unresolved(id, $"Item '{id}' could not be resolved because a layout could not be found for data source '{dataSource.Name}' and item preferences '{dataSource.GetPrefs(id, false)}'.");
+				return CardResolution.Unresolved(id, $"Item '{id}' could not be resolved because a layout could not be found for data source '{dataSource.Name}' and item preferences '{dataSource.GetLayoutAddressDescription(id, false)}'.");
 
 			Layout backLayout = null;
 			string backProblem = null;
 			if (wantBack)
 			{
-				var backLayoutId = dataSource.GetBackLayoutId(id);
+				var backLayoutId = dataSource.GetBackLayoutAddress(id);
 				backLayout = string.IsNullOrEmpty(backLayoutId) ? null : project.Layouts.FirstOrDefault(l => l.UniqueId == backLayoutId);
 				if (backLayout == null && !string.IsNullOrEmpty(backLayoutId))
-					backProblem = $"Back of item '{id}' could not be resolved because a layout could not be found for data source '{dataSource.Name}' and item preferences '{dataSource.GetPrefs(id, true)}'.";
+					backProblem = $"Back of item '{id}' could not be resolved because a layout could not be found for data source '{dataSource.Name}' and item preferences '{dataSource.GetLayoutAddressDescription(id, true)}'.";
 			}
 
 			return CardResolution.Resolved(id, dataSource, layout, backLayout, backProblem);

@@ -223,8 +223,8 @@ namespace App.Views
                 ItemId != null && DataSource.AllIds.Contains(ItemId))
             {
                 string layoutId = Side == PageSide.Front
-                    ? DataSource.GetItemFrontLayoutId(ItemId)
-                    : DataSource.GetItemBackLayoutId(ItemId);
+                    ? DataSource.GetFrontLayoutAddress(ItemId)
+                    : DataSource.GetBackLayoutAddress(ItemId);
 
                 if (!string.IsNullOrEmpty(layoutId))
                 {
