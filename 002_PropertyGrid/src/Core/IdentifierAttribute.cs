@@ -48,7 +48,7 @@ namespace Velmetix.Core {
 
             int number = typeCounts[t]++;
 
-            return Default.Replace("{n}", number.ToString());
+            return Default.Replace("{n}", number.ToString()).Replace("*", number.ToString());
         }
     }
 }

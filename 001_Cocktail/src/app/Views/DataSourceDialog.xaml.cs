@@ -1,25 +1,27 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using App.Views;
+using Microsoft.Win32;
 
-namespace App.Views;
+namespace Cocktail.View;
 
-public sealed partial class DataSourceDialog : Window
+public sealed partial class NewDataSourceDialog : Window
 {
-	private Array sourceTypes = Enum.GetValues(typeof(SpreadsheetSource));
+	private Array sourceTypes = Enum.GetValues(typeof(DataSourceType));
 
-	public DataSourceDialog()
+	public NewDataSourceDialog()
 	{
 		InitializeComponent();
 	}
 
-	public static readonly DependencyProperty SelectedTypeProperty = DependencyProperty.Register(ResourceStrings.Lookup(66528080), typeof(SpreadsheetSource), typeof(DataSourceDialog), new PropertyMetadata((object)SpreadsheetSource.GoogleSheets, OnInputChanged));
+	public static readonly DependencyProperty SelectedTypeProperty = DependencyProperty.Register(ResourceStrings.Lookup(66528080), typeof(DataSourceType), typeof(NewDataSourceDialog), new PropertyMetadata((object)DataSourceType.GoogleSheets, OnInputChanged));
 
-	public static readonly DependencyProperty SpreadsheetIdProperty = DependencyProperty.Register(ResourceStrings.Lookup(66528071), typeof(string), typeof(DataSourceDialog), new PropertyMetadata((object)string.Empty, OnInputChanged));
+	public static readonly DependencyProperty SpreadsheetIdProperty = DependencyProperty.Register(ResourceStrings.Lookup(66528071), typeof(string), typeof(NewDataSourceDialog), new PropertyMetadata((object)string.Empty, OnInputChanged));
 
-	public static readonly DependencyProperty FileNameProperty = DependencyProperty.Register(ResourceStrings.Lookup(66523012), typeof(string), typeof(DataSourceDialog), new PropertyMetadata((object)string.Empty, OnInputChanged));
+	public static readonly DependencyProperty FileNameProperty = DependencyProperty.Register(ResourceStrings.Lookup(66523012), typeof(string), typeof(NewDataSourceDialog), new PropertyMetadata((object)string.Empty, OnInputChanged));
 
-	public static readonly DependencyProperty IsValidProperty = DependencyProperty.Register(ResourceStrings.Lookup(66528123), typeof(bool), typeof(DataSourceDialog), new PropertyMetadata((object)false));
+	public static readonly DependencyProperty IsValidProperty = DependencyProperty.Register(ResourceStrings.Lookup(66528123), typeof(bool), typeof(NewDataSourceDialog), new PropertyMetadata((object)false));
 
 	public Array SourceTypes
 	{
@@ -33,11 +35,11 @@ public sealed partial class DataSourceDialog : Window
 		}
 	}
 
-	public SpreadsheetSource SelectedType
+	public DataSourceType SelectedType
 	{
 		get
 		{
-			return (SpreadsheetSource)GetValue(SelectedTypeProperty);
+			return (DataSourceType)GetValue(SelectedTypeProperty);
 		}
 		set
 		{
@@ -59,14 +61,15 @@ public sealed partial class DataSourceDialog : Window
 
 	private static void OnInputChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 	{
-		if (d is DataSourceDialog dialog)
+		if (d is NewDataSourceDialog dialog)
 		{
 			switch (dialog.SelectedType)
 			{
-			case SpreadsheetSource.GoogleSheets:
+			case DataSourceType.GoogleSheets:
 				dialog.IsValid = !string.IsNullOrEmpty(dialog.SpreadsheetId);
 				break;
-			case SpreadsheetSource.Excel:
+			case DataSourceType.Excel:
+			case DataSourceType.Csv:
 				dialog.IsValid = !string.IsNullOrEmpty(dialog.FileName);
 				break;
 			}
@@ -101,4 +104,23 @@ public sealed partial class DataSourceDialog : Window
 	{
 		base.DialogResult = true;
 	}
+
+	private void OnBrowseClick(object sender, RoutedEventArgs e)
+	{
+		OpenFileDialog dlg = new OpenFileDialog()
+		{
+			Filter = SelectedType == DataSourceType.Csv ? "CSV Files|*.csv;*.tsv;*.txt|All Files|*.*" : "Excel 2007+ Files|*.xlsx;*.xlsm|All Files|*.*"
+		};
+		if (dlg.ShowDialog() == true)
+		{
+			FileName = dlg.FileName;
+		}
+	}
+}
+
+public enum DataSourceType
+{
+	GoogleSheets,
+	Excel,
+	Csv
 }

@@ -246,7 +246,7 @@ namespace Cocktail.View
                     }
 
                     DataObject data = new DataObject();
-                    data.SetData("SetElementViewModel", data);
+                    data.SetData("SetElementViewModel", selectedObject);
 
                     // allow removal of the item
                     selectedObject.IsInDragAndDrop = true;
@@ -259,7 +259,7 @@ namespace Cocktail.View
                     if (dt is not null)
                     {
                         MainWindow mainWnd = System.Windows.Application.Current.MainWindow as MainWindow;
-                        mainWnd.StartDragDrop(selectedObject, dt);
+                        mainWnd.ShowDragAdorner(selectedObject, dt);
                     }
 
                     if (DragDrop.DoDragDrop(this, data, DragDropEffects.Move) == DragDropEffects.None)
@@ -268,7 +268,7 @@ namespace Cocktail.View
                         InDragDrop = false;
 
                         MainWindow mainWnd = System.Windows.Application.Current.MainWindow as MainWindow;
-                        mainWnd.EndDragDrop();
+                        mainWnd.HideDragAdorner();
 
                         if (dragOverItem_ is not null)
                         {
@@ -303,7 +303,7 @@ namespace Cocktail.View
                 }
 
                 MainWindow mainWnd = System.Windows.Application.Current.MainWindow as MainWindow;
-                mainWnd.EndDragDrop();
+                mainWnd.HideDragAdorner();
 
                 if ((dragItem_ == null) ||
                     (dragItem_ == dragOverItem_))
@@ -318,7 +318,7 @@ namespace Cocktail.View
                 e.Effects = DragDropEffects.Move;
                 setViewModel.SetItems.Remove(dragItem_.Model);
 
-                int idx = dragOverItem_ is not null ? setViewModel.SetItems.IndexOf(dragOverItem_.Model) : (setViewModel.SetItems.Count+1);
+                int idx = dragOverItem_ is not null ? setViewModel.SetItems.IndexOf(dragOverItem_.Model) : setViewModel.SetItems.Count;
 
                 setViewModel.SetItems.Insert(idx, dragItem_.Model);
 
@@ -349,7 +349,7 @@ namespace Cocktail.View
                 }
 
                 MainWindow mainWnd = System.Windows.Application.Current.MainWindow as MainWindow;
-                mainWnd.EndDragDrop();
+                mainWnd.HideDragAdorner();
 
                 dragItem_.UndoContext.StartAtomicOperation();
 

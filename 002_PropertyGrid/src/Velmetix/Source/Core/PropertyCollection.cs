@@ -48,6 +48,12 @@ namespace Velmetix.Core
                     {
                         Identifier = property;
                         TypeName = identifierAttribute.Type;
+                        // a new object gets the next default name of its type
+                        if (string.IsNullOrEmpty(prop.GetValue(obj) as string))
+                        {
+                            prop.SetValue(obj, identifierAttribute.NextIdentifier(obj.GetType()));
+                            property.UpdateValue();
+                        }
                     }
                     // find out if this object has any other specifies properties upon which it depends. useful e.g. when applying a validator that was constructed outside of this program which will watch the state of another object when carried out
                     var dependantAttributes = prop.GetCustomAttributes(typeof(DependantAttribute), false);
