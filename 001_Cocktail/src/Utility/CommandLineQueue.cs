@@ -186,8 +186,8 @@ namespace Cocktail.Utility
                 process.StartInfo = new ProcessStartInfo
                 {
                     WindowStyle = ProcessWindowStyle.Hidden,
-                    FileName = "/bin/zsh",
-                    Arguments = "-lc \"" + command,
+                    FileName = "cmd.exe",
+                    Arguments = "/c " + command,
                     RedirectStandardOutput = true,
                     RedirectStandardError = true,
                     UseShellExecute = false,
