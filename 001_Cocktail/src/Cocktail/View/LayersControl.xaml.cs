@@ -1,7 +1,6 @@
 using Cocktail.Model;
 using Cocktail.Model.Layers;
 using Cocktail.Model.Layers.Patterns;
-using Cocktail.Resources;
 using Cocktail.Utility;
 using Cocktail.View;
 using Cocktail.ViewModel;
