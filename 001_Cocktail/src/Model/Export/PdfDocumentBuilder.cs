@@ -15,7 +15,7 @@ namespace Cocktail.Model.Export;
 public sealed class PdfDocumentBuilder : IDisposable
 {
     private static readonly PropertyInfo FormResourceInfo =
-        typeof(XForm).GetProperty("Resources", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)!;
+        typeof(XForm).GetProperty("PdfForm", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)!;
 
     private readonly bool _deduplicate;
     private readonly bool _cmyk;
@@ -785,8 +785,8 @@ public sealed class PdfDocumentBuilder : IDisposable
         var outputIntent = new PdfDictionary(_document);
         outputIntent.Elements["/Type"] = new PdfName("/OutputIntent");
         outputIntent.Elements["/S"] = new PdfName("/GTS_PDFX");
-        outputIntent.Elements["/OutputConditionIdentifier"] = new PdfString("sRGB IEC61966-2.1");
-        outputIntent.Elements["/Info"] = new PdfString("sRGB IEC61966-2.1");
+        outputIntent.Elements["/OutputConditionIdentifier"] = new PdfString("Custom");
+        outputIntent.Elements["/Info"] = new PdfString("CMYK output profile");
         outputIntent.Elements["/DestOutputProfile"] = icc.Reference;
         _document.Internals.AddObject(outputIntent);
 
@@ -804,16 +804,33 @@ public sealed class PdfDocumentBuilder : IDisposable
         if (!_pdfX4 || !_cmyk || _iccProfile is null || _iccProfile.Length == 0) return;
         _document.Version = 16;
 
-        ((PdfDictionary)_document.Info).Elements["/Trapped"] = new PdfString("False");
+        ((PdfDictionary)_document.Info).Elements["/Trapped"] = new PdfName("/False");
 
         string fileName = Path.GetFileNameWithoutExtension(path ?? string.Empty);
         if (string.IsNullOrWhiteSpace(fileName)) fileName = "CocktailCards";
         _document.Info.Title = fileName;
-        ((PdfDictionary)_document.Info).Elements["/GTS_PDFXVersion"] = new PdfName("/PDF/X-4");
+        ((PdfDictionary)_document.Info).Elements["/GTS_PDFXVersion"] = new PdfString("PDF/X-4");
 
         var now = DateTime.Now;
         _document.Info.CreationDate = now;
         _document.Info.ModificationDate = now;
+
+        string date = now.ToString("yyyy-MM-ddTHH:mm:sszzz", CultureInfo.InvariantCulture);
+        string xmp = "<?xpacket begin=\"\uFEFF\" id=\"W5M0MpCehiHzreSzNTczkc9d\"?>\n"
+            + "<x:xmpmeta xmlns:x=\"adobe:ns:meta/\"><rdf:RDF xmlns:rdf=\"http://www.w3.org/1999/02/22-rdf-syntax-ns#\">\n"
+            + "<rdf:Description rdf:about=\"\" xmlns:dc=\"http://purl.org/dc/elements/1.1/\" xmlns:xmp=\"http://ns.adobe.com/xap/1.0/\""
+            + " xmlns:pdf=\"http://ns.adobe.com/pdf/1.3/\" xmlns:pdfxid=\"http://www.npes.org/pdfx/ns/id/\">\n"
+            + "<dc:title><rdf:Alt><rdf:li xml:lang=\"x-default\">" + System.Security.SecurityElement.Escape(fileName) + "</rdf:li></rdf:Alt></dc:title>\n"
+            + "<xmp:CreatorTool>" + System.Security.SecurityElement.Escape(_document.Info.Creator) + "</xmp:CreatorTool>\n"
+            + "<xmp:CreateDate>" + date + "</xmp:CreateDate><xmp:ModifyDate>" + date + "</xmp:ModifyDate>\n"
+            + "<pdf:Trapped>False</pdf:Trapped><pdfxid:GTS_PDFXVersion>PDF/X-4</pdfxid:GTS_PDFXVersion>\n"
+            + "</rdf:Description></rdf:RDF></x:xmpmeta>\n<?xpacket end=\"w\"?>";
+        var metadata = new PdfDictionary(_document);
+        metadata.Elements["/Type"] = new PdfName("/Metadata");
+        metadata.Elements["/Subtype"] = new PdfName("/XML");
+        metadata.CreateStream(Encoding.UTF8.GetBytes(xmp));
+        _document.Internals.AddObject(metadata);
+        _document.Internals.Catalog.Elements["/Metadata"] = metadata.Reference;
     }
 
     private static string CreatorString()

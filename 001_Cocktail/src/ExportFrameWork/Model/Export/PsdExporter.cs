@@ -6,7 +6,6 @@ using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
 using System.Collections.Concurrent;
 using System.IO;
-using Cocktail.Model.SVG;
 using System.Numerics;
 
 namespace Cocktail.Model.Export
