@@ -34,12 +34,12 @@ namespace Cocktail.Model.Export
 		public static (double C, double M, double Y, double K) RgbToCmyk(byte r, byte g, byte b,
 			string destinationProfilePath, CmykRenderingIntent intent, bool blackPointCompensation)
 		{
-			using var src = new MagickImage(new MagickColor((ushort)(r * 257), (ushort)(g * 257), (ushort)(b * 257)), 1, 1);
+			using var src = new MagickImage(new MagickColor(r, g, b), 1, 1);
 			ApplyDestinationProfile(src, destinationProfilePath, intent, blackPointCompensation);
 
 			using var pixels = src.GetPixelsUnsafe();
 			var p = pixels.GetValue(0, 0);
-			return (p[0] / 65535.0, p[1] / 65535.0, p[2] / 65535.0, p[3] / 65535.0);
+			return (p[0] / (double)Quantum.Max, p[1] / (double)Quantum.Max, p[2] / (double)Quantum.Max, p[3] / (double)Quantum.Max);
 		}
 
 		/// <summary>True/false from the ICC profile's color space — null when there's no
@@ -69,7 +69,7 @@ namespace Cocktail.Model.Export
 			src.ColorSpace = ColorSpace.CMYK;
 			using (var pixels = src.GetPixelsUnsafe())
 			{
-				pixels.SetPixel(0, 0, new ushort[] { Clamp16(c), Clamp16(m), Clamp16(y), Clamp16(k) });
+				pixels.SetPixel(0, 0, new byte[] { Clamp8(c), Clamp8(m), Clamp8(y), Clamp8(k) });
 			}
 
 			if (!string.IsNullOrEmpty(sourceProfilePath) && File.Exists(sourceProfilePath))
@@ -89,10 +89,10 @@ namespace Cocktail.Model.Export
 
 			using var pixels2 = src.GetPixelsUnsafe();
 			var p = pixels2.GetValue(0, 0);
-			return ((byte)(p[0] / 257), (byte)(p[1] / 257), (byte)(p[2] / 257));
+			return (p[0], p[1], p[2]);
 		}
 
-		private static ushort Clamp16(double v) => (ushort)Math.Clamp(v * 65535.0, 0.0, 65535.0);
+		private static byte Clamp8(double v) => (byte)Math.Clamp(v * Quantum.Max, 0.0, Quantum.Max);
 
 		private static void ApplyDestinationProfile(MagickImage src, string destinationProfilePath,
 			CmykRenderingIntent intent, bool blackPointCompensation)

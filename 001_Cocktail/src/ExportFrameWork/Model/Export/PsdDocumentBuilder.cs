@@ -7,7 +7,6 @@ using PdfSharp.Pdf.IO;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using Cocktail.Model.SVG;
 using System.Linq;
 using System.Numerics;
 using System.Runtime.InteropServices;
@@ -15,14 +14,14 @@ using System.Runtime.InteropServices;
 namespace Cocktail.Model.Export
 {
     /// <summary>
-    /// Decides how a finished 16-bit image is written as a PSD file.
+    /// Decides how a finished 8-bit (Q8) image is written as a PSD file.
     /// </summary>
     public static class PsdDocumentBuilder
     {
         /// <summary>
         /// Writes the image as a single-layer PSD and disposes it.
         /// </summary>
-        public static void WriteFlat(IMagickImage<ushort> image, string filename)
+        public static void WriteFlat(IMagickImage<byte> image, string filename)
         {
             image.Write(filename, MagickFormat.Psd);
             image.Dispose();
@@ -33,8 +32,8 @@ namespace Cocktail.Model.Export
         /// each entry is appended with its own label.
         /// </summary>
         public static void WriteLayered(
-            IMagickImage<ushort> composite,
-            IList<(string Label, IMagickImage<ushort> Layer)> layers,
+            IMagickImage<byte> composite,
+            IList<(string Label, IMagickImage<byte> Layer)> layers,
             string filename)
         {
             if (layers.Count <= 1)
