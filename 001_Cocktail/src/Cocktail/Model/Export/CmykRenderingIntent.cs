@@ -1,6 +1,5 @@
 namespace Cocktail.Model.Export
 {
-	// ICC rendering intents offered for CMYK conversion.
 	public enum CmykRenderingIntent
 	{
 		Perceptual,
