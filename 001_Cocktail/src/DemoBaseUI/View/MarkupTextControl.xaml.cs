@@ -25,13 +25,13 @@ public partial class MarkupTextControl : System.Windows.Controls.UserControl
 
     public static readonly DependencyProperty DataSourceProperty =
         DependencyProperty.Register(nameof(DataSource), typeof(DataSource),
-            typeof(MarkupTextControl), new PropertyMetadata(null));
+            typeof(MarkupTextControl), new PropertyMetadata(null, OnTextDependencyPropertyChanged_));
 
     public static readonly DependencyProperty ItemIdProperty = DependencyProperty.Register(nameof(ItemId), typeof(string),
-            typeof(MarkupTextControl), new PropertyMetadata(null));
+            typeof(MarkupTextControl), new PropertyMetadata(null, OnTextDependencyPropertyChanged_));
 
     public static readonly DependencyProperty CurrentLanguageProperty = DependencyProperty.Register(nameof(CurrentLanguage),
-            typeof(string), typeof(MarkupTextControl), new PropertyMetadata(null));
+            typeof(string), typeof(MarkupTextControl), new PropertyMetadata(null, OnTextDependencyPropertyChanged_));
 
     public static readonly DependencyProperty TextProperty =
         DependencyProperty.Register(nameof(Text), typeof(string),
@@ -136,7 +136,7 @@ public partial class MarkupTextControl : System.Windows.Controls.UserControl
 
             #endregion
 
-            if (e.NewValue is string str)
+            if (@this.Text is string str)
             {
                 #region execute markup interpreter and render flow document
 

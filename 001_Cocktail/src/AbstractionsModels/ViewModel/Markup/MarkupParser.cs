@@ -28,6 +28,9 @@ namespace Cocktail.ViewModel.Markup {
                     MarkupParser? node = ParseNode(reader, context);
                     if (node is InlineViewModel inline) {
                         if (textBlock == null) {
+                            if (reader.NodeType == XmlNodeType.Whitespace) {
+                                continue;
+                            }
                             textBlock = new ParagraphViewModel();
                             blocks.Add((ParagraphViewModel) textBlock);
                         }
@@ -120,6 +123,7 @@ namespace Cocktail.ViewModel.Markup {
                     return null;
                 // Text
                 case XmlNodeType.Text:
+                case XmlNodeType.Whitespace:
                     return RunViewModel.FromMarkup(reader, context);
                 // Leading whitespace
                 case XmlNodeType.SignificantWhitespace:

@@ -16,8 +16,8 @@ namespace Cocktail.ViewModel.Markup
         private double _fontSize = double.PositiveInfinity;
         private Brush _foreground;
         private Brush _background;
-        private FontStyle _fontStyle;
-        private FontWeight _fontWeight;
+        private FontStyle? _fontStyle;
+        private FontWeight? _fontWeight;
 
         public SpanViewModel()
         {
@@ -43,7 +43,7 @@ namespace Cocktail.ViewModel.Markup
             }
         }
 
-        public FontStyle FontStyle
+        public FontStyle? FontStyle
         {
             get { return _fontStyle; }
             set
@@ -53,7 +53,7 @@ namespace Cocktail.ViewModel.Markup
             }
         }
 
-        public FontWeight FontWeight
+        public FontWeight? FontWeight
         {
             get { return _fontWeight; }
             set
@@ -196,10 +196,10 @@ namespace Cocktail.ViewModel.Markup
                 span.FontFamily = FontFamily;
             }
             if (FontWeight != null) {
-                span.FontWeight = FontWeight;
+                span.FontWeight = FontWeight.Value;
             }
             if (FontStyle != null) {
-                span.FontStyle = FontStyle;
+                span.FontStyle = FontStyle.Value;
             }
 
             foreach (var item in Inlines)

@@ -39,7 +39,10 @@ namespace Cocktail.ViewModel.Markup
             foreach (var item in Inlines)
             {
                 Inline inline = (Inline)item.ToTextElement();
-                span.Inlines.Add(inline);
+                if (inline != null)
+                {
+                    span.Inlines.Add(inline);
+                }
             }
 
             return span;

@@ -38,7 +38,10 @@ namespace Cocktail.ViewModel.Markup
             foreach (var item in Inlines)
             {
                 Inline inline = (Inline)item.ToTextElement();
-                underline.Inlines.Add(inline);
+                if (inline != null)
+                {
+                    underline.Inlines.Add(inline);
+                }
             }
 
             return underline;

@@ -1,4 +1,3 @@
-using Cocktail.ViewModel.Data;
 using Velmetix.Core;
 
 namespace Cocktail.ViewModel.Markup

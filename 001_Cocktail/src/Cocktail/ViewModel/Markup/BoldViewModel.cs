@@ -1,12 +1,12 @@
-using Cocktail.ViewModel.Data;
 using Velmetix.Core;
 using System.Collections.ObjectModel;
+using System.Windows;
 using System.Windows.Documents;
 using System.Xml;
 
 namespace Cocktail.ViewModel.Markup
 {
-  public class BoldViewModel : InlineViewModel, IInlinesContainer
+  public class BoldViewModel : InlineViewModel, IBlockContainerViewModel
   {
     ObservableCollection<InlineViewModel> m_inlines;
 

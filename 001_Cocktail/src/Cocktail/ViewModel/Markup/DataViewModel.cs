@@ -1,4 +1,3 @@
-using Cocktail.ViewModel.Data;
 using Velmetix.Core;
 using System.Windows;
 using System.Windows.Controls;

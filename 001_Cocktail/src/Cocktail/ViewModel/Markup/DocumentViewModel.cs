@@ -1,9 +1,9 @@
 using Cocktail.Model;
-using Cocktail.ViewModel.Data;
 using Velmetix.Core;
 using System;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Windows;
 using System.Windows.Documents;
 using System.Xml;
 using System.Xml.Serialization;
@@ -21,7 +21,7 @@ namespace Cocktail.ViewModel.Markup
       DocumentViewModel vm = new DocumentViewModel();
 
       string markup = "<root>" + text + "</root>";
-      markup = markup.Replace("\r", "<LineBreak/>");
+      markup = markup.Replace("\r", "<break/>");
       markup = System.Text.RegularExpressions.Regex.Replace(markup, "[\\x00-\\x08\\x0B\\x0C\\x0E-\\x1F]", string.Empty);
 
       using (MemoryStream ms = new MemoryStream())
