@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Xml.Serialization;
+using MacroStoreViewModel = Cocktail.ViewModel.MacroStoreViewModel;
 
 namespace App.Views
 {

@@ -173,7 +173,7 @@ namespace Cocktail.ViewModel
           if (MacroDictionary.TryGetValue(macro, out macroVm))
           {
             int length = end + 1 - index;
-            if (macroVm.RegexMatch.Match(output, index, length).Success)
+            if (macroVm.RegexMatch.Match(output, index + 1, length - 2).Success)
             {
               Regex parameterRegex = new Regex("{(.*?)}");
 
@@ -195,7 +195,7 @@ namespace Cocktail.ViewModel
                 string outputFormatted = string.Format(macroVm.Model.OutFormat, inArguments);
 
                 // This replaces the text
-                output = macroVm.RegexMatch.Replace(output, outputFormatted, 1, index);
+                output = output.Substring(0, index) + outputFormatted + output.Substring(end + 1);
               }
             }
           }

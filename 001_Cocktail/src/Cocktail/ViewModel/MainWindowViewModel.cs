@@ -126,6 +126,15 @@ namespace Cocktail.ViewModel
     }
 
     /// <summary>
+    /// Adds a macro to the project's macro store and shows the store
+    /// </summary>
+    public void NewMacro()
+    {
+      Project.MacroStore.NewMacro();
+      AddTabItem(Project.MacroStore);
+    }
+
+    /// <summary>
     /// Loads an existing layout as a separate block within this 
     /// executable
     /// </summary>
