@@ -28,7 +28,7 @@ namespace Cocktail.ViewModel.Markup {
                     MarkupParser? node = ParseNode(reader, context);
                     if (node is InlineViewModel inline) {
                         if (textBlock == null) {
-                            if (reader.NodeType == XmlNodeType.Whitespace) {
+                            if (reader.NodeType == XmlNodeType.Whitespace || inline is LineBreakViewModel) {
                                 continue;
                             }
                             textBlock = new ParagraphViewModel();

@@ -21,7 +21,7 @@ namespace Cocktail.ViewModel.Markup
       DocumentViewModel vm = new DocumentViewModel();
 
       string markup = "<root>" + text + "</root>";
-      markup = markup.Replace("\r", "<break/>");
+      markup = markup.Replace("\r\n", "<break/>").Replace("\r", "<break/>");
       markup = System.Text.RegularExpressions.Regex.Replace(markup, "[\\x00-\\x08\\x0B\\x0C\\x0E-\\x1F]", string.Empty);
 
       using (MemoryStream ms = new MemoryStream())
