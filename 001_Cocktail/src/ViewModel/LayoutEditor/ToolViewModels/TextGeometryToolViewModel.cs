@@ -39,7 +39,8 @@ public class TextGeometryToolViewModel : RectangleToolViewModel
             FontWeight = _model.FontWeight,
             FontStretch = _model.FontStretch,
             FontSize = _model.FontSize,
-            Font = _model.Font
+            Font = _model.Font,
+            ShrinkToFit = _model.ShrinkToFit
         };
         var stroke = (Cocktail.Model.BrushModel.BrushHolder)_model.Stroke.Brush.Clone();
         layer.Stroke = stroke;
