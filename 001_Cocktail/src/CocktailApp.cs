@@ -65,6 +65,7 @@ namespace App.Views {
 
     }
 
+#if EDITION_B_COPY // edition-B SVG tool (its twin: SvgToolViewModel), out of the build
     public sealed class SvgLayerTool : dje_zJJUH7M7GNDVLASUDR8DRTSXY3UBZZZJSYNF7KZAH_ejd
     {
         public SvgLayerTool(LayoutViewModel Parent) : base(Parent)
@@ -96,8 +97,10 @@ namespace App.Views {
             };
         }
     }
+#endif
 
 
+#if EDITION_B_COPY // edition-B copy of LayerSelectionControl, out of the build with LayerTreeView.xaml
     public sealed partial class LayerTreeView : System.Windows.Controls.UserControl
     {
         public LayerTreeView()
@@ -182,6 +185,7 @@ namespace App.Views {
 			}
         }
     }
+#endif
 
     public sealed partial class VersionMismatchDialog : System.Windows.Window
     {
@@ -242,7 +246,7 @@ namespace App.Views {
         {
             var notifier = d as VersionMismatchDialog;
             if (notifier != null && notifier.DataVersion != null && !string.IsNullOrEmpty(notifier.FileName)
-                && notifier.DataVersion.Number > AppSession.Instance.EditorVersion)
+                && notifier.DataVersion.Number > Cocktail.Globals.Instance.EditorVersion)
             {
                 notifier.Message = notifier.FileName + ResourceStrings.Lookup(66530296) + notifier.DataVersion.Number.ToString(3) + ResourceStrings.Lookup(66529292) + notifier.DataVersion.Number.ToString(3) + ResourceStrings.Lookup(66529490);
                 notifier.AcceptText = ResourceStrings.Lookup(66529480);
@@ -257,7 +261,7 @@ namespace App.Views {
             }
             else if (AcceptText == ResourceStrings.Lookup(66529480))
             {
-                Updater.vs(DataVersion.Number);
+                Updater.CheckForUpdates(DataVersion.Number);
             }
             Close();
         }
@@ -268,6 +272,7 @@ namespace App.Views {
         }
     }
 
+#if EDITION_B_COPY // edition-B copy of the SVG layer view model (CocktailApp/ViewModel/LayoutEditor/LayerViewModels/SvgLayerViewModel.cs), out of the build
     public sealed class SvgLayerViewModel : dje_zBSYV7XHG2NZTV34FW7KP7J98UNMHAD9MES_ejd
     {
         public SvgLayerViewModel(Cocktail.Model.Layers.SvgLayer model, Velmetix.Core.Undo.IUndoContext undoContext, Velmetix.Core.ViewModelBase parent) : base(model, undoContext, parent)
@@ -298,6 +303,7 @@ namespace App.Views {
 			base.Release();
 		}
     }
+#endif
 
     public sealed class DecimalToPercentConverter : System.Windows.Data.IValueConverter
     {
@@ -358,7 +364,7 @@ namespace App.Views {
             InitializeComponent();
         }
     }
-    public sealed class ConfigDocument : DocumentBase
+    public sealed class ConfigDocument : Cocktail.ViewModel.TabItemViewModel
     {
         private Cocktail.Model.Config Data;
         protected string ConfigFilePath;
@@ -400,7 +406,7 @@ namespace App.Views {
 			}
 		}
 
-        public override bool __n2b1e23a2facc2ed6a31a84d5(bool saveAs)
+        public override bool Save(bool saveAs)
         {
 			using (var sw = new System.IO.FileStream(FilePath, System.IO.FileMode.Create))
 			{
@@ -425,7 +431,7 @@ namespace App.Views {
 			catch
 			{
                 Model = new Cocktail.Model.Config();
-				__n2b1e23a2facc2ed6a31a84d5(false);
+				Save(false);
 			}
 			Properties = new Velmetix.Core.PropertyCollection(Model, UndoContext);
         }
@@ -455,6 +461,7 @@ namespace App.Views {
         }
     }
 
+#if EDITION_B_COPY // edition-B copy of Cocktail.ViewModel.LayoutEditor.ImageLayerViewModel, out of the build
     public sealed class ImageLayerViewModel : dje_zBSYV7XHG2NZTV34FW7KP7J98UNMHAD9MES_ejd
     {
         public ImageLayerViewModel(Cocktail.Model.Layers.ImageLayer model, Velmetix.Core.Undo.IUndoContext undoContext, Velmetix.Core.ViewModelBase parent) : base(model, undoContext, parent)
@@ -484,6 +491,7 @@ namespace App.Views {
 			set { _opacityMask = value; }
 		}
     }
+#endif
 
     public sealed class IntLessThanToVisibilityConverter : System.Windows.Data.IMultiValueConverter
     {

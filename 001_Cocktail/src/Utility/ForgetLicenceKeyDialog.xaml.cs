@@ -49,7 +49,7 @@ namespace Cocktail.Utility.Licensing {
 		}
 		private async Task ForgetThisMachine () {
 			var client = new HttpClient();
-			var response = await client.PostAsync("https://api.licensing.example/keygen/deactivate/",
+			var response = await client.PostAsync("http://localhost:8765/keygen/deactivate/",
 				new StringContent(ForgetPostData(Email), Encoding.UTF8, "application/x-www-form-urlencoded"));
 			Result = await response.Content.ReadAsStringAsync();
 			if (response.IsSuccessStatusCode) {

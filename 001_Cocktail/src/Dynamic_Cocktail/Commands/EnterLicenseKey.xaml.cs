@@ -38,7 +38,7 @@ internal sealed partial class EnterLicenseKey : Window
 
     private void Cancel_Click(object sender, RoutedEventArgs e)
     {
-        this.DialogResult = true;
+        this.DialogResult = false;
         this.Close();
     }
 

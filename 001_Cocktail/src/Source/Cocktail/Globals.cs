@@ -1,4 +1,3 @@
-using Cocktail.Controls;
 using Cocktail.Model;
 using Cocktail.Utility;
 using Cocktail.Utility.Licensing;
@@ -24,7 +23,7 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Xml;
 using System.Xml;
-using Formatting = Newtonsoft.Json.Formatting;
+using ConfigViewModel = App.Views.ConfigDocument;
 using Cocktail.Model.Data;
 using Cocktail.ViewModel;
 using Cocktail.Model;
@@ -38,6 +37,10 @@ namespace Cocktail
     {
         #region Fields (30) 
         
+        public const string ApplicationName = "Cocktail";
+        // joins a layer's name and a property key into one key
+        public const string PropValueSeperator = ".";
+        public const string cDefaultProfileName = "ExportProfile";
         private readonly FontTable fontTable = new FontTable();
 
         private MainWindowViewModel? mainWindowVM;
@@ -73,7 +76,7 @@ namespace Cocktail
                 Directory.CreateDirectory(logFolder);
             }
 
-            logFolder += DateTime.Now.ToString("yyyyMMdd_HHmmss", System.Globalization.CultureInfo.InvariantCulture);
+            logFolder += @"\" + DateTime.Now.ToString("yyyyMMdd_HHmmss", System.Globalization.CultureInfo.InvariantCulture);
             logFolder += ".log";
             this.Log = new Log(logFolder);
             Velmetix.Core.Log.Current = this.Log;
@@ -215,7 +218,7 @@ namespace Cocktail
         {
             get
             {
-                var pathProp = MainWindowVM?.Project?.Properties.ValueOrDefault("FullPath");
+                var pathProp = MainWindowVM?.Project?.Properties?["FileName"]?.Value;
                 if (pathProp != null && !string.IsNullOrEmpty(pathProp.ToString()))
                 {
                     string? path = System.IO.Path.GetDirectoryName(pathProp.ToString());
@@ -275,7 +278,7 @@ namespace Cocktail
         {
             string appDir = AppDataPath + @"\Settings";
             Settings = new ConfigViewModel();
-            Settings.Load(appDir);
+            Settings.LoadConfig(appDir);
         }
 
         internal AppServiceBase GetAppService()

@@ -84,8 +84,9 @@ internal sealed partial class ActivationWindow : Window
 		{
 			await SendCodeAsync();
 		}
-		catch
+		catch (System.Exception ex)
 		{
+			Result = ex.Message;
 		}
 	}
 
