@@ -8,15 +8,17 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using System.Xml.Serialization;
-using MacroStoreViewModel = Cocktail.ViewModel.MacroStoreViewModel;
+using System.Threading.Tasks;
+using System.Xml;
+using Cocktail.Utility;
+using Cocktail.ViewModel.Export;
 
-namespace App.Views
+namespace Cocktail.ViewModel
 {
     //We are creating a 'special' version of the model class that includes a UI
     //This allows us to more easily manipulate information in the UI and maintain a separation
     //of the UI and model classes.
-    public sealed class ProjectViewModel : DocumentBase, IDocument
+    public sealed class ProjectViewModel : TabItemViewModel, IClipboardTarget
     {
         private Project _model;
         private bool _hasUntrackedChanges = false;
@@ -32,25 +34,25 @@ namespace App.Views
         public ProjectViewModel(Project model) : base(model, new UndoContext())
         {
             _model = model;
-            Properties["BaseUnits"].ValueChanged += baseUnitChanged;
+            Properties["Base"].ValueChanged += baseUnitChanged;
             Properties["PixelDensity"].ValueChanged += pixelDensityChanged;
         }
 
         public void InitializeCollections()
         {
-            Folders = new SyncedCollection<SortedItemsViewModel>(Model.Folders, UndoContext, x => x as SortedItemsViewModel);
-            ExportProfiles = new SyncedCollection<ExportProfileModel>(Model.ExportProfiles, UndoContext, x => exportProfileFactory(x));
+            Folders = new SyncedCollection<ProjectFolderViewModel>(Model.Folders, UndoContext, x => new ProjectFolderViewModel(UndoContext) { Name = (x as ProjectFolder)?.ProjectPath });
+            ExportProfiles = new SyncedCollection<ExportProfileViewModel>(Model.ExportProfiles, UndoContext, x => exportProfileFactory(x));
             Layouts = new SyncedCollection<LayoutViewModel>(Model.Layouts, UndoContext, x => layoutFactory(x));
             DataSources = new SyncedCollection<DataSourceViewModel>(Model.DataSources, UndoContext, x => dataSourceFactory(x));
-            Sets = new SyncedCollection<SetEditorViewModel>(Model.Sets, UndoContext, x => setFactory(x));
+            Sets = new SyncedCollection<SetViewModel>(Model.Sets, UndoContext, x => setFactory(x));
 
             MacroStore = new MacroStoreViewModel(Model.MacroStore, UndoContext);
-            ItemsByType = new List<SortedItemsViewModel>
+            ItemsByType = new List<ProjectFolderViewModel>
             {
-                new SortedItemsViewModel() { Name = "Layouts", Items = Layouts},
-                new SortedItemsViewModel() { Name = "Sets", Items = Sets},
-                new SortedItemsViewModel() { Name = "DataSources", Items = DataSources},
-                new SortedItemsViewModel() { Name = "ExportProfiles", Items = ExportProfiles},
+                new ProjectFolderViewModel(UndoContext) { Name = "Layouts", Items = Layouts, GetClipboardType = ClipboardType.CocktailLayout },
+                new ProjectFolderViewModel(UndoContext) { Name = "Sets", Items = Sets, GetClipboardType = ClipboardType.CocktailSet },
+                new ProjectFolderViewModel(UndoContext) { Name = "DataSources", Items = DataSources, GetClipboardType = ClipboardType.CocktailDataSource },
+                new ProjectFolderViewModel(UndoContext) { Name = "ExportProfiles", Items = ExportProfiles, GetClipboardType = ClipboardType.CocktailExportProfile },
             };
             HasUntrackedChanges = false;
         }
@@ -68,14 +70,14 @@ namespace App.Views
             {
                 _model = value;
                 Properties = new PropertyCollection(_model, UndoContext);
-                Properties["BaseUnits"].ValueChanged += pixelDensityChanged;
+                Properties["Base"].ValueChanged += baseUnitChanged;
                 Properties["PixelDensity"].ValueChanged += pixelDensityChanged;
                 OnPropertyChanged("Model");
             }
         }
 
-        private List<SortedItemsViewModel> _itemsByType = new List<SortedItemsViewModel>();
-        public List<SortedItemsViewModel> ItemsByType
+        private List<ProjectFolderViewModel> _itemsByType = new List<ProjectFolderViewModel>();
+        public List<ProjectFolderViewModel> ItemsByType
         {
             get
             {
@@ -88,8 +90,8 @@ namespace App.Views
             }
         }
 
-        private List<IBindableItem> _itemsByFolder = new List<IBindableItem>();
-        public List<IBindableItem> ItemsByFolder
+        private List<ViewModelBase> _itemsByFolder = new List<ViewModelBase>();
+        public List<ViewModelBase> ItemsByFolder
         {
             get
             {
@@ -116,9 +118,9 @@ namespace App.Views
             }
         }
 
-        private SyncedCollection<ExportProfileModel> _exportProfiles;
+        private SyncedCollection<ExportProfileViewModel> _exportProfiles;
 
-        public SyncedCollection<ExportProfileModel> ExportProfiles
+        public SyncedCollection<ExportProfileViewModel> ExportProfiles
         {
             get
             {
@@ -131,9 +133,9 @@ namespace App.Views
             }
         }
 
-        private SyncedCollection<SetEditorViewModel> _sets;
+        private SyncedCollection<SetViewModel> _sets;
 
-        public SyncedCollection<SetEditorViewModel> Sets
+        public SyncedCollection<SetViewModel> Sets
         {
             get
             {
@@ -225,8 +227,8 @@ namespace App.Views
             OnPropertyChanged("PixelsPerUnit");
         }
 
-        private SyncedCollection<SortedItemsViewModel> _folders;
-        public SyncedCollection<SortedItemsViewModel> Folders
+        private SyncedCollection<ProjectFolderViewModel> _folders;
+        public SyncedCollection<ProjectFolderViewModel> Folders
         {
             get
             {
@@ -249,7 +251,7 @@ namespace App.Views
                 m_isSelected = value;
                 if (m_isSelected)
                 {
-                    AppSession.Instance.SelectedItem = this;
+                    Globals.Instance.SelectedItem = this;
                 }
                 OnPropertyChanged("IsSelected");
             }
@@ -273,19 +275,19 @@ namespace App.Views
         /// <returns>
         ///   <c>true</c> if items of the specified kind can be added; otherwise, <c>false</c>.
         /// </returns>
-        public bool IsSupportedItemKind(ClipboardObjectKind kind)
+        public bool CanPaste(ClipboardType kind)
         {
             return 
-                (  kind == ClipboardObjectKind.CocktailLayout
-                || kind == ClipboardObjectKind.CocktailSet
-                || kind == ClipboardObjectKind.CocktailDataSource
-                || kind == ClipboardObjectKind.CocktailExportProfile);
+                (  kind == ClipboardType.CocktailLayout
+                || kind == ClipboardType.CocktailSet
+                || kind == ClipboardType.CocktailDataSource
+                || kind == ClipboardType.CocktailExportProfile);
         }
         /// <summary>
         /// Adds the item to the project and selects it.
         /// </summary>
         /// <param name="item">The item.</param>
-        public void AddItem(object item)
+        public void Paste(object item)
         {
             if (item is Layout)
             {
@@ -299,7 +301,7 @@ namespace App.Views
             if (item is Set)
             {
                 Sets.Add(item as Set);
-                SetEditorViewModel model = Sets.FirstOrDefault(x => x.Model == item as Set);
+                SetViewModel model = Sets.FirstOrDefault(x => x.Model == item as Set);
                 if (model != null)
                 {
                     model.IsSelected = true;
@@ -317,7 +319,7 @@ namespace App.Views
             if (item is ExportProfile)
             {
                 ExportProfiles.Add(item as ExportProfile);
-                ExportProfileModel model = ExportProfiles.FirstOrDefault(x => x.Model == item as ExportProfile);
+                ExportProfileViewModel model = ExportProfiles.FirstOrDefault(x => x.Model == item as ExportProfile);
                 if (model != null)
                 {
                     model.IsSelected = true;
@@ -339,13 +341,13 @@ namespace App.Views
         /// Finds the view model that wraps the specified set.
         /// </summary>
         /// <returns>
-        /// The <see cref="SetEditorViewModel"/>.
+        /// The <see cref="SetViewModel"/>.
         /// </returns>
-        public SetEditorViewModel FindSet(Set set)
+        public SetViewModel FindSet(Set set)
         {
             return Sets.FirstOrDefault(x => x.Model == set);
         }
-        internal ExportProfileModel FindExportProfile(ExportProfile profile)
+        internal ExportProfileViewModel FindExportProfile(ExportProfile profile)
         {
             return ExportProfiles.FirstOrDefault(x => x.Model == profile);
         }
@@ -372,26 +374,26 @@ namespace App.Views
                 {
                     dsm.Model.DefaultLayout = null;
                     dsm.Model.OnPropertyChanged(nameof(DataSource.DefaultLayout));
-                    AppSession.Instance.Log.Info("Removed '" + layoutModel.Model.Name + "' from Default Layout of '" + dsm.Model.Name + "'");
+                    Globals.Instance.Log.Info("Removed '" + layoutModel.Model.Name + "' from Default Layout of '" + dsm.Model.Name + "'");
                 }
                 IEnumerable< ColumnValueToLayoutMap > collection = dsm.Model.DataSourceLayoutMap.ColumnToLayoutMap.Where(x => x.Layout == layoutModel.Model).ToList();
                 foreach (var item in collection)
                 {
                     dsm.Model.DataSourceLayoutMap.ColumnToLayoutMap.Remove(item);
-                    AppSession.Instance.Log.Info("Removed '" + layoutModel.Model.Name + "' from Default Layouts of '" + dsm.Model.Name + "'");
+                    Globals.Instance.Log.Info("Removed '" + layoutModel.Model.Name + "' from Default Layouts of '" + dsm.Model.Name + "'");
                 }
 
                 if (dsm.Model.DefaultBackLayout == layoutModel.Model)
                 {
                     dsm.Model.DefaultBackLayout = null;
                     dsm.Model.OnPropertyChanged(nameof(DataSource.DefaultBackLayout));
-                    AppSession.Instance.Log.Info("Removed '" + layoutModel.Model.Name + "' from Default Back Layout of '" + dsm.Model.Name + "'");
+                    Globals.Instance.Log.Info("Removed '" + layoutModel.Model.Name + "' from Default Back Layout of '" + dsm.Model.Name + "'");
                 }
                 IEnumerable<ColumnValueToLayoutMap> collection1 = dsm.Model.DataSourceBackLayoutMap.ColumnToLayoutMap.Where(x => x.Layout == layoutModel.Model).ToList();
                 foreach (var item in collection1)
                 {
                     dsm.Model.DataSourceBackLayoutMap.ColumnToLayoutMap.Remove(item);
-                    AppSession.Instance.Log.Info("Removed '" + layoutModel.Model.Name + "' from Default Back Layouts of '" + dsm.Model.Name + "'");
+                    Globals.Instance.Log.Info("Removed '" + layoutModel.Model.Name + "' from Default Back Layouts of '" + dsm.Model.Name + "'");
                 }
             }
             Layouts.Remove(layoutModel.Model);
@@ -401,7 +403,7 @@ namespace App.Views
         /// Removes the set.
         /// </summary>
         /// <param name="setModel">The set model.</param>
-        public void RemoveSet(SetEditorViewModel setModel)
+        public void RemoveSet(SetViewModel setModel)
         {
             Sets.Remove(setModel.Model);
             HasUntrackedChanges = true;
@@ -410,7 +412,7 @@ namespace App.Views
         /// Removes the export profile.
         /// </summary>
         /// <param name="profile">The profile.</param>
-        public void RemoveExportProfile(ExportProfileModel profile)
+        public void RemoveExportProfile(ExportProfileViewModel profile)
         {
             foreach (DataSourceViewModel dsm in DataSources)
             {
@@ -418,16 +420,16 @@ namespace App.Views
                 {
                     dsm.Model.DefaultExportProfile = null;
                     dsm.Model.OnPropertyChanged(nameof(DataSource.DefaultExportProfile));
-                    AppSession.Instance.Log.Info("Removed '" + profile.Model.Name + "' from Default Export Profile of '" + dsm.Model.Name + "'");
+                    Globals.Instance.Log.Info("Removed '" + profile.Model.Name + "' from Default Export Profile of '" + dsm.Model.Name + "'");
                 }
             }
-            foreach (SetEditorViewModel sm in Sets)
+            foreach (SetViewModel sm in Sets)
             {
                 if(sm.Model.DefaultExportProfile == profile.Model)
                 {
                     sm.Model.DefaultExportProfile = null;
                     sm.Model.OnPropertyChanged(nameof(Set.DefaultExportProfile));
-                    AppSession.Instance.Log.Info("Removed '" + profile.Model.Name + "' from Default Export Profile of '" + sm.Model.Name + "'");
+                    Globals.Instance.Log.Info("Removed '" + profile.Model.Name + "' from Default Export Profile of '" + sm.Model.Name + "'");
                 }
             }
             ExportProfiles.Remove(profile.Model);
@@ -457,15 +459,15 @@ namespace App.Views
             // should do this first as saves UI objects
             foreach (LayoutViewModel model in Layouts)
             {
-                if (!model.SaveLayoutImages(false)) { return false; }
+                if (!model.Save(false)) { return false; }
             }
-            foreach (SetEditorViewModel model in Sets)
+            foreach (SetViewModel model in Sets)
             {
-                if (!model.SaveAtlasData(false)) { return false; }
+                if (!model.Save(false)) { return false; }
             }
-            foreach (ExportProfileModel model in ExportProfiles)
+            foreach (ExportProfileViewModel model in ExportProfiles)
             {
-                if (!model.SaveAtlasData(false)) { return false; }
+                if (!model.Save(false)) { return false; }
             }
 
             if (forceSaveAs || String.IsNullOrEmpty(Model.FileName))
@@ -473,11 +475,11 @@ namespace App.Views
                 // Configure save file dialog box
                 Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog();
                 dlg.FileName = Model.Name ?? "cocktail"; // Default file name
-                dlg.DefaultExt = ".xml"; // Default file extension
-                dlg.Filter = "JalroRio (.xml)|*.xml"; // Filter files by extension
-                if (!string.IsNullOrEmpty(AppSession.Instance.RootPath))
+                dlg.DefaultExt = Strings.CocktailExtension; // Default file extension
+                dlg.Filter = Strings.Filtert_ocktailP_rojectFilt; // Filter files by extension
+                if (!string.IsNullOrEmpty(Globals.Instance.RootPath))
                 {
-                    dlg.InitialDirectory = AppSession.Instance.RootPath;
+                    dlg.InitialDirectory = Globals.Instance.RootPath;
                 }
                 // Show save file dialog box
                 bool? result = dlg.ShowDialog();
@@ -494,10 +496,9 @@ namespace App.Views
                     return false;
                 }
             }
-            using (var stream = new FileStream(Model.FileName, FileMode.Create))
+            using (XmlWriter writer = XmlWriter.Create(Model.FileName, new XmlWriterSettings { Indent = true }))
             {
-                XmlSerializer xmlSerializer = new XmlSerializer(typeof(Project), string.Empty);
-                xmlSerializer.Serialize(stream, Model);
+                Model.WriteXml(writer);
             }
             foreach(DataSourceViewModel source in DataSources)
             {
@@ -507,6 +508,19 @@ namespace App.Views
             HasUntrackedChanges = false;
             UndoContext.SetSaved();
             return true;
+        }
+
+        public override bool Save(bool saveAs = false)
+        {
+            return TrySave(saveAs);
+        }
+
+        /// <summary>
+        /// Matches the colours of the layouts' elements with the project's colour management settings.
+        /// </summary>
+        internal void ColorMatchLayoutElements()
+        {
+            Model.ApplyColorManagement();
         }
 
         /// <summary>
@@ -520,21 +534,20 @@ namespace App.Views
             // should do this first as saves UI objects
             foreach (LayoutViewModel model in Layouts)
             {
-                if (!model.SaveLayoutImages(false)) { return false; }
+                if (!model.Save(false)) { return false; }
             }
-            foreach (SetEditorViewModel model in Sets)
+            foreach (SetViewModel model in Sets)
             {
-                if (!model.SaveAtlasData(false)) { return false; }
+                if (!model.Save(false)) { return false; }
             }
-            foreach (ExportProfileModel model in ExportProfiles)
+            foreach (ExportProfileViewModel model in ExportProfiles)
             {
-                if (!model.SaveAtlasData(false)) { return false; }
+                if (!model.Save(false)) { return false; }
             }
 
-            using (var stream = new FileStream(Model.FileName, FileMode.Create))
+            using (XmlWriter writer = XmlWriter.Create(dest_path, new XmlWriterSettings { Indent = true }))
             {
-                XmlSerializer xmlSerializer = new XmlSerializer(typeof(Project), string.Empty);
-                xmlSerializer.Serialize(stream, Model);
+                Model.WriteXml(writer);
             }
             return true;
         }
@@ -543,13 +556,13 @@ namespace App.Views
         /// Reads a ProjectViewModel from a file, with the FileName property already set.
         /// </summary>
         /// <param name="filename">A string containing the full path to the file to open.</param>
-        public static ProjectViewModel Load(string filename)
+        public static async Task<ProjectViewModel> Load(string filename)
         {
-            Cocktail.Model.Project p = null;
-            using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
+            Cocktail.Model.Project p = new Project();
+            p.FileName = filename;
+            using (XmlReader reader = XmlReader.Create(filename))
             {
-                XmlSerializer xmlSerializer = new XmlSerializer(typeof(Project), string.Empty);
-                p = (xmlSerializer.Deserialize(stream)) as Project;
+                await p.ReadXml(reader);
             }
             p.FileName = filename;
             return new ProjectViewModel(p);
@@ -560,9 +573,9 @@ namespace App.Views
         /// </summary>
         internal void CheckVersionAndRefresh()
         {
-            if (Model.Version != null && Model.Version.Number > AppSession.Instance.EditorVersion)
+            if (Model.Version != null && Model.Version.Number > Globals.Instance.EditorVersion)
             {
-                AppSession.Instance.Log.Warning($"{Model.FileName} has a file format version {Model.Version.Number} newer than this editor supports. Features may not behave as expected. Consider downloading the latest build of the editor from https://www.jalrorio.com/ ");
+                Globals.Instance.Log.Warning($"{Model.FileName} has a file format version {Model.Version.Number} newer than this editor supports. Features may not behave as expected. Consider downloading the latest build of the editor from https://www.jalrorio.com/ ");
                 VersionMismatchDialog warning = new VersionMismatchDialog()
                 {
                     Owner = Application.Current.MainWindow,
@@ -599,23 +612,23 @@ namespace App.Views
             return null;
         }
 
-        private SetEditorViewModel setFactory(object x)
+        private SetViewModel setFactory(object x)
         {
             Set set = x as Set;
             if (set != null)
             {
                 HasUntrackedChanges = true;
-                return new SetEditorViewModel(set, new UndoContext());
+                return new SetViewModel(set, new UndoContext());
             }
             return null;
         }
-        private ExportProfileModel exportProfileFactory(object x)
+        private ExportProfileViewModel exportProfileFactory(object x)
         {
             ExportProfile p = x as ExportProfile;
             if (p != null)
             {
                 HasUntrackedChanges = true;
-                return new ExportProfileModel(p, new UndoContext());
+                return new ExportProfileViewModel(p, new UndoContext());
             }
             return null;
         }

@@ -347,12 +347,12 @@ namespace Cocktail.View
                     DataTemplate Template = Resources["LayerDragDropContainerTemplate"] as DataTemplate;
                     if (Template != null)
                     {
-                        (System.Windows.Application.Current.MainWindow as MainWindow).ShowDragAndDropTemplate(layer, Template);
+                        (System.Windows.Application.Current.MainWindow as MainWindow).ShowDragAdorner(layer, Template);
                     }
                     if (DragDrop.DoDragDrop(this, data, DragDropEffects.Copy | DragDropEffects.Move) == DragDropEffects.None)
                     {
                         this.InDragDrop = false;
-                        (System.Windows.Application.Current.MainWindow as MainWindow).HideDragAndDropTemplate();
+                        (System.Windows.Application.Current.MainWindow as MainWindow).HideDragAdorner();
                         if (_currentDragOverItem != null)
                         {
                             _currentDragOverItem.IsDragOver = false;
@@ -370,7 +370,7 @@ namespace Cocktail.View
         {
             this.InDragDrop = false;
 
-            (System.Windows.Application.Current.MainWindow as MainWindow).HideDragAndDropTemplate();
+            (System.Windows.Application.Current.MainWindow as MainWindow).HideDragAdorner();
 
             if (_currentDragOverItem != null)
             {

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Collections.ObjectModel;
 using System.IO;
 using Microsoft.Win32;
-using Cocktail.Render;
 using Cocktail.Model;
 using System.Linq;
 using System.Windows;
@@ -13,7 +12,6 @@ using Cocktail.View;
 using Cocktail.Model.Data;
 using Cocktail.Model.Export;
 using Cocktail.ViewModel.Export;
-using Cocktail.ViewModel.Data;
 
 namespace Cocktail.ViewModel
 {
@@ -23,6 +21,7 @@ namespace Cocktail.ViewModel
     ObservableCollection<TabItemViewModel> m_tabItems = new ObservableCollection<TabItemViewModel>();
     ObservableCollection<ViewModelBase> m_propertiesTabItems = new ObservableCollection<ViewModelBase>();
     PropertyCollection m_toolbarProperties;
+    LayoutViewModel m_selectedLayoutVM;
 
     public MainWindowViewModel()
       : base(null, null)
@@ -50,6 +49,11 @@ namespace Cocktail.ViewModel
     public ObservableCollection<ViewModelBase> PropertiesTabItems { get { return m_propertiesTabItems; } private set { m_propertiesTabItems = value; OnPropertyChanged("PropertiesTabItems"); } }
 
     public PropertyCollection ToolBarProperties { get { return m_toolbarProperties; } set { m_toolbarProperties = value; OnPropertyChanged("ToolBarProperties"); } }
+
+    /// <summary>
+    /// The layout last selected, the one the layout editor shows
+    /// </summary>
+    public LayoutViewModel SelectedLayoutVM { get { return m_selectedLayoutVM; } set { m_selectedLayoutVM = value; OnPropertyChanged("SelectedLayoutVM"); } }
 
 
     internal void AddGlobalProperties()
@@ -83,7 +87,7 @@ namespace Cocktail.ViewModel
       };
 
       Project = new ProjectViewModel(project);
-      Project.Init();
+      Project.InitializeCollections();
       Project.Save();
     }
 
@@ -96,10 +100,45 @@ namespace Cocktail.ViewModel
       Layout layout = new Layout();
       Project.Layouts.Add(layout);
 
-      LayoutViewModel layoutVm = Project.GetLayoutVmFromLayout(layout);
+      LayoutViewModel layoutVm = Project.FindLayout(layout);
 
       TabItems.Add(layoutVm);
       Globals.Instance.CurrentTabItem = layoutVm;
+    }
+
+    /// <summary>
+    /// New layout holding a QR code that fills it
+    /// </summary>
+    public void NewQRCodeLayout()
+    {
+      Layout layout = new Layout();
+      layout.Layers.Add(new Cocktail.Model.Layers.QrCodeLayer() { Width = layout.Width, Height = layout.Height });
+      Project.Layouts.Add(layout);
+
+      LayoutViewModel layoutVm = Project.FindLayout(layout);
+
+      TabItems.Add(layoutVm);
+      Globals.Instance.CurrentTabItem = layoutVm;
+    }
+
+    /// <summary>
+    /// Opens the editor settings as a document
+    /// </summary>
+    public void NewConfig()
+    {
+      AddTabItem(Globals.Instance.Settings);
+    }
+
+    /// <summary>
+    /// Shows the layout editor with the selected layout, else the project's first layout
+    /// </summary>
+    public void ShowLayoutEditor()
+    {
+      LayoutViewModel layoutVm = SelectedLayoutVM ?? Project?.Layouts.FirstOrDefault();
+      if (layoutVm != null)
+      {
+        AddTabItem(layoutVm);
+      }
     }
 
     /// <summary>
@@ -110,7 +149,7 @@ namespace Cocktail.ViewModel
       Set set = new Set();
       Project.Sets.Add(set);
 
-      SetViewModel setVm = Project.GetSetVmFromSet(set);
+      SetViewModel setVm = Project.FindSet(set);
 
       TabItems.Add(setVm);
       Globals.Instance.CurrentTabItem = setVm;
@@ -120,7 +159,7 @@ namespace Cocktail.ViewModel
     {
       var ep = new ExportProfile();
       Project.ExportProfiles.Add(ep);
-      var epVm = Project.GetExportProfileViewModelFromExportProfile(ep);
+      var epVm = Project.FindExportProfile(ep);
       TabItems.Add(epVm);
       Globals.Instance.CurrentTabItem = epVm;
     }
@@ -234,7 +273,7 @@ namespace Cocktail.ViewModel
     public void AddDataSource(DataSource datasource)
     {
       Project.Model.DataSources.Add(datasource);
-      var dataSourceVm = Project.GetDataSourceVmFromDataSource(datasource);
+      var dataSourceVm = Project.FindDataSource(datasource);
       TabItems.Add(dataSourceVm);
 
       Globals.Instance.CurrentTabItem = dataSourceVm;
@@ -310,8 +349,9 @@ namespace Cocktail.ViewModel
         if (vm != null)
         {
           Project = vm;
-          Project.Init();
+          Project.InitializeCollections();
           Project.ColorMatchLayoutElements();
+          Project.CheckVersionAndRefresh();
           Project.IsSelected = true;
         }
       }

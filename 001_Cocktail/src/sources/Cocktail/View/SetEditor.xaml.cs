@@ -259,7 +259,7 @@ namespace Cocktail.View
                     if (dt is not null)
                     {
                         MainWindow mainWnd = System.Windows.Application.Current.MainWindow as MainWindow;
-                        mainWnd.StartDragDrop(selectedObject, dt);
+                        mainWnd.ShowDragAdorner(selectedObject, dt);
                     }
 
                     if (DragDrop.DoDragDrop(this, data, DragDropEffects.Move) == DragDropEffects.None)
@@ -268,7 +268,7 @@ namespace Cocktail.View
                         InDragDrop = false;
 
                         MainWindow mainWnd = System.Windows.Application.Current.MainWindow as MainWindow;
-                        mainWnd.EndDragDrop();
+                        mainWnd.HideDragAdorner();
 
                         if (dragOverItem_ is not null)
                         {
@@ -303,7 +303,7 @@ namespace Cocktail.View
                 }
 
                 MainWindow mainWnd = System.Windows.Application.Current.MainWindow as MainWindow;
-                mainWnd.EndDragDrop();
+                mainWnd.HideDragAdorner();
 
                 if ((dragItem_ == null) ||
                     (dragItem_ == dragOverItem_))
@@ -349,7 +349,7 @@ namespace Cocktail.View
                 }
 
                 MainWindow mainWnd = System.Windows.Application.Current.MainWindow as MainWindow;
-                mainWnd.EndDragDrop();
+                mainWnd.HideDragAdorner();
 
                 dragItem_.UndoContext.StartAtomicOperation();
 

@@ -94,7 +94,7 @@ namespace Cocktail.Utility
                 using (var reader = XmlReader.Create(new StringReader(tempString)))
                     projectCopy.ReadXml(reader, false, null);
                 var projectCopyVM = new ProjectViewModel(projectCopy);
-                projectCopyVM.Init();
+                projectCopyVM.InitializeCollections();
                 var imageLinks = new List<string>();
                 //Create a temporary folder to compress at the end.
                 string projectFileLocation = tempFilePath;
