@@ -395,6 +395,11 @@ namespace App.Views {
 			}
 		}
 
+		public override string Name
+		{
+			get { return "Settings"; }
+		}
+
 		public string FilePath
 		{
 			get => ConfigFilePath;

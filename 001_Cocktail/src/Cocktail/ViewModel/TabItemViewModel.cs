@@ -17,7 +17,12 @@ namespace Cocktail.ViewModel
 		/// </summary>
 		public virtual string Name
 		{
-			get { return DisplayName; }
+			get { return base.DisplayName; }
+		}
+
+		public override string DisplayName
+		{
+			get { return Name; }
 		}
 
 		public override bool IsSelected

@@ -1,6 +1,6 @@
 using Cocktail.Model;
 using Cocktail.Model.Data;
-using Cocktail.Model.LayoutEditor;
+using NewProjectDialog = App.Views.NewProjectDialog;
 using Cocktail.Utility;
 using Cocktail.View;
 using Cocktail.ViewModel;
@@ -72,7 +72,7 @@ namespace Cocktail
 					}
 				}
 
-				if (dialog.UseTemplate == true) // extract archive
+				if (dialog.GetCreateFromTemplate() == true) // extract archive
 				{
 					string extractedFilePath = Archive.Extract(dialog.TemplateFile, projectFolder, dialog.ProjectName);
 					if (string.IsNullOrEmpty(extractedFilePath))
@@ -180,6 +180,7 @@ namespace Cocktail
 					// need to wait for all tabs to clean up
 					vm.ReleaseTabItems(oldTabs);
 					vm.Project = null;
+					Globals.Instance.CurrentProject = null;
 					CommandManager.InvalidateRequerySuggested();
 				}), System.Windows.Threading.DispatcherPriority.Background);
 			}
@@ -287,6 +288,7 @@ namespace Cocktail
 		{
 			MainWindowViewModel vm = this.DataContext as MainWindowViewModel;
 			vm.TabItems.Clear();
+			Globals.Instance.CurrentTabItem = null;
 			e.Handled = true;
 		}
 
@@ -341,7 +343,7 @@ namespace Cocktail
 					};
 					if (cd.ShowDialog() == true)
 					{
-						if (cd.Choice == 0 && !Globals.Instance.MainWindowVM.SaveAll())
+						if (cd.Choice == Choice.Option2 && !Globals.Instance.MainWindowVM.SaveAll())
 						{
 							return true;
 						}
@@ -371,6 +373,10 @@ namespace Cocktail
 					if (vm.PropertiesTabItems.Contains(tabItemVM))
 					{
 						vm.PropertiesTabItems.Remove(tabItemVM);
+					}
+					if (Globals.Instance.CurrentTabItem == tabItemVM)
+					{
+						Globals.Instance.CurrentTabItem = null;
 					}
 					e.Handled = true;
 
@@ -441,7 +447,7 @@ namespace Cocktail
 			DataSourceViewModel dsvm = Globals.Instance.SelectedItem as DataSourceViewModel;
 			if (dsvm != null)
 			{
-				dsvm.InitializeAsync(true);
+				dsvm.Refresh(true);
 			}
 		}
 
@@ -575,11 +581,15 @@ namespace Cocktail
 						if (i >= 0)
 						{
 							i += 3;
-							int j = id.LastIndexOf(Strings.slash);
+							int j = id.IndexOf(Strings.slash, i);
 							if (j >= 0)
 							{
 								j -= i;
 								id = id.Substring(i, j);
+							}
+							else
+							{
+								id = id.Substring(i);
 							}
 						}
 					}

@@ -24,11 +24,27 @@ namespace App.Views
         {
             base.OnStartup(e);
 
+            Cocktail.CommandLineOptions options = Cocktail.CommandLineOptions.Parse(e.Args);
+            if (options.IsCommandLineRun)
+            {
+                // headless: no window, the program ends with the pipeline's exit code
+                StartupUri = null;
+                ShutdownMode = ShutdownMode.OnExplicitShutdown;
+                RunHeadless(options);
+                return;
+            }
+
             if (e.Args.Length != 0)
             {
                 string openFile = e.Args[0];
-                AppSession.Instance.StartupFile = openFile;
+                Cocktail.Globals.Instance.StartupFile = openFile;
             }
+        }
+
+        private async void RunHeadless(Cocktail.CommandLineOptions options)
+        {
+            int exitCode = await new HeadlessPipeline(Cocktail.ConsoleOutput.GetStandardOutput()).Run(options);
+            Shutdown(exitCode);
         }
 
         private void OnExit(object sender, ExitEventArgs e)
@@ -39,7 +55,7 @@ namespace App.Views
         private void OnUnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
             Exception ex = (Exception)e.ExceptionObject;
-            AppSession.Instance.Log.Error("OnUnhandledException" + ex.Message);
+            Cocktail.Globals.Instance.Log.Error("OnUnhandledException" + ex.Message);
         }
     }
 }

@@ -5,18 +5,22 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Cocktail.Model.Data;
+using Cocktail.Utility;
+using Cocktail.ViewModel;
+using Cocktail.ViewModel.Export;
+using Localized = App.Views.Localized;
 
-namespace App.Views;
+namespace Cocktail.View;
 
-public sealed partial class ProjectView : UserControl
+public sealed partial class ProjectTreeView : UserControl
 {
-    public ProjectView()
+    public ProjectTreeView()
     {
         InitializeComponent();
     }
 
     public static readonly DependencyProperty ProjectProperty = DependencyProperty.Register(
-        "Project", typeof(ProjectViewModel), typeof(ProjectView), new PropertyMetadata(null));
+        "Project", typeof(ProjectViewModel), typeof(ProjectTreeView), new PropertyMetadata(null));
 
     public ProjectViewModel Project
     {
@@ -31,9 +35,9 @@ public sealed partial class ProjectView : UserControl
 
     private void Print(object sender, ExecutedRoutedEventArgs e)
     {
-        if ((e.OriginalSource as FrameworkElement)?.DataContext is IModelHost host)
+        if ((e.OriginalSource as FrameworkElement)?.DataContext is IPrintable host)
         {
-            host.PrintSet();
+            host.Print();
         }
     }
 
@@ -44,19 +48,19 @@ public sealed partial class ProjectView : UserControl
 
     private void Copy(object sender, ExecutedRoutedEventArgs e)
     {
-        if ((e.OriginalSource as FrameworkElement)?.DataContext is IClipboardSource2 source)
+        if ((e.OriginalSource as FrameworkElement)?.DataContext is IClipboardObject source)
         {
-            AppSession.Instance.Clipboard.Copy(source);
+            Globals.Instance.Clipboard.Copy(source);
         }
     }
 
     private void CheckCanPaste(object sender, CanExecuteRoutedEventArgs e)
     {
-        IDropTarget? target = e.OriginalSource as IDropTarget;
+        IClipboardTarget? target = (e.OriginalSource as FrameworkElement)?.DataContext as IClipboardTarget;
         if (target != null)
         {
-            ClipboardKind kind = ClipboardService.GetContentKind();
-            if (kind != ClipboardKind.NotSet && target.SupportsClipboardType(kind))
+            ClipboardType kind = ClipboardManager.GetDataType();
+            if (kind != ClipboardType.NotSet && target.CanPaste(kind))
             {
                 e.CanExecute = true;
                 return;
@@ -68,9 +72,9 @@ public sealed partial class ProjectView : UserControl
 
     private void Paste(object sender, ExecutedRoutedEventArgs e)
     {
-        if ((e.OriginalSource as FrameworkElement)?.DataContext is IDropTarget target)
+        if ((e.OriginalSource as FrameworkElement)?.DataContext is IClipboardTarget target)
         {
-            AppSession.Instance.Clipboard.Paste(target);
+            Globals.Instance.Clipboard.Paste(target);
         }
     }
 
@@ -81,9 +85,9 @@ public sealed partial class ProjectView : UserControl
 
     private void Export(object sender, ExecutedRoutedEventArgs e)
     {
-        if ((e.OriginalSource as FrameworkElement)?.DataContext is IClipboardSource source)
+        if ((e.OriginalSource as FrameworkElement)?.DataContext is IExportable source)
         {
-            source.ExportSet();
+            source.Export();
         }
     }
 
@@ -106,7 +110,7 @@ public sealed partial class ProjectView : UserControl
                 return;
             }
 
-            SetEditorViewModel? setVM = element.DataContext as SetEditorViewModel;
+            SetViewModel? setVM = element.DataContext as SetViewModel;
             if (setVM != null)
             {
                 e.CanExecute = !String.IsNullOrEmpty(setVM.Model.FileName.FullPath);
@@ -133,7 +137,7 @@ public sealed partial class ProjectView : UserControl
                 return;
             }
 
-            SetEditorViewModel? setVM = element.DataContext as SetEditorViewModel;
+            SetViewModel? setVM = element.DataContext as SetViewModel;
             if (setVM != null)
             {
                 Explorer.ShowInFolder(setVM.Model.FileName.FullPath);
@@ -162,16 +166,16 @@ public sealed partial class ProjectView : UserControl
                                              Option2 = Localized.NoKeep
                                          };
                 confirmationDialog.ShowDialog();
-                if (confirmationDialog.GetChoice() == 0)
+                if (confirmationDialog.Choice == Choice.Option1)
                 {
-                    AppSession.Instance.MainWindowVM.TabItems.Remove(dataSourceVM);
+                    Globals.Instance.MainWindowVM.TabItems.Remove(dataSourceVM);
                     Project.RemoveDataSource(dataSourceVM);
                 }
 
                 return;
             }
 
-            SetEditorViewModel? setVM = element.DataContext as SetEditorViewModel;
+            SetViewModel? setVM = element.DataContext as SetViewModel;
             if (setVM != null)
             {
                 var confirmationDialog = new ChoiceDialog()
@@ -182,9 +186,9 @@ public sealed partial class ProjectView : UserControl
                                              Option2 = Localized.NoKeep
                                          };
                 confirmationDialog.ShowDialog();
-                if (confirmationDialog.GetChoice() == 0)
+                if (confirmationDialog.Choice == Choice.Option1)
                 {
-                    AppSession.Instance.MainWindowVM.TabItems.Remove(setVM);
+                    Globals.Instance.MainWindowVM.TabItems.Remove(setVM);
                     Project.RemoveSet(setVM);
                 }
 
@@ -202,9 +206,9 @@ public sealed partial class ProjectView : UserControl
                                              Option2 = Localized.NoKeep
                                          };
                 confirmationDialog.ShowDialog();
-                if (confirmationDialog.GetChoice() == 0)
+                if (confirmationDialog.Choice == Choice.Option1)
                 {
-                    AppSession.Instance.MainWindowVM.TabItems.Remove(layoutVM);
+                    Globals.Instance.MainWindowVM.TabItems.Remove(layoutVM);
                     Project.RemoveLayout(layoutVM);
                 }
 
@@ -222,9 +226,9 @@ public sealed partial class ProjectView : UserControl
                                              Option2 = Localized.NoKeep
                                          };
                 confirmationDialog.ShowDialog();
-                if (confirmationDialog.GetChoice() == 0)
+                if (confirmationDialog.Choice == Choice.Option1)
                 {
-                    AppSession.Instance.MainWindowVM.TabItems.Remove(exportVM);
+                    Globals.Instance.MainWindowVM.TabItems.Remove(exportVM);
                     Project.RemoveExportProfile(exportVM);
                 }
             }
