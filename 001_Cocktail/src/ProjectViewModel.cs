@@ -440,7 +440,7 @@ namespace App.Views
         {
             foreach(LayoutViewModel lm in Layouts)
             {
-                lm.Model.RemoveDataSourceReference(dataSourceModel.Model);
+                lm.Model.RemoveReference(dataSourceModel.Model);
             }
             DataSources.Remove(dataSourceModel.Model);
             HasUntrackedChanges = true;

@@ -38,13 +38,13 @@ namespace Cocktail.ViewModel.LayoutEditor
             // Recompute the fit geometry whenever the Stretch setting changes, the
             // layer is resized, its natural dimensions change, or the alignment
             // properties change.
-            Properties["Stretch"]["Value"].ValueChanged += Group_StretchChanged;
-            Properties["Width"]["Value"].ValueChanged += Group_FitChanged;
-            Properties["Height"]["Value"].ValueChanged += Group_FitChanged;
+            Properties["Stretch"]["DesignValue"].ValueChanged += Group_StretchChanged;
+            Properties["Width"]["DesignValue"].ValueChanged += Group_FitChanged;
+            Properties["Height"]["DesignValue"].ValueChanged += Group_FitChanged;
             Properties["NaturalWidth"].ValueChanged += Group_FitChanged;
             Properties["NaturalHeight"].ValueChanged += Group_FitChanged;
-            Properties["HorizontalContentAlignment"]["Value"].ValueChanged += Group_FitChanged;
-            Properties["VerticalContentAlignment"]["Value"].ValueChanged += Group_FitChanged;
+            Properties["HorizontalContentAlignment"]["DesignValue"].ValueChanged += Group_FitChanged;
+            Properties["VerticalContentAlignment"]["DesignValue"].ValueChanged += Group_FitChanged;
             UpdateFit();
         }
         #region IUpdateViewModel
@@ -139,13 +139,13 @@ namespace Cocktail.ViewModel.LayoutEditor
         #region IDispose
         public override void Release()
         {
-            Properties["Stretch"]["Value"].ValueChanged -= Group_StretchChanged;
-            Properties["Width"]["Value"].ValueChanged -= Group_FitChanged;
-            Properties["Height"]["Value"].ValueChanged -= Group_FitChanged;
+            Properties["Stretch"]["DesignValue"].ValueChanged -= Group_StretchChanged;
+            Properties["Width"]["DesignValue"].ValueChanged -= Group_FitChanged;
+            Properties["Height"]["DesignValue"].ValueChanged -= Group_FitChanged;
             Properties["NaturalWidth"].ValueChanged -= Group_FitChanged;
             Properties["NaturalHeight"].ValueChanged -= Group_FitChanged;
-            Properties["HorizontalContentAlignment"]["Value"].ValueChanged -= Group_FitChanged;
-            Properties["VerticalContentAlignment"]["Value"].ValueChanged -= Group_FitChanged;
+            Properties["HorizontalContentAlignment"]["DesignValue"].ValueChanged -= Group_FitChanged;
+            Properties["VerticalContentAlignment"]["DesignValue"].ValueChanged -= Group_FitChanged;
             Background.Release();                   
             OpacityMask.Release();                  
             Background = null;
@@ -163,11 +163,11 @@ namespace Cocktail.ViewModel.LayoutEditor
         {
             // When stretching is switched on and no natural size is known yet,
             // take the layer's Width/Height (or the rendered size) as the natural size.
-            if ((System.Windows.Media.Stretch)Properties["Stretch"]["Value"].Value != System.Windows.Media.Stretch.None)
+            if ((System.Windows.Media.Stretch)Properties["Stretch"]["DesignValue"].Value != System.Windows.Media.Stretch.None)
             {
                 if ((double)Properties["NaturalWidth"].Value <= 0.0001)
                 {
-                    double naturalWidth = (double)Properties["Width"]["Value"].Value;
+                    double naturalWidth = (double)Properties["Width"]["DesignValue"].Value;
                     if (double.IsNaN(naturalWidth) || naturalWidth <= 0.0001)
                     {
                         naturalWidth = Model.Visual?.ActualWidth ?? 0;
@@ -179,7 +179,7 @@ namespace Cocktail.ViewModel.LayoutEditor
                 }
                 if ((double)Properties["NaturalHeight"].Value <= 0.0001)
                 {
-                    double naturalHeight = (double)Properties["Height"]["Value"].Value;
+                    double naturalHeight = (double)Properties["Height"]["DesignValue"].Value;
                     if (double.IsNaN(naturalHeight) || naturalHeight <= 0.0001)
                     {
                         naturalHeight = Model.Visual?.ActualHeight ?? 0;
@@ -199,9 +199,9 @@ namespace Cocktail.ViewModel.LayoutEditor
         /// </summary>
         private void UpdateFit()
         {
-            var stretch = (System.Windows.Media.Stretch)Properties["Stretch"]["Value"].Value;
-            double width = (double)Properties["Width"]["Value"].Value;
-            double height = (double)Properties["Height"]["Value"].Value;
+            var stretch = (System.Windows.Media.Stretch)Properties["Stretch"]["DesignValue"].Value;
+            double width = (double)Properties["Width"]["DesignValue"].Value;
+            double height = (double)Properties["Height"]["DesignValue"].Value;
             double naturalWidth = (double)Properties["NaturalWidth"].Value;
             double naturalHeight = (double)Properties["NaturalHeight"].Value;
 
@@ -249,9 +249,9 @@ namespace Cocktail.ViewModel.LayoutEditor
             // Any space left over by the scaled content is distributed according
             // to the content alignment.
             HorizontalAlignment hAlign =
-                (HorizontalAlignment)Properties["HorizontalContentAlignment"]["Value"].Value;
+                (HorizontalAlignment)Properties["HorizontalContentAlignment"]["DesignValue"].Value;
             VerticalAlignment vAlign =
-                (VerticalAlignment)Properties["VerticalContentAlignment"]["Value"].Value;
+                (VerticalAlignment)Properties["VerticalContentAlignment"]["DesignValue"].Value;
 
             ContentOffsetX = Align(hAlign, width - naturalWidth * uniformScaleX);
             ContentOffsetY = Align(vAlign, height - naturalHeight * uniformScaleY);

@@ -312,7 +312,7 @@ namespace Cocktail.Model
                 }
             }
 
-            value = Globals.Instance.FontsList.FirstOrDefault();
+            value = Globals.Instance.FontsList.FirstOrDefault().Key;
             return false;
         }
 
