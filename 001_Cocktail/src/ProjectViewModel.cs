@@ -9,7 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Threading.Tasks;
-using System.Xml;
+using System.Xml.Serialization;
 using Cocktail.Utility;
 using Cocktail.ViewModel.Export;
 
@@ -443,7 +443,7 @@ namespace Cocktail.ViewModel
         {
             foreach(LayoutViewModel lm in Layouts)
             {
-                lm.Model.RemoveDataSourceReference(dataSourceModel.Model);
+                lm.Model.RemoveReference(dataSourceModel.Model);
             }
             DataSources.Remove(dataSourceModel.Model);
             HasUntrackedChanges = true;
@@ -453,7 +453,7 @@ namespace Cocktail.ViewModel
         /// </summary>
         /// <param name="forceSaveAs">If set to <c>true</c>, we will force the SaveAs Dialog to show</param>
         /// <returns><c>true</c> if the project was saved; otherwise, <c>false</c>.</returns>
-        public bool TrySave(bool forceSaveAs)
+        public override bool Save(bool forceSaveAs = false)
         {
 
             // should do this first as saves UI objects
@@ -475,8 +475,8 @@ namespace Cocktail.ViewModel
                 // Configure save file dialog box
                 Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog();
                 dlg.FileName = Model.Name ?? "cocktail"; // Default file name
-                dlg.DefaultExt = Strings.CocktailExtension; // Default file extension
-                dlg.Filter = Strings.Filtert_ocktailP_rojectFilt; // Filter files by extension
+                dlg.DefaultExt = ".cocktail"; // Default file extension
+                dlg.Filter = "Cocktail Project (.cocktail)|*.cocktail"; // Filter files by extension
                 if (!string.IsNullOrEmpty(Globals.Instance.RootPath))
                 {
                     dlg.InitialDirectory = Globals.Instance.RootPath;
@@ -496,9 +496,10 @@ namespace Cocktail.ViewModel
                     return false;
                 }
             }
-            using (XmlWriter writer = XmlWriter.Create(Model.FileName, new XmlWriterSettings { Indent = true }))
+            using (var stream = new FileStream(Model.FileName, FileMode.Create))
             {
-                Model.WriteXml(writer);
+                XmlSerializer xmlSerializer = new XmlSerializer(typeof(Project), string.Empty);
+                xmlSerializer.Serialize(stream, Model);
             }
             foreach(DataSourceViewModel source in DataSources)
             {
@@ -508,11 +509,6 @@ namespace Cocktail.ViewModel
             HasUntrackedChanges = false;
             UndoContext.SetSaved();
             return true;
-        }
-
-        public override bool Save(bool saveAs = false)
-        {
-            return TrySave(saveAs);
         }
 
         /// <summary>
@@ -545,9 +541,10 @@ namespace Cocktail.ViewModel
                 if (!model.Save(false)) { return false; }
             }
 
-            using (XmlWriter writer = XmlWriter.Create(dest_path, new XmlWriterSettings { Indent = true }))
+            using (var stream = new FileStream(dest_path, FileMode.Create))
             {
-                Model.WriteXml(writer);
+                XmlSerializer xmlSerializer = new XmlSerializer(typeof(Project), string.Empty);
+                xmlSerializer.Serialize(stream, Model);
             }
             return true;
         }
@@ -556,16 +553,16 @@ namespace Cocktail.ViewModel
         /// Reads a ProjectViewModel from a file, with the FileName property already set.
         /// </summary>
         /// <param name="filename">A string containing the full path to the file to open.</param>
-        public static async Task<ProjectViewModel> Load(string filename)
+        public static Task<ProjectViewModel> Load(string filename)
         {
-            Cocktail.Model.Project p = new Project();
-            p.FileName = filename;
-            using (XmlReader reader = XmlReader.Create(filename))
+            Cocktail.Model.Project p = null;
+            using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
-                await p.ReadXml(reader);
+                XmlSerializer xmlSerializer = new XmlSerializer(typeof(Project), string.Empty);
+                p = (xmlSerializer.Deserialize(stream)) as Project;
             }
             p.FileName = filename;
-            return new ProjectViewModel(p);
+            return Task.FromResult(new ProjectViewModel(p));
         }
         /// <summary>
         /// Warns the user if this file has a higher Version number
