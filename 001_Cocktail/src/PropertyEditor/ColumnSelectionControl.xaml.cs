@@ -38,13 +38,13 @@ namespace Cocktail.View
         {
             if (e.Item is DataSourceColumn column)
             {
-                if (column.Header.Equals(EditableComboBox.EditingText) && !AllowVariantColumn)
+                if (column.Header.Equals(StandardColumns.Variants) && !AllowVariantColumn)
                 {
                     e.Accepted = false;
                     return;
                 }
 
-                if (column.Header.Equals(NoneText) && !AllowDataSourceColumn)
+                if (column.Header.Equals(StandardColumns.Name) && !AllowDataSourceColumn)
                 {
                     e.Accepted = false;
                     return;
@@ -78,7 +78,7 @@ namespace Cocktail.View
                     foreach(var obj in source)
                     {
                         if (obj is CollectionContainer collectionContainer
-                            && collectionContainer.Collection is ListCollectionView collection)
+                            && collectionContainer.Collection is CollectionView collection)
                         {
                             collection.Refresh();
                         }

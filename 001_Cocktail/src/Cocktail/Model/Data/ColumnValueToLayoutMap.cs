@@ -21,12 +21,12 @@ namespace Cocktail.Model.Data
 			set
 			{
 				if (m_layout != null && m_dataSource != null)
-					m_layout.RemoveDataSource(DataSource);
+					m_layout.RemoveReference(DataSource);
 
 				m_dataSource = value;
 
 				if (m_dataSource != null && m_layout != null)
-					m_layout.AddDataSource(DataSource);
+					m_layout.AddReference(DataSource);
 
 				OnPropertyChanged("DataSource");
 			}
@@ -40,14 +40,14 @@ namespace Cocktail.Model.Data
 			set
 			{
 				if (m_layout != null && DataSource != null)
-					m_layout.RemoveDataSource(DataSource);
+					m_layout.RemoveReference(DataSource);
 
 				m_layout = value;
 
 				if (m_layout != null)
 				{
 					if (DataSource != null)
-						m_layout.AddDataSource(DataSource);
+						m_layout.AddReference(DataSource);
 
 					m_layoutId = value.UniqueId;
 				}
@@ -68,19 +68,19 @@ namespace Cocktail.Model.Data
 				if (string.IsNullOrEmpty(m_layoutId))
 				{
 					if (m_layout != null && DataSource != null)
-						m_layout.RemoveDataSource(DataSource);
+						m_layout.RemoveReference(DataSource);
 
 					m_layout = null;
 				}
 				else
 				{
 					if (m_layout != null && DataSource != null)
-						m_layout.RemoveDataSource(DataSource);
+						m_layout.RemoveReference(DataSource);
 
 					m_layout = Globals.Instance.CurrentProject.Layouts.FirstOrDefault(bar => bar.UniqueId == m_layoutId);
 
 					if (m_layout != null && DataSource != null)
-						m_layout.AddDataSource(DataSource);
+						m_layout.AddReference(DataSource);
 				}
 
 				OnPropertyChanged("Layout");

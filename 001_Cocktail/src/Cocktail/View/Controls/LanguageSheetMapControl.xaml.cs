@@ -11,7 +11,6 @@ using Microsoft.Win32;
 using Velmetix;
 using Velmetix.Core;
 using Velmetix.Core.Undo;
-using Cocktail.Utilities;
 using Cocktail.Model;
 using Cocktail.Model.Data;
 
@@ -224,7 +223,7 @@ namespace Cocktail.View
 							//--Collapse it...
 							string rawPath = new FilePath { RelativePath = dlg.FileName }.RelativePath;
 
-							Property property = languageSheetMapViewModel.Properties["Path"];
+							Property property = languageSheetMapViewModel.Properties[nameof(LanguageSheetMap.Sheet)];
 							if (property != null)
 							{
 								property.Value = rawPath;

@@ -2,6 +2,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using Cocktail.ViewModel;
 
 namespace App.Views
 {
@@ -37,14 +38,14 @@ namespace App.Views
             {
                 if (e.AddedItems.Count == 1)
                 {
-                    if (e.AddedItems[0] is DataItem addedItem)
+                    if (e.AddedItems[0] is DataSourceItemViewModel addedItem)
                     {
                         addedItem.IsSelected = true;
                     }
                 }
                 if (e.RemovedItems.Count == 1)
                 {
-                    if (e.RemovedItems[0] is DataItem removedItem)
+                    if (e.RemovedItems[0] is DataSourceItemViewModel removedItem)
                     {
                         removedItem.IsSelected = false;
                     }
