@@ -581,15 +581,11 @@ namespace Cocktail
 						if (i >= 0)
 						{
 							i += 3;
-							int j = id.IndexOf(Strings.slash, i);
+							int j = (id + Strings.slash).IndexOf(Strings.slash, i);
 							if (j >= 0)
 							{
 								j -= i;
 								id = id.Substring(i, j);
-							}
-							else
-							{
-								id = id.Substring(i);
 							}
 						}
 					}

@@ -246,7 +246,7 @@ namespace Cocktail.View
                     }
 
                     DataObject data = new DataObject();
-                    data.SetData("SetElementViewModel", data);
+                    data.SetData("SetElementViewModel", selectedObject);
 
                     // allow removal of the item
                     selectedObject.IsInDragAndDrop = true;
@@ -318,7 +318,7 @@ namespace Cocktail.View
                 e.Effects = DragDropEffects.Move;
                 setViewModel.SetItems.Remove(dragItem_.Model);
 
-                int idx = dragOverItem_ is not null ? setViewModel.SetItems.IndexOf(dragOverItem_.Model) : (setViewModel.SetItems.Count+1);
+                int idx = dragOverItem_ is not null ? setViewModel.SetItems.IndexOf(dragOverItem_.Model) : setViewModel.SetItems.Count;
 
                 setViewModel.SetItems.Insert(idx, dragItem_.Model);
 
