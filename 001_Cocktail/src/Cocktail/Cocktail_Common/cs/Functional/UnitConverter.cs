@@ -10,9 +10,6 @@ namespace Cocktail.Model
             return Value == 0 ? 1 : Value ?? 1;
         }
 
-        // Pixels per unit, by which the ranged unit attribute divides its pixel limits to show them in units.
-        internal static double unitsPerInch() => NPixelsPerUnit();
-
         public bool FromText(string text, out object value)
         {
             if (double.TryParse(text, out var Value))
