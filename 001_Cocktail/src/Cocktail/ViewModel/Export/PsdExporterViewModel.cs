@@ -167,8 +167,8 @@ namespace Cocktail.ViewModel.Export
             IProgress<ProgressData> progress, ExportResult result, ref int exportedImages,
             int i, string itemId, DataSource dataSource, LayoutViewModel layoutVm, bool back, double dpi)
         {
-            IMagickImage<ushort> flat = null;
-            List<(string Name, IMagickImage<ushort> Image)> layers = null;
+            IMagickImage<byte> flat = null;
+            List<(string Name, IMagickImage<byte> Image)> layers = null;
             try
             {
                 control.DataSource = dataSource;
@@ -178,7 +178,7 @@ namespace Cocktail.ViewModel.Export
                 bool opaque = Model.Background == ExportBackground.White;
                 flat = ToMagick(RenderWholeCard(control, layoutVm, dpi), opaque);
                 layers = Model.LayerMode == PsdLayerMode.SingleRender
-                    ? new List<(string, IMagickImage<ushort>)>()
+                    ? new List<(string, IMagickImage<byte>)>()
                     : RenderLayers(control, layoutVm, dpi);
 
                 // Render once, write the first file and copy it for the other copies.
@@ -237,9 +237,9 @@ namespace Cocktail.ViewModel.Export
         // Renders each layer as its own bitmap: all layer containers are made
         // transparent except the layer in focus and its ancestors, so one render
         // captures exactly one layer.
-        private List<(string Name, IMagickImage<ushort> Image)> RenderLayers(PreviewControl control, LayoutViewModel layoutVm, double dpi)
+        private List<(string Name, IMagickImage<byte> Image)> RenderLayers(PreviewControl control, LayoutViewModel layoutVm, double dpi)
         {
-            var result = new List<(string Name, IMagickImage<ushort> Image)>();
+            var result = new List<(string Name, IMagickImage<byte> Image)>();
 
             Layout exportLayout = CloneLayout(layoutVm.Model);
             var enabled = new Dictionary<Layer, bool>();
@@ -410,9 +410,9 @@ namespace Cocktail.ViewModel.Export
             }
         }
 
-        private IMagickImage<ushort> ToMagick(RenderTargetBitmap bmp, bool flatten)
+        private IMagickImage<byte> ToMagick(RenderTargetBitmap bmp, bool flatten)
         {
-            IMagickImage<ushort> image;
+            IMagickImage<byte> image;
             if (Model.ExportCMYK)
             {
                 string profile = string.IsNullOrEmpty(Model.ColorProfile.RelativePath) ? null : Model.ColorProfile.FullPath;
