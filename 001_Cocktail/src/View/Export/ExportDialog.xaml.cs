@@ -1,5 +1,5 @@
 using Cocktail.Model.Export;
-using Cocktail.Model.Layer;
+using App.Views;
 using Cocktail.ViewModel.Export;
 using Velmetix.Core.Undo;
 using System.Collections.Generic;
@@ -137,6 +137,16 @@ public partial class ExportDialog
 					exporterType = ExporterType.ImageSheet;
 					exp = (CurrentExporter as ImageSheetExporterViewModel).Model as ImageSheetExporter;
 				}
+				else if (CurrentExporter is PsdExporterViewModel)
+				{
+					exporterType = ExporterType.Psd;
+					exp = (CurrentExporter as PsdExporterViewModel).Model;
+				}
+				else if (CurrentExporter is PdfExporterViewModel)
+				{
+					exporterType = ExporterType.Pdf;
+					exp = (CurrentExporter as PdfExporterViewModel).Model;
+				}
 				using (var strm = new MemoryStream())
 				{
 					var xs = new XmlSerializer(typeof(Model.Export.Exporter), string.Empty);
@@ -180,7 +190,7 @@ public partial class ExportDialog
 
 	private void CommandBinding_CanUndo(object sender, CanExecuteRoutedEventArgs e)
 	{
-		e.CanExecute = SelectedExporter.UndoContext != null && SelectedExporter.UndoContext.CanUndo;
+		e.CanExecute = SelectedExporter?.UndoContext != null && SelectedExporter.UndoContext.CanUndo;
 	}
 
 	private void CommandBinding_Undo(object sender, ExecutedRoutedEventArgs e)
@@ -190,7 +200,7 @@ public partial class ExportDialog
 
 	private void CommandBinding_CanRedo(object sender, CanExecuteRoutedEventArgs e)
 	{
-		e.CanExecute = SelectedExporter.UndoContext != null && SelectedExporter.UndoContext.CanRedo;
+		e.CanExecute = SelectedExporter?.UndoContext != null && SelectedExporter.UndoContext.CanRedo;
 	}
 
 	private void CommandBinding_Redo(object sender, ExecutedRoutedEventArgs e)

@@ -3,25 +3,26 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Cocktail;
+using Cocktail.ViewModel.Export;
 
-namespace App.Views {
+namespace Cocktail.View {
     /// <summary>
     /// Interaction logic for PrintSizeChooser.xaml
     /// </summary>
-    public sealed partial class PrinterDialog : Window {
-        public static readonly DependencyProperty PrinterProperty = DependencyProperty.Register(nameof(Printer), typeof(PrintJob), typeof(PrinterDialog), new PropertyMetadata(null));
-        public PrintJob Printer
+    public sealed partial class PrintOptionsDialog : Window {
+        public static readonly DependencyProperty PrinterProperty = DependencyProperty.Register(nameof(Printer), typeof(ImageSheetPrinterViewModel), typeof(PrintOptionsDialog), new PropertyMetadata(null));
+        public ImageSheetPrinterViewModel Printer
         {
             get
             {
-                return (PrintJob)GetValue(PrinterProperty);
+                return (ImageSheetPrinterViewModel)GetValue(PrinterProperty);
             }
             set
             {
                 SetValue(PrinterProperty, value);
             }
         }
-        public PrinterDialog()
+        public PrintOptionsDialog()
         {
             InitializeComponent();
         }
