@@ -11,6 +11,8 @@ namespace Cocktail.Model.Export
 		public static Exporter CreateExporter(ExporterType type)
 		{
 			var project = Globals.Instance.CurrentProject;
+			if (project == null)
+				return null; // e.g. a profile read from XML before the project is current: its exporter comes from the file
 			var language = (string)project.DefaultLanguage;
 			var cmyk = project.DefaultColorSpace == ProjectColorSpace.Cmyk;
 			switch (type)

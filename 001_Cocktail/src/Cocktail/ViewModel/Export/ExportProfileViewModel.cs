@@ -7,6 +7,7 @@ using Velmetix.Core.Undo;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 
@@ -74,7 +75,7 @@ namespace Cocktail.ViewModel.Export
             protected set
             {
                 _DefaultExporter = value;
-                OnPropertyChanged( nameof( Model.DefaultExporterType ) );
+                OnPropertyChanged( nameof( DefaultExporter ) );
             }
         }
         #endregion
@@ -155,25 +156,26 @@ namespace Cocktail.ViewModel.Export
         {
             if( Model.DefaultExporter != null )
             {
-                switch( Model.DefaultExporter )
-                {
-                case ImagesExporter e:
-                    DefaultExporter = new ImagesExporterViewModel( e, UndoContext );
-                    break;
-                case ImageSheetExporter e:
-                    DefaultExporter = new ImageSheetExporterViewModel( e, UndoContext );
-                    break;
-                case PsdExporter e:
-                    DefaultExporter = new PsdExporterViewModel( e, UndoContext );
-                    break;
-                case PdfExporter e:
-                    DefaultExporter = new PdfExporterViewModel( e, UndoContext );
-                    break;
-                default:
-                    break;
-                }
+                DefaultExporter = WrapExporter( Model.DefaultExporter ) ?? DefaultExporter;
             }
 
+        }
+
+        IExporterViewModel WrapExporter( object exporter )
+        {
+            switch( exporter )
+            {
+            case ImagesExporter e:
+                return new ImagesExporterViewModel( e, UndoContext );
+            case ImageSheetExporter e:
+                return new ImageSheetExporterViewModel( e, UndoContext );
+            case PsdExporter e:
+                return new PsdExporterViewModel( e, UndoContext );
+            case PdfExporter e:
+                return new PdfExporterViewModel( e, UndoContext );
+            default:
+                return null;
+            }
         }
 
         LayoutExporterMapViewModel WrapLayoutExporterMap(object obj)
@@ -209,12 +211,40 @@ namespace Cocktail.ViewModel.Export
 
         #region IExporterViewModel
 
-        public Task Export( IList<SetElement> setItems, string containerName )
+        // Items whose layout a layout-exporter map names go to that map's exporter, the rest to the default one.
+        public async Task Export( IList<SetElement> setItems, string containerName )
         {
-            return DefaultExporter.Export( setItems, containerName );
+            var result = new ExportResult();
+            var rest = new List<SetElement>( setItems );
+            foreach( LayoutExporterMapViewModel map in LayoutExporterMaps )
+            {
+                IExporterViewModel exporter = WrapExporter( map.Model.Exporter );
+                var mapped = rest.Where( item => map.Model.LayoutIds != null && map.Model.LayoutIds.Contains( CardResolver.Resolve( item, false ).FrontLayout?.UniqueId ) ).ToList();
+                if( exporter == null || mapped.Count == 0 )
+                {
+                    continue;
+                }
+                rest.RemoveAll( mapped.Contains );
+                await exporter.Export( mapped, containerName );
+                AddResult( result, exporter.LastResult );
+            }
+            if( rest.Count > 0 )
+            {
+                await DefaultExporter.Export( rest, containerName );
+                AddResult( result, DefaultExporter.LastResult );
+            }
+            _LastResult = result;
         }
 
-        public ExportResult LastResult => DefaultExporter?.LastResult;
+        static void AddResult( ExportResult result, ExportResult part )
+        {
+            foreach( CardOutcomeEntry entry in part?.Entries ?? new List<CardOutcomeEntry>() )
+            {
+                result.Record( entry.ItemId, entry.Outcome, entry.Message, entry.IsBack );
+            }
+        }
+
+        public ExportResult LastResult => _LastResult;
 
         PropertyCollection IExporterViewModel.Properties
         {
@@ -242,6 +272,7 @@ namespace Cocktail.ViewModel.Export
         ExportProfile _Model = null;
         bool _IsLocked;
         IExporterViewModel _DefaultExporter;
+        ExportResult _LastResult;
         #endregion
         #endregion
     }
