@@ -284,7 +284,7 @@ namespace Cocktail.ViewModel.Export
         }
 
         // The PSD layer name: the layer's own name when it has one, otherwise a numbered name.
-        private static string UnitName(Layer layer, int index)
+        internal static string UnitName(Layer layer, int index)
         {
             if (!String.IsNullOrWhiteSpace(layer.Name))
             {
@@ -296,7 +296,7 @@ namespace Cocktail.ViewModel.Export
 
         // The units of a layout, in the order the layers read on the card. In
         // FlatStack mode non-empty groups other than warps are descended into.
-        private static List<LayerUnit> GetUnits(Layout layout, PsdLayerMode mode)
+        internal static List<LayerUnit> GetUnits(Layout layout, PsdLayerMode mode)
         {
             var result = new List<LayerUnit>();
             foreach (Layer layer in layout.Layers)
@@ -327,7 +327,7 @@ namespace Cocktail.ViewModel.Export
             }
         }
 
-        private static void ForEachLayer(Layout layout, Action<Layer> action)
+        internal static void ForEachLayer(Layout layout, Action<Layer> action)
         {
             foreach (Layer layer in layout.Layers)
             {
@@ -335,7 +335,7 @@ namespace Cocktail.ViewModel.Export
             }
         }
 
-        private static void ForEachLayer(Layer layer, Action<Layer> action)
+        internal static void ForEachLayer(Layer layer, Action<Layer> action)
         {
             action(layer);
             if (layer is Cocktail.Model.Layers.GroupLayer group)
@@ -349,7 +349,7 @@ namespace Cocktail.ViewModel.Export
 
         // Round trips the layout through its own serializer to get an independent
         // copy the export can change without touching the live design.
-        private static Layout CloneLayout(Layout model)
+        internal static Layout CloneLayout(Layout model)
         {
             var serializer = new System.Xml.Serialization.XmlSerializer(typeof(Layout), string.Empty);
             using var ms = new System.IO.MemoryStream();
@@ -360,7 +360,7 @@ namespace Cocktail.ViewModel.Export
 
         // A layer without a link is enabled; a linked value that cannot be
         // resolved falls back to the design value.
-        private static bool ResolveEnabled(Layer layer, DataSource source, string itemId, string locale)
+        internal static bool ResolveEnabled(Layer layer, DataSource source, string itemId, string locale)
         {
             DataLink<bool> link = layer.IsEnabled;
             if (link == null)
@@ -396,7 +396,7 @@ namespace Cocktail.ViewModel.Export
             return link.DesignValue;
         }
 
-        private static void CollectLayerContainers(DependencyObject root, Dictionary<Layer, FrameworkElement> map)
+        internal static void CollectLayerContainers(DependencyObject root, Dictionary<Layer, FrameworkElement> map)
         {
             if (root is ListViewItem item && item.DataContext is LayerViewModel vm && vm.Model != null)
             {
@@ -515,7 +515,7 @@ namespace Cocktail.ViewModel.Export
         }
 
         // A layer rendered as one PSD layer, with the groups it sits in.
-        private sealed class LayerUnit
+        internal sealed class LayerUnit
         {
             private readonly Layer m_layer;
             private readonly List<Layer> m_ancestors;
