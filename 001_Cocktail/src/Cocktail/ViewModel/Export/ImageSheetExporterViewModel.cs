@@ -64,8 +64,8 @@ namespace Cocktail.ViewModel.Export
                 if( this.Model.MaxItems > 0 && this.Model.MaxItems < totalItems )
                     totalItems = this.Model.MaxItems;
 
-                var progressData = ProgressRequest.Percentage( $"Exporting as {this.Name}", totalItems, exporter.ExportFolder );
-                return Globals.Instance.GetProgressRunner().StartProgressTask( progressData,
+                var progressData = new ProgressOptions { Message = $"Exporting as {this.Name}", MaxValue = totalItems, IsDeterminate = true };
+                return new DialogUtility().RunAsyncWithDialog( progressData,
                     ( progress, ct ) => ExportDocumentAsync( setItems, progress, ct ) );
             }
 
@@ -82,6 +82,8 @@ namespace Cocktail.ViewModel.Export
             // would otherwise animate on the main thread. Rendering there keeps the UI responsive instead of animating the gif or freezing the WPF windows
             // when the Freeze() method is called.
             double baseDpi = Globals.Instance.CurrentProject.PixelDensity;
+            if( Globals.Instance.CurrentProject.Base == BaseUnits.Centimeters )
+                baseDpi *= 2.54; // Convert from pixels/cm
             await StaTask.Start( () =>
             {
                 try
@@ -176,7 +178,7 @@ namespace Cocktail.ViewModel.Export
                                 pageHeight = pageHeight * Model.Scale + (verticalMargin * 2);
                             }
 
-                            CreatePageItem( result, resolved, pageWidth, pageHeight, itemScale, ref newPageNeeded, ref isBackPageNeeded, ref backItemsOnPage, ref placementsOnPage, ref page, ref backPage, ref columns, ref rows, ref lastItemOffsetX, ref lastItemOffsetY, horizontalMargin, verticalMargin, i, ref itemSize );
+                            CreatePageItem( result, resolved, pageWidth, pageHeight, itemScale, ref newPageNeeded, ref isBackPageNeeded, ref backItemsOnPage, ref placementsOnPage, ref page, ref backPage, ref columns, ref rows, ref lastItemOffsetX, ref lastItemOffsetY, horizontalMargin / Model.Scale, verticalMargin / Model.Scale, i, ref itemSize );
                         }
 
                         // Save after the last item
@@ -251,7 +253,7 @@ namespace Cocktail.ViewModel.Export
             // Don't attempt to dump out the image if there's nothing there.
             if( (int)pageWidth <= 0 || (int)pageHeight <= 0 )
             {
-                Globals.Instance.Log.Error( $"Empty image sheet page {pageNumber + 1} ({(int)pageWidth}x{(int)pageHeight}); skipping file write." );
+                Globals.Instance.Log.Error( $"Empty image sheet page {pageNumber} ({(int)pageWidth}x{(int)pageHeight}); skipping file write." );
                 return false;
             }
 

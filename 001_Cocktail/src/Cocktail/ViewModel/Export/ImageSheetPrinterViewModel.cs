@@ -81,12 +81,11 @@ namespace Cocktail.ViewModel.Export
 
                 // Run the export off the UI thread on the background worker (ProgressDialog shows the
                 // per-card progress). The printer leg is dispatcher-bound too, so it runs on an STA thread.
-                var progressCommand = new ProgressDialog()
+                var progressCommand = new ProgressOptions()
                 {
                     Message = "Creating a preview of the file(s) to be printed, this might take awhile...",
-                    MaxProgress = count,
-                    Prefix = "Generating preview images...",
-                    PrefixFunc = (i) => "Generating preview image for item..."
+                    MaxValue = count,
+                    IsDeterminate = true
                 };
 
                 double printableAreaWidth = localPrinter.PrintableAreaWidth;
@@ -94,7 +93,7 @@ namespace Cocktail.ViewModel.Export
                 string printerName = localPrinter.PrintQueue.FullName;
                 PrintTicket printTicket = localPrinter.PrintTicket;
 
-                Globals.Instance.BackgroundWorkerViewModel.StartProgress(progressCommand,
+                new DialogUtility().RunAsyncWithDialog(progressCommand,
                     (progress, cancellationToken) => PrintAsync(setItems, printableAreaWidth, printableAreaHeight, printerName, printTicket, progress, cancellationToken));
             }
         }
@@ -251,16 +250,16 @@ namespace Cocktail.ViewModel.Export
                                 columnsPerPage = columnsPerPage < 1 ? 1 : columnsPerPage;
                                 rowsPerPage = rowsPerPage < 1 ? 1 : rowsPerPage;
 
-                                hMargin = (a4Width - (imgWidth * columnsPerPage)) * 0.5d;
-                                vMargin = (a4Height - (imgHeight * rowsPerPage)) * 0.5d;
+                                hMargin = (a4Width - (imgWidth * columnsPerPage)) * 0.5d / settings.Scale;
+                                vMargin = (a4Height - (imgHeight * rowsPerPage)) * 0.5d / settings.Scale;
                             }
                             else
                             {
                                 columnsPerPage = settings.Columns;
                                 rowsPerPage = settings.Rows;
 
-                                hMargin = settings.HorizontalPageMargin;
-                                vMargin = settings.VerticalPageMargin;
+                                hMargin = settings.HorizontalPageMargin / settings.Scale;
+                                vMargin = settings.VerticalPageMargin / settings.Scale;
                             }
                         }
 

@@ -65,8 +65,8 @@ namespace Cocktail.ViewModel.Export
                 total *= 2;
             }
 
-            var task = ExportTask.Create("Export", total, (string)Model.ExportFolder);
-            return Globals.Instance.GetExportRunner().StartExport(task,
+            var task = new ProgressOptions { Message = "Export", MaxValue = total, IsDeterminate = true };
+            return new DialogUtility().RunAsyncWithDialog(task,
                 (p, ct) => ExportPsdAsync(setItems, Model.ExportBacks, Model.Language, p, ct));
         }
 
@@ -77,6 +77,11 @@ namespace Cocktail.ViewModel.Export
             var result = new ExportResult();
             this.LastResult = result;
             double dpi = Globals.Instance.CurrentProject.PixelDensity;
+            if (Globals.Instance.CurrentProject.Base == BaseUnits.Centimeters)
+            {
+                // Convert from pixels/cm:
+                dpi *= 2.54;
+            }
 
             await Utility.StaTask.Start(() =>
             {

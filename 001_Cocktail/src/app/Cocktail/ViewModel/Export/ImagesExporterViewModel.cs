@@ -52,9 +52,9 @@ internal class ImagesExporterViewModel : ViewModelBase, IExporterViewModel
         int count = setItems.Aggregate(0, (a, b) => a + b.Count);
         if (Model.ExportBacks)
             count *= 2;
-        var progress = ProgressWindowViewModel.Create(Strings.ExportProgressTitle, count, Model.ExportFolder);
+        var progress = new ProgressOptions { Message = Strings.ExportProgressTitle, MaxValue = count, IsDeterminate = true };
 
-        return Globals.Instance.MainWindow.RunWithProgress(progress,
+        return new DialogUtility().RunAsyncWithDialog(progress,
             (report, ct) => ExportImagesAsync(setItems, Model.ExportBacks, Model.Language, report, ct));
     }
 
@@ -64,6 +64,8 @@ internal class ImagesExporterViewModel : ViewModelBase, IExporterViewModel
         LastResult = result;
 
         double dpi = Globals.Instance.CurrentProject.PixelDensity;
+        if (Globals.Instance.CurrentProject.Base == BaseUnits.Centimeters)
+            dpi *= 2.54; // Convert from pixels/cm
 
         await StaTask.Start(() =>
         {
