@@ -22,6 +22,7 @@ namespace Cocktail.Model.Export
         private readonly Dictionary<int, Color> m_cmykToRgbCache = new Dictionary<int, Color>();
         private readonly Dictionary<int, Color> m_proofCache = new Dictionary<int, Color>();
         private string m_lastProfileRelativePath;
+        private string m_profilePath; // the working profile when it is a CMYK one, else null (plain CMYK conversion)
         private CmykRenderingIntent m_lastIntent;
         private bool m_lastBpc;
 
@@ -52,6 +53,7 @@ namespace Cocktail.Model.Export
                 m_cmykToRgbCache.Clear();
                 m_proofCache.Clear();
 
+                m_profilePath = ColorManagedExporter.IsCmykProfile(current) == false ? null : current;
                 if (ColorManagedExporter.IsCmykProfile(current) == false)
                 {
                     Globals.Instance.Log.Warning(AF("uCXRaQIITKG2N/jESCaTas09VCpU5XO1C4KA9YtkmtEJrzruIki4PzK1rSKad94H") + project?.WorkingColorProfile.RelativePath + AF("wcU0joQpEKxLE5+K6Iow2w=="));
@@ -67,7 +69,7 @@ namespace Cocktail.Model.Export
 
             if (!m_rgbToCmykCache.TryGetValue(key, out var cached))
             {
-                cached = ColorManagedExporter.RgbToCmyk(color.R, color.G, color.B, m_lastProfileRelativePath, m_lastIntent, m_lastBpc);
+                cached = ColorManagedExporter.RgbToCmyk(color.R, color.G, color.B, m_profilePath, m_lastIntent, m_lastBpc);
                 m_rgbToCmykCache[key] = cached;
             }
 
@@ -86,7 +88,7 @@ namespace Cocktail.Model.Export
 
             if (!m_cmykToRgbCache.TryGetValue(key, out var cached))
             {
-                (byte r, byte g, byte b) = ColorManagedExporter.CmykToRgb(c, m, y, k, m_lastProfileRelativePath, m_lastIntent, m_lastBpc);
+                (byte r, byte g, byte b) = ColorManagedExporter.CmykToRgb(c, m, y, k, m_profilePath, m_lastIntent, m_lastBpc);
                 cached = Color.FromRgb(r, g, b);
                 m_cmykToRgbCache[key] = cached;
             }
@@ -107,8 +109,8 @@ namespace Cocktail.Model.Export
 
             if (!m_proofCache.TryGetValue(key, out var cached))
             {
-                var (cc, cm, cy, ck) = ColorManagedExporter.RgbToCmyk(color.R, color.G, color.B, m_lastProfileRelativePath, m_lastIntent, m_lastBpc);
-                (byte r, byte g, byte b) = ColorManagedExporter.CmykToRgb(cc, cm, cy, ck, m_lastProfileRelativePath, m_lastIntent, m_lastBpc);
+                var (cc, cm, cy, ck) = ColorManagedExporter.RgbToCmyk(color.R, color.G, color.B, m_profilePath, m_lastIntent, m_lastBpc);
+                (byte r, byte g, byte b) = ColorManagedExporter.CmykToRgb(cc, cm, cy, ck, m_profilePath, m_lastIntent, m_lastBpc);
                 cached = Color.FromArgb(color.A, r, g, b);
                 m_proofCache[key] = cached;
             }
