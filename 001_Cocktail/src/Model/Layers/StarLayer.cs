@@ -4,9 +4,9 @@ using Velmetix.Core;
 namespace Cocktail.ViewModel.LayoutEditor;
 
 /// <summary>
-/// View model of a star layer.
+/// Star layer view model.
 /// </summary>
-internal sealed class StarLayerViewModel : LayerViewModel
+public class StarLayerViewModel : LayerViewModel
 {
     private BrushHolderViewModel fill;
 
@@ -57,11 +57,11 @@ internal sealed class StarLayerViewModel : LayerViewModel
     {
         Manipulator = new RectangleManipulatorViewModel(this, ParentLayout)
         {
-            TopProperty = base.Properties[Cocktail.Properties.Layout.TopProperty],
-            LeftProperty = base.Properties[Cocktail.Properties.Layout.LeftProperty],
-            WidthProperty = base.Properties[Cocktail.Properties.Layout.WidthProperty],
-            HeightProperty = base.Properties[Cocktail.Properties.Layout.HeightProperty],
-            RotationProperty = base.Properties[Cocktail.Properties.Layout.RotationProperty]
+            TopProperty = base.Properties["Top"],
+            LeftProperty = base.Properties["Left"],
+            WidthProperty = base.Properties["Width"],
+            HeightProperty = base.Properties["Height"],
+            RotationProperty = base.Properties["Rotation"]
         };
         Fill = new BrushHolderViewModel(starLayer.Fill.DesignValue, undoContext, this);
         Stroke = new BrushHolderViewModel(starLayer.Stroke.DesignValue, undoContext, this);
