@@ -1,6 +1,8 @@
 namespace Cocktail.Model.Export
 {
-	// Which placeholders a file name pattern accepts: per image, or per sheet (pages).
+	/// <summary>
+	/// Which placeholders a file name pattern accepts: per exported image, or per sheet.
+	/// </summary>
 	public enum TokenScope
 	{
 		Image,
