@@ -5,7 +5,7 @@ namespace App.Views {
 	using System.Windows.Media;
 	using System.Linq;
 
-	public sealed class AlignmentPanel : Cocktail.View.AlignmentCanvas, IBoundsProvider {
+	public sealed class AlignmentPanel : Cocktail.View.AlignmentCanvas, Cocktail.View.ICellPanel {
 		public static readonly System.Windows.DependencyProperty
 			VerticalContentAlignmentProperty =
 				System.Windows.DependencyProperty.Register(
@@ -149,7 +149,7 @@ namespace App.Views {
 				var fe = child as System.Windows.FrameworkElement;
 				if (fe != null)
 				{
-					var r = GetChildRect(fe.DataContext);
+					var r = GetCellRect(fe.DataContext);
 					double width = child.DesiredSize.Width;
 					double height = child.DesiredSize.Height;
 					double x = 0;
@@ -354,7 +354,7 @@ namespace App.Views {
 					object,
 					System.Windows.Rect>();
 
-		public Rect GetChildRect(object o)
+		public Rect GetCellRect(object o)
 		{
 			Rect r;
 			return _rects.TryGetValue(o, out r) ? r : new Rect();
