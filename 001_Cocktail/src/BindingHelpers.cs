@@ -496,9 +496,9 @@ public class DataLinkBinding : MarkupExtension
 				var bindings = new List<Tuple<bool, string>>();
 
 				bindings.Add(new Tuple<bool, string>(false, LayoutLinkValue.BindingValuePrefix + Property + LayoutLinkType.BindingTypeSuffix));
-				bindings.Add(new Tuple<bool, string>(false, LayoutLinkValue.BindingValuePrefix + Property + LayoutLinkMapped.BindingMappedSuffix));
-				bindings.Add(new Tuple<bool, string>(false, LayoutLinkValue.BindingValuePrefix + Property + LayoutLinkFilter.BindingFilterSuffix));
 				bindings.Add(new Tuple<bool, string>(false, LayoutLinkValue.BindingValuePrefix + Property + LayoutLinkDefault.BindingDefaultSuffix));
+				bindings.Add(new Tuple<bool, string>(false, LayoutLinkValue.BindingValuePrefix + Property + LayoutLinkFilter.BindingFilterSuffix));
+				bindings.Add(new Tuple<bool, string>(false, LayoutLinkValue.BindingValuePrefix + Property + LayoutLinkMapped.BindingMappedSuffix));
 
 				bindings.Add(new Tuple<bool, string>(true, "DataSource"));
 				bindings.Add(new Tuple<bool, string>(true, "ItemId"));

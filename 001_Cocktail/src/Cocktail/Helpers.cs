@@ -148,7 +148,7 @@ internal static partial class LayerOperations
 
     private static void OffsetProperty(LayerViewModel layer, string name, double delta)
     {
-        Property property = layer.Properties[name]["Value"];
+        Property property = layer.Properties[name]["DesignValue"];
         property.Value = (double)property.Value + delta;
     }
 
@@ -266,7 +266,7 @@ internal static partial class LayerOperations
 
         // Gets the difference between the coordinate system of the group and the coordinate system of the target
         // which we will use to apply our relative move.
-        double rotation = (double)group.Properties["Rotation"]["Value"].Value;
+        double rotation = (double)group.Properties["Rotation"]["DesignValue"].Value;
         GeneralTransform transform = layerElement.TransformToVisual(groupElement);
         LayerPlacement placement = CalculatePlacement(layer, transform, groupElement, rotation);
 
@@ -518,7 +518,7 @@ internal static partial class LayerOperations
             return;
         }
 
-        double rotation = (double)group.Properties["Rotation"]["Value"].Value;
+        double rotation = (double)group.Properties["Rotation"]["DesignValue"].Value;
         GeneralTransform transform = childElement.TransformToVisual(groupElement);
 
         var placements = new List<LayerPlacement>();
@@ -598,10 +598,10 @@ internal static partial class LayerOperations
         switch (layer.Model)
         {
             case LineLayer:
-                layer.Properties["X1"]["Value"].Value = placement.ParentStart.X;
-                layer.Properties["Y1"]["Value"].Value = placement.ParentStart.Y;
-                layer.Properties["X2"]["Value"].Value = placement.ParentEnd.X;
-                layer.Properties["Y2"]["Value"].Value = placement.ParentEnd.Y;
+                layer.Properties["X1"]["DesignValue"].Value = placement.ParentStart.X;
+                layer.Properties["Y1"]["DesignValue"].Value = placement.ParentStart.Y;
+                layer.Properties["X2"]["DesignValue"].Value = placement.ParentEnd.X;
+                layer.Properties["Y2"]["DesignValue"].Value = placement.ParentEnd.Y;
                 break;
 
             case ShapeLayer when layer is ShapeLayerViewModel shapeViewModel:
@@ -622,13 +622,13 @@ internal static partial class LayerOperations
                 }
 
             default:
-                layer.Properties["HorizontalAlignment"]["Value"].Value = HorizontalAlignment.Left;
-                layer.Properties["VerticalAlignment"]["Value"].Value = VerticalAlignment.Top;
-                layer.Properties["Left"]["Value"].Value = placement.ParentTopLeft.X;
-                layer.Properties["Top"]["Value"].Value = placement.ParentTopLeft.Y;
+                layer.Properties["HorizontalAlignment"]["DesignValue"].Value = HorizontalAlignment.Left;
+                layer.Properties["VerticalAlignment"]["DesignValue"].Value = VerticalAlignment.Top;
+                layer.Properties["Left"]["DesignValue"].Value = placement.ParentTopLeft.X;
+                layer.Properties["Top"]["DesignValue"].Value = placement.ParentTopLeft.Y;
                 if (Math.Abs(placement.AngleRelativeToParent) > 1E-4)
                 {
-                    Property rotation = layer.Properties["Rotation"]["Value"];
+                    Property rotation = layer.Properties["Rotation"]["DesignValue"];
                     rotation.Value = (double)rotation.Value + placement.AngleRelativeToParent;
                 }
 
@@ -728,7 +728,7 @@ internal static partial class LayerOperations
             return;
         }
 
-        if (Math.Abs((double)group.Properties["Rotation"]["Value"].Value) > 1E-4)
+        if (Math.Abs((double)group.Properties["Rotation"]["DesignValue"].Value) > 1E-4)
         {
             Globals.Instance.Log.Error("Cannot Crop To Children while a rotation is applied to the row.");
             return;
@@ -830,8 +830,8 @@ internal static partial class LayerOperations
             return;
         }
 
-        HorizontalAlignment groupHorizontal = (HorizontalAlignment)group.Properties["HorizontalAlignment"]["Value"].Value;
-        VerticalAlignment groupVertical = (VerticalAlignment)group.Properties["VerticalAlignment"]["Value"].Value;
+        HorizontalAlignment groupHorizontal = (HorizontalAlignment)group.Properties["HorizontalAlignment"]["DesignValue"].Value;
+        VerticalAlignment groupVertical = (VerticalAlignment)group.Properties["VerticalAlignment"]["DesignValue"].Value;
 
         group.UndoContext.StartAtomicOperation();
 
@@ -862,8 +862,8 @@ internal static partial class LayerOperations
                     // change since the "preferred" alignment applies to the parent while the child layer is still being
                     // laid out based on the original position (ideally this shouldn't be necessary).
                     // So we need to compensate for that by reversing the offset manually.
-                    HorizontalAlignment horizontal = (HorizontalAlignment)child.Properties["HorizontalAlignment"]["Value"].Value;
-                    VerticalAlignment vertical = (VerticalAlignment)child.Properties["VerticalAlignment"]["Value"].Value;
+                    HorizontalAlignment horizontal = (HorizontalAlignment)child.Properties["HorizontalAlignment"]["DesignValue"].Value;
+                    VerticalAlignment vertical = (VerticalAlignment)child.Properties["VerticalAlignment"]["DesignValue"].Value;
                     OffsetProperty(child, "Left", -left + GetChildHorizontalOffset(horizontal, containerWidth, width));
                     OffsetProperty(child, "Top", -top + GetChildVerticalOffset(vertical, containerHeight, height));
                     break;
@@ -875,8 +875,8 @@ internal static partial class LayerOperations
         OffsetProperty(group, "Top", top + GetGroupVerticalOffset(groupVertical, containerHeight, height));
 
         // change size
-        group.Properties["Width"]["Value"].Value = width;
-        group.Properties["Height"]["Value"].Value = height;
+        group.Properties["Width"]["DesignValue"].Value = width;
+        group.Properties["Height"]["DesignValue"].Value = height;
 
         // change pivot
         group.Properties["PivotX"].Value = width;
@@ -989,7 +989,7 @@ internal static partial class LayerOperations
         }
     }
 
-    private static GeneralTransform GetTransformToGroup(Visual visual, BaseGroupLayerViewModel group, FrameworkElement fallback)
+    private static GeneralTransform GetTransformToGroup(System.Windows.Media.Visual visual, BaseGroupLayerViewModel group, FrameworkElement fallback)
     {
         if (group is WarpLayerViewModel warp && !warp.SuspendWarp && warp.Model.Visual is FrameworkElement warpElement)
         {
@@ -1093,7 +1093,7 @@ internal static partial class LayerOperations
         }
 
         Shape shapeElement = FindRenderedShape(visual);
-        FrameworkElement container = FindNamedAncestor(visual, "CocktailVisualObject");
+        FrameworkElement container = FindTaggedAncestor(visual, "CocktailVisualObject");
         if (shapeElement is null || container is null)
         {
             return null;

@@ -48,6 +48,10 @@ namespace Cocktail.Model
         public double BleedArea { get; set; }
 
         [XmlIgnore]
+        [FloatProperty("Zoom", Min = 0.1, Max = 4)]
+        public double Zoom { get; set; } = 1.0;
+
+        [XmlIgnore]
         public OrientationMode Orientation => Width > Height ? OrientationMode.Landscape : OrientationMode.Portrait;
 
         public ObservableCollection<Layer> Layers { get; set; } = new ObservableCollection<Layer>();

@@ -1,6 +1,5 @@
 using Cocktail.Model;
 using Cocktail.Model.Layers;
-using Cocktail.Model.Layers.Patterns;
 using Cocktail.Utility;
 using Cocktail.View;
 using Cocktail.ViewModel;
@@ -346,12 +345,12 @@ namespace Cocktail.View
                     DataTemplate Template = Resources["LayerDragDropContainerTemplate"] as DataTemplate;
                     if (Template != null)
                     {
-                        (System.Windows.Application.Current.MainWindow as MainWindow).ShowDragAndDropTemplate(layer, Template);
+                        (System.Windows.Application.Current.MainWindow as MainWindow).ShowDragAdorner(layer, Template);
                     }
                     if (DragDrop.DoDragDrop(this, data, DragDropEffects.Copy | DragDropEffects.Move) == DragDropEffects.None)
                     {
                         this.InDragDrop = false;
-                        (System.Windows.Application.Current.MainWindow as MainWindow).HideDragAndDropTemplate();
+                        (System.Windows.Application.Current.MainWindow as MainWindow).HideDragAdorner();
                         if (_currentDragOverItem != null)
                         {
                             _currentDragOverItem.IsDragOver = false;
@@ -369,7 +368,7 @@ namespace Cocktail.View
         {
             this.InDragDrop = false;
 
-            (System.Windows.Application.Current.MainWindow as MainWindow).HideDragAndDropTemplate();
+            (System.Windows.Application.Current.MainWindow as MainWindow).HideDragAdorner();
 
             if (_currentDragOverItem != null)
             {

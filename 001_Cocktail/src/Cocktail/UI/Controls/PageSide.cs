@@ -1,0 +1,11 @@
+namespace Cocktail.View
+{
+    /// <summary>
+    /// The side of a card a preview shows.
+    /// </summary>
+    public enum PageSide
+    {
+        Front,
+        Back
+    }
+}
