@@ -135,6 +135,7 @@ namespace Cocktail.View {
 		}
 
 		private void CocktailWindow_MouseDown(object sender, MouseButtonEventArgs e) {
+			Focus(); // the editor's keys (nudge, delete, ...) need the keyboard focus inside it
 			// Right-click with the select tool opens the context menu of whatever is under the cursor.
 			if (e.ChangedButton == MouseButton.Right && Layout?.CurrentTool is SelectToolViewModel) {
 				if (TryOpenShapeContextMenu(e) || TryOpenWarpContextMenu(e) || TryOpenLayerContextMenu(e)) {
@@ -822,6 +823,7 @@ namespace Cocktail.View {
 						_currentLayout.PropertyChanged -= LayoutViewModel_PropertyChanged;
 					}
 					_currentLayout = vm;
+					Layout = vm;
 					if (vm != null) {
 						vm.PropertyChanged += LayoutViewModel_PropertyChanged;
 					}
@@ -949,7 +951,7 @@ namespace Cocktail.View {
 				e.Handled = true;
 				return;
 			}
-			LayerOperations.Nudge(layerVM, dx, dy);
+			LayerOperations.MoveLayer(layerVM, dx, dy);
 			e.Handled = true;
 		}
 
@@ -959,7 +961,7 @@ namespace Cocktail.View {
 
 		private void Duplicate_Executed(object sender, ExecutedRoutedEventArgs e) {
 			if (Globals.Instance.SelectedItem is LayerViewModel layerVM) {
-				LayerOperations.Duplicate(layerVM);
+				LayerOperations.DuplicateLayer(layerVM);
 				e.Handled = true;
 			}
 		}
@@ -972,7 +974,7 @@ namespace Cocktail.View {
 		private void ToggleGroup_Executed(object sender, ExecutedRoutedEventArgs e) {
 			var layerVM = Globals.Instance.SelectedItem as LayerViewModel;
 			if (LayerOperations.CanUngroup(layerVM)) {
-				LayerOperations.Ungroup(layerVM);
+				LayerOperations.UngroupLayer(layerVM);
 				e.Handled = true;
 				return;
 			}
@@ -987,7 +989,7 @@ namespace Cocktail.View {
 			if (parent == null) {
 				return null;
 			}
-			if (parent is FrameworkElement frameworkElement && frameworkElement.Tag != null && frameworkElement.Tag.Equals("SceneView")) {
+			if (parent is FrameworkElement frameworkElement && frameworkElement.Tag != null && frameworkElement.Tag.Equals("CocktailVisualObject")) {
 				return frameworkElement;
 			}
 			return GetSceneView(parent);
@@ -1250,7 +1252,7 @@ namespace Cocktail.View {
 		}
 
 		private void BindableScrollViewer_SizeChanged(object sender, SizeChangedEventArgs e) {
-			if (sender is BindableScrollViewer) {
+			if (sender is App.Views.SyncedScrollViewer) {
 				UpdateGrid = true;
 				UpdateGrid = false;
 			}

@@ -148,6 +148,12 @@ public abstract class ManipulatorViewBase : UserControl
         }
     }
 
+    /// <summary>Lays the handles out again where they are (no new transform to apply).</summary>
+    protected void UpdateAnchorLayoutTransforms() => InvalidateArrange();
+
+    /// <summary>Measures the control again, so handles reaching past the box are taken into account.</summary>
+    protected void InvalidateControlBoxMarginOverhang() => InvalidateMeasure();
+
     protected virtual Matrix AdjustDisplayMatrix(Matrix visualToSelection) => visualToSelection;
     protected virtual bool HasContent() => true;
     protected virtual void OnVisualDataContextDisconnected() { }
@@ -174,7 +180,7 @@ public abstract class ManipulatorViewBase : UserControl
     {
         if (VisualTreeHelper.GetParent(obj) is { } parent)
         {
-            if (parent is FrameworkElement { Tag: not null } cp && cp.Tag.Equals("LayerContainer"))
+            if (parent is FrameworkElement { Tag: not null } cp && cp.Tag.Equals("CocktailVisualObject"))
                 return cp;
 
             return FindLayerContainer(parent);

@@ -408,7 +408,7 @@ namespace Cocktail.View
             // Re-arm the update cycle even while the anchors stay hidden.
             ScheduleVisualUpdate();
 
-            bool transformTabOpen = (DataContext as ShapeManipulatorViewModel)?.TransformTabOpen ?? false;
+            bool transformTabOpen = DataContext is ShapeManipulatorViewModel;
             if (!transformTabOpen)
             {
                 // Only the per-frame work, so the overlay stays on the moving shape.
