@@ -6,15 +6,16 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using Cocktail.Model.Data;
+using Cocktail.ViewModel;
 using Velmetix.Core;
 using Velmetix.Core.Undo;
 
-namespace App.Views
+namespace Cocktail.View
 {
     /// <summary>
     /// A control that shows layouts from the data source
     /// </summary>
-    public sealed partial class LayoutView : UserControl
+    public sealed partial class PreviewControl : UserControl
     {
         #region Fields
 
@@ -25,7 +26,7 @@ namespace App.Views
         /// <summary>
         /// Constructor
         /// </summary>
-        public LayoutView()
+        public PreviewControl()
         {
             lock (mutex)
             {
@@ -39,61 +40,61 @@ namespace App.Views
         /// A dependency property data source for a list of items
         /// </summary>
         public static readonly DependencyProperty DataSourceProperty =
-            DependencyProperty.Register("DataSource", typeof(DataSource), typeof(LayoutView),
+            DependencyProperty.Register("DataSource", typeof(DataSource), typeof(PreviewControl),
                 new PropertyMetadata(null, DataSourcePropertyChanged));
         /// <summary>
         /// A dependency property for the current layout
         /// </summary>
         public static readonly DependencyProperty LayoutProperty =
-            DependencyProperty.Register("Layout", typeof(LayoutViewModel), typeof(LayoutView),
+            DependencyProperty.Register("Layout", typeof(LayoutViewModel), typeof(PreviewControl),
                 new PropertyMetadata(null));
         /// <summary>
         /// A dependency property for the layer list for the current layout
         /// </summary>
         public static readonly DependencyProperty LayersProperty =
-            DependencyProperty.Register("Layers", typeof(IEnumerable<ViewModelLayer>), typeof(LayoutView),
+            DependencyProperty.Register("Layers", typeof(IEnumerable<LayerViewModel>), typeof(PreviewControl),
                 new PropertyMetadata(null));
 
         /// <summary>
         /// A dependency property for the item id
         /// </summary>
         public static readonly DependencyProperty ItemIdProperty =
-            DependencyProperty.Register("ItemId", typeof(string), typeof(LayoutView),
+            DependencyProperty.Register("ItemId", typeof(string), typeof(PreviewControl),
                 new PropertyMetadata(null, ItemIdPropertyChanged));
 
         /// <summary>
         /// A dependency property for the page side
         /// </summary>
         public static readonly DependencyProperty SideProperty =
-            DependencyProperty.Register("Side", typeof(PageSide), typeof(LayoutView),
+            DependencyProperty.Register("Side", typeof(PageSide), typeof(PreviewControl),
                 new PropertyMetadata(PageSide.Front, SidePropertyChanged));
 
         /// <summary>
         /// A dependency property to indicate if the bleed area should be removed
         /// </summary>
         public static readonly DependencyProperty RemoveBleedProperty =
-            DependencyProperty.Register("RemoveBleed", typeof(bool), typeof(LayoutView),
+            DependencyProperty.Register("RemoveBleed", typeof(bool), typeof(PreviewControl),
                 new PropertyMetadata(false));
 
         /// <summary>
         /// A dependency property to indicate if the layout should report errors
         /// </summary>
         public static readonly DependencyProperty ReportErrorsProperty =
-            DependencyProperty.Register("ReportErrors", typeof(bool), typeof(LayoutView),
+            DependencyProperty.Register("ReportErrors", typeof(bool), typeof(PreviewControl),
                 new PropertyMetadata(false));
 
         /// <summary>
         /// A dependency property to indicate the current language
         /// </summary>
         public static readonly DependencyProperty CurrentLanguageProperty =
-            DependencyProperty.Register("CurrentLanguage", typeof(string), typeof(LayoutView),
-                new PropertyMetadata(AppSession.Instance.CurrentProject.DefaultLanguage.Text));
+            DependencyProperty.Register("CurrentLanguage", typeof(string), typeof(PreviewControl),
+                new PropertyMetadata(null));
 
         /// <summary>
         /// A dependency property for the zoom level
         /// </summary>
         public static readonly DependencyProperty ZoomProperty =
-            DependencyProperty.Register("Zoom", typeof(double), typeof(LayoutView),
+            DependencyProperty.Register("Zoom", typeof(double), typeof(PreviewControl),
                 new PropertyMetadata(1.0));
 
 
@@ -127,6 +128,31 @@ namespace App.Views
         }
 
         /// <summary>
+        /// Gets or sets whether the control picks the item's layout itself when the data source, item id or side changes.
+        /// </summary>
+        public bool AutoSetLayout
+        {
+            get { return IsRefreshEnabled(); }
+            set { SetRefreshEnabled(value); }
+        }
+
+        /// <summary>
+        /// A dependency property to indicate if cut lines are drawn around the card
+        /// </summary>
+        public static readonly DependencyProperty DrawCutLinesProperty =
+            DependencyProperty.Register("DrawCutLines", typeof(bool), typeof(PreviewControl),
+                new PropertyMetadata(false));
+
+        /// <summary>
+        /// Gets or sets whether cut lines are drawn around the card
+        /// </summary>
+        public bool DrawCutLines
+        {
+            get { return (bool)GetValue(DrawCutLinesProperty); }
+            set { SetValue(DrawCutLinesProperty, value); }
+        }
+
+        /// <summary>
         /// Gets or sets the project data for populating the layout from a data item
         /// </summary>
         public DataSource DataSource
@@ -136,7 +162,7 @@ namespace App.Views
         }
         private static void DataSourcePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var tempEditor = d as LayoutView;
+            var tempEditor = d as PreviewControl;
 
             if (tempEditor != null && tempEditor.IsRefreshEnabled())
             {
@@ -156,9 +182,9 @@ namespace App.Views
         /// <summary>
         /// Gets or sets the layers of the current layout
         /// </summary>
-        public IEnumerable<ViewModelLayer> Layers
+        public IEnumerable<LayerViewModel> Layers
         {
-            get { return (IEnumerable<ViewModelLayer>)GetValue(LayersProperty); }
+            get { return (IEnumerable<LayerViewModel>)GetValue(LayersProperty); }
             set { SetValue(LayersProperty, value); }
         }
 
@@ -172,7 +198,7 @@ namespace App.Views
         }
         private static void ItemIdPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var tempEditor = d as LayoutView;
+            var tempEditor = d as PreviewControl;
             if (tempEditor != null && tempEditor.IsRefreshEnabled())
             {
                 tempEditor.ResolveLayout();
@@ -189,7 +215,7 @@ namespace App.Views
         }
         private static void SidePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var tempEditor = d as LayoutView;
+            var tempEditor = d as PreviewControl;
             if (tempEditor != null && tempEditor.IsRefreshEnabled())
             {
                 tempEditor.ResolveLayout();
@@ -223,12 +249,12 @@ namespace App.Views
                 ItemId != null && DataSource.AllIds.Contains(ItemId))
             {
                 string layoutId = Side == PageSide.Front
-                    ? DataSource.GetItemFrontLayoutId(ItemId)
-                    : DataSource.GetItemBackLayoutId(ItemId);
+                    ? DataSource.GetFrontLayoutAddress(ItemId)
+                    : DataSource.GetBackLayoutAddress(ItemId);
 
                 if (!string.IsNullOrEmpty(layoutId))
                 {
-                    var layout = AppSession.Instance.CurrentProject.Layouts.FirstOrDefault(l => l.UniqueId == layoutId);
+                    var layout = Globals.Instance.CurrentProject.Layouts.FirstOrDefault(l => l.UniqueId == layoutId);
 
                     if (layout != null)
                     {
@@ -266,7 +292,7 @@ namespace App.Views
         /// Sets a single layer to be shown by the control
         /// </summary>
         /// <param name="toSet">The layer to be set to DataContext</param>
-        public void SetLayer(ViewModelLayer toSet)
+        public void SetLayer(LayerViewModel toSet)
         {
             SetRefreshEnabled(false);
             LayerList.DataContext = toSet;
@@ -276,7 +302,7 @@ namespace App.Views
                 Layout = null;
                 return;
             }
-            Layers = new List<ViewModelLayer>() { toSet };
+            Layers = new List<LayerViewModel>() { toSet };
             Layout = toSet.ParentLayout;
         }
 
