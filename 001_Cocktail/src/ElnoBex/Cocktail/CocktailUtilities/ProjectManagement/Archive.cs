@@ -381,8 +381,8 @@ namespace Cocktail.Utility
                     {
                         foreach (var row in ds.AllItems)
                         {
-                            var layoutId = ds.Model.GetDataSourceValue(row.Id);
-                            var backId = ds.Model.GetDataSourceBackValue(row.Id);
+                            var layoutId = ds.Model.GetFrontLayoutAddress(row.Id);
+                            var backId = ds.Model.GetBackLayoutAddress(row.Id);
                             if (layoutId == layout.Model.UniqueId || backId == layout.Model.UniqueId)
                             {
                                 foreach (string language in project.Model.Languages)
