@@ -142,7 +142,7 @@ namespace Cocktail.ViewModel
     {
       var ofd = new OpenFileDialog()
       {
-        DefaultExt = ".lyt",
+        DefaultExt = ".tlayout",
         Filter = AppConstants.ProjectLayoutFilter,
         InitialDirectory = Globals.Instance.RootPath
       };
@@ -305,7 +305,7 @@ namespace Cocktail.ViewModel
           Directory.SetCurrentDirectory(projectDirectory);
         }
 
-        ProjectViewModel vm = await ProjectViewModel.Load(filePath);
+        ProjectViewModel vm = ProjectViewModel.Load(filePath);
         
         if (vm != null)
         {
