@@ -337,11 +337,7 @@ namespace Cocktail.ViewModel
                     InitialDirectory = Globals.Instance.RootPath,
                     FileName = Model.Name ?? Resources.mnuFileNewSet,
                     DefaultExt = ".cts",
-<<<<<<< HEAD
-                    Filter = "Set Files|*.cts|All Files|*.*",
-=======
                     Filter = "Set Files (*.cts)|*.cts|All Files (*.*)|*.*",
->>>>>>> data
                 };
 
                 if (saveFileDlg.ShowDialog() == true)
