@@ -41,7 +41,7 @@ namespace Cocktail.Model.Layers
             {
                 if (Preset == null) return true; // old warp layers don't have preset type
 
-                return Preset.PresetType == WarpPresetType.Custom;
+                return Preset.PresetType == WarpPresetType.Custom || Preset.PresetType == WarpPresetType.None;
             }
             set { } // ignored
         }
