@@ -386,7 +386,7 @@ public class BrushDataLinkToValueConveter : DataLinkToValueConveter
 						}
 						else if (previewLayer.Model is Model.Layers.ShapeLayer shapeLayer)
 						{
-							var bounds = LayerBounds.GetShapeLayerBounds(shapeLayer);
+							var bounds = LayerOperations.GetShapeBounds(shapeLayer);
 							width = bounds.IsEmpty ? previewLayout.Model.Width : bounds.Width;
 							height = bounds.IsEmpty ? previewLayout.Model.Height : bounds.Height;
 						}

@@ -21,7 +21,7 @@ namespace Cocktail.View
                 {
                     for (int j = 0; j < mwvm.Project.Sets[i].AllItems.Count; j++)
                     {
-                        mwvm.Project.Sets[i].AllItems[j].UpdateReport();
+                        mwvm.Project.Sets[i].AllItems[j].CopyDataSourceCellValues();
                     }
                 }
 

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
+using Cocktail;
 using Cocktail.Model;
 using Cocktail.Model.Layers;
 using Cocktail.ViewModel;

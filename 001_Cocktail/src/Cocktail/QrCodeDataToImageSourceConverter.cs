@@ -39,11 +39,26 @@ public class QrCodeDataToImageSourceConverter : IMultiValueConverter
             return DependencyProperty.UnsetValue;
          }
 
-         var qRCode = new XamlQRCode(code);
-         return qRCode.GetGraphic(new Size(width, height), darkBrush, lightBrush, addQuiteZone);
+         // QRCoder's XamlQRCode is not in its .NET build: draw the modules as a PNG of about the requested size.
+         var qRCode = new PngByteQRCode(code);
+         int pixelsPerModule = Math.Max(1, (int)(Math.Min(width, height) / code.ModuleMatrix.Count));
+         byte[] png = qRCode.GetGraphic(pixelsPerModule, ToRgba(darkBrush, Colors.Black), ToRgba(lightBrush, Colors.White), addQuiteZone);
+         var image = new System.Windows.Media.Imaging.BitmapImage();
+         image.BeginInit();
+         image.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
+         image.StreamSource = new System.IO.MemoryStream(png);
+         image.EndInit();
+         image.Freeze();
+         return image;
       }
 
       return DependencyProperty.UnsetValue;
+   }
+
+   private static byte[] ToRgba(Brush brush, Color fallback)
+   {
+      Color color = brush is SolidColorBrush solid ? solid.Color : fallback;
+      return new[] { color.R, color.G, color.B, color.A };
    }
 
    public object[] ConvertBack(object? value, Type[] targetTypes, object? parameter, CultureInfo culture)

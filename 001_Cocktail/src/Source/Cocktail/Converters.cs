@@ -24,7 +24,6 @@ using Google.Apis.Sheets.v4;
 
 using Cocktail.Utility.Licensing;
 using Cocktail.Model.Data;
-using Cocktail.Controls;
 using Cocktail.ViewModel;
 using Cocktail.Model;
 #nullable enable

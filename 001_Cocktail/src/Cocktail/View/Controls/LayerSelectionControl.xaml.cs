@@ -4,7 +4,6 @@ using Microsoft.Win32;
 using Cocktail;
 using Cocktail.Model;
 using Cocktail.ViewModel;
-using Cocktail.Utilities;
 
 namespace Cocktail.View
 {
@@ -109,7 +108,7 @@ namespace Cocktail.View
 					this.CurrentLayout = layoutViewModel.Model;
 
 					//--Set the control's layer...
-					LayerViewModel layer = layoutViewModel.LayerViewModelById(this.SelectedLayerId);
+					LayerViewModel layer = layoutViewModel.GetLayerById(this.SelectedLayerId);
 					if (layer != null)
 					{
 						this.SelectedLayer = layer.Model;
