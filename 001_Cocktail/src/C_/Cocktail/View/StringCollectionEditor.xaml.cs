@@ -55,7 +55,7 @@ namespace Cocktail.View
 		public static readonly DependencyProperty StringWrapperCollectionProperty = DependencyProperty.Register(
 		   "StringWrapperCollection",
 				  typeof(SyncedCollection<StringWrapperViewModel>),
-				  typeof(DataSourceLayoutMapControl),
+				  typeof(StringCollectionEditor),
 				  new PropertyMetadata(null)
 				);
 
