@@ -240,6 +240,7 @@ namespace Cocktail
          {
             object? xValue = value[1];
             string? xColumn = value[2] as string;
+            LinkType yLinkType = value[4] is LinkType yType ? yType : LinkType.None;
             object? yValue = value[5];
             string? yColumn = value[6] as string;
             DataSource? dataSource = value[8] as DataSource;
@@ -275,7 +276,7 @@ namespace Cocktail
             if (dataSource != null
                && sheetName != null)
             {  //The element is linked by a data column.
-               if (linkType == LinkType.Mapped
+               if (yLinkType == LinkType.Mapped
                   && !string.IsNullOrEmpty(yColumn)
                   && value[7] is IEnumerable<ValueMap> yMap)
                {  //Value mapped from a data column.
@@ -286,7 +287,7 @@ namespace Cocktail
                         yValue = map.Value;
                   }
                }
-               else if (linkType == LinkType.Direct
+               else if (yLinkType == LinkType.Direct
                   && !string.IsNullOrEmpty(yColumn)
                   && dataSource.GetCell(yColumn, sheetName, dataRow, true) is string yCell
                   && !string.IsNullOrEmpty(yCell))

@@ -34,7 +34,7 @@ namespace Cocktail.View
 
         // Dependency Property for Current Language
         public static readonly DependencyProperty CurrentLanguageProperty =
-            DependencyProperty.Register("CurrentLanguage", typeof(string), typeof(TextGeometryControl), new PropertyMetadata(Globals.Instance.CurrentProject.DefaultLanguage.Text));
+            DependencyProperty.Register("CurrentLanguage", typeof(string), typeof(TextGeometryControl), new PropertyMetadata(null));
 
         public string CurrentLanguage
         {
