@@ -1,6 +1,5 @@
 using Cocktail.Model;
 using Cocktail.Model.Layers;
-using Cocktail.Model.Layers.Patterns;
 using Cocktail.Utility;
 using Cocktail.View;
 using Cocktail.ViewModel;
