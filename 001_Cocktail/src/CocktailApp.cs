@@ -411,7 +411,7 @@ namespace App.Views {
 			}
 		}
 
-        public override bool Save(bool saveAs)
+        public override bool Save(bool saveAs = false)
         {
 			using (var sw = new System.IO.FileStream(FilePath, System.IO.FileMode.Create))
 			{

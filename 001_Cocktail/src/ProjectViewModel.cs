@@ -8,10 +8,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using System.Threading.Tasks;
 using System.Xml.Serialization;
 using Cocktail.Utility;
 using Cocktail.ViewModel.Export;
+using VersionMismatchDialog = App.Views.VersionMismatchDialog;
 
 namespace Cocktail.ViewModel
 {
@@ -553,7 +553,7 @@ namespace Cocktail.ViewModel
         /// Reads a ProjectViewModel from a file, with the FileName property already set.
         /// </summary>
         /// <param name="filename">A string containing the full path to the file to open.</param>
-        public static Task<ProjectViewModel> Load(string filename)
+        public static ProjectViewModel Load(string filename)
         {
             Cocktail.Model.Project p = null;
             using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
@@ -562,7 +562,7 @@ namespace Cocktail.ViewModel
                 p = (xmlSerializer.Deserialize(stream)) as Project;
             }
             p.FileName = filename;
-            return Task.FromResult(new ProjectViewModel(p));
+            return new ProjectViewModel(p);
         }
         /// <summary>
         /// Warns the user if this file has a higher Version number

@@ -8,7 +8,7 @@ namespace Cocktail
 	{
 		public const string Title = "Cocktail";
 		public const string ProjectLayoutFilter = "Template Layout files (.tlayout)|*.tlayout|All Files (*.*)|*.*";
-		public const string ProjectSetFilter = "Set Files (*.xml)|*.xml|All Files (*.*)|*.*";
-		public const string ProjectExportProfileFilter = "Cocktail export profile files (.xml)|*.xml|All Files (*.*)|*.*";
+		public const string ProjectSetFilter = "Set Files|*.cts|All Files|*.*";
+		public const string ProjectExportProfileFilter = "Cocktail export profile files (.cex)|*.cex|All Files (*.*)|*.*";
 	}
 }

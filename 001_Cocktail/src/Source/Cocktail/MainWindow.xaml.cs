@@ -1,6 +1,7 @@
 using Cocktail.Model;
 using Cocktail.Model.Data;
 using NewProjectDialog = App.Views.NewProjectDialog;
+using ConfigViewModel = App.Views.ConfigDocument;
 using Cocktail.Utility;
 using Cocktail.View;
 using Cocktail.ViewModel;

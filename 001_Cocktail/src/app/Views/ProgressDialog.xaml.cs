@@ -56,10 +56,10 @@ public sealed partial class ProgressDialog : Window
 		}
 	}
 
-	internal void UpdateProgress(ProgressReport report)
+	internal void UpdateProgress(Cocktail.Utility.ProgressData report)
 	{
-		CurrentProgress = report.GetProgress();
-		if (report.HasError())
+		CurrentProgress = report.Progress;
+		if (report.HasErrors)
 		{
 			taskbarItemInfo.ProgressState = System.Windows.Shell.TaskbarItemProgressState.Error;
 		}
