@@ -9,6 +9,9 @@ namespace App.Views
 {
     public sealed partial class AppBootstrap : Application
     {
+        // the directory the program was started in: the command line's relative paths are relative to it
+        private readonly string startDirectory;
+
         public AppBootstrap()
         {
             AppDomain.CurrentDomain.UnhandledException += OnUnhandledException;
@@ -17,6 +20,7 @@ namespace App.Views
 
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 
+            startDirectory = Directory.GetCurrentDirectory();
             Directory.SetCurrentDirectory(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments));
         }
 
@@ -30,13 +34,14 @@ namespace App.Views
                 // headless: no window, the program ends with the pipeline's exit code
                 StartupUri = null;
                 ShutdownMode = ShutdownMode.OnExplicitShutdown;
+                Directory.SetCurrentDirectory(startDirectory);
                 RunHeadless(options);
                 return;
             }
 
             if (e.Args.Length != 0)
             {
-                string openFile = e.Args[0];
+                string openFile = Path.GetFullPath(e.Args[0], startDirectory);
                 Cocktail.Globals.Instance.StartupFile = openFile;
             }
         }
