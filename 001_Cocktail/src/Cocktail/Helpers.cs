@@ -148,7 +148,7 @@ internal static partial class LayerOperations
 
     private static void OffsetProperty(LayerViewModel layer, string name, double delta)
     {
-        Property property = layer.Properties[name]["Value"];
+        Property property = layer.Properties[name]["DesignValue"];
         property.Value = (double)property.Value + delta;
     }
 
@@ -598,10 +598,10 @@ internal static partial class LayerOperations
         switch (layer.Model)
         {
             case LineLayer:
-                layer.Properties["X1"]["Value"].Value = placement.ParentStart.X;
-                layer.Properties["Y1"]["Value"].Value = placement.ParentStart.Y;
-                layer.Properties["X2"]["Value"].Value = placement.ParentEnd.X;
-                layer.Properties["Y2"]["Value"].Value = placement.ParentEnd.Y;
+                layer.Properties["X1"]["DesignValue"].Value = placement.ParentStart.X;
+                layer.Properties["Y1"]["DesignValue"].Value = placement.ParentStart.Y;
+                layer.Properties["X2"]["DesignValue"].Value = placement.ParentEnd.X;
+                layer.Properties["Y2"]["DesignValue"].Value = placement.ParentEnd.Y;
                 break;
 
             case ShapeLayer when layer is ShapeLayerViewModel shapeViewModel:
@@ -989,7 +989,7 @@ internal static partial class LayerOperations
         }
     }
 
-    private static GeneralTransform GetTransformToGroup(Visual visual, BaseGroupLayerViewModel group, FrameworkElement fallback)
+    private static GeneralTransform GetTransformToGroup(System.Windows.Media.Visual visual, BaseGroupLayerViewModel group, FrameworkElement fallback)
     {
         if (group is WarpLayerViewModel warp && !warp.SuspendWarp && warp.Model.Visual is FrameworkElement warpElement)
         {
@@ -1093,7 +1093,7 @@ internal static partial class LayerOperations
         }
 
         Shape shapeElement = FindRenderedShape(visual);
-        FrameworkElement container = FindNamedAncestor(visual, "CocktailVisualObject");
+        FrameworkElement container = FindTaggedAncestor(visual, "CocktailVisualObject");
         if (shapeElement is null || container is null)
         {
             return null;
