@@ -82,6 +82,28 @@ public sealed partial class ProgressDialog : Window
 		}
 	}
 
+	public static readonly DependencyProperty TargetProperty = DependencyProperty.Register("Target", typeof(string), typeof(ProgressDialog), new PropertyMetadata(string.Empty));
+
+	/// <summary>
+	/// The file the job wrote, opened from the dialog's link.
+	/// </summary>
+	public string Target
+	{
+		get
+		{
+			return (string)GetValue(TargetProperty);
+		}
+		set
+		{
+			SetValue(TargetProperty, value);
+		}
+	}
+
+	private void OnTargetClick(object sender, RoutedEventArgs e)
+	{
+		System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Target) { UseShellExecute = true });
+	}
+
 	public CancellationTokenSource GetCancellationSource()
 	{
 		return cancellationSource;
