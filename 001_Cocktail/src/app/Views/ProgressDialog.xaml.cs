@@ -56,10 +56,10 @@ public sealed partial class ProgressDialog : Window
 		}
 	}
 
-	internal void UpdateProgress(ProgressReport report)
+	internal void UpdateProgress(Cocktail.Utility.ProgressData report)
 	{
-		CurrentProgress = report.GetProgress();
-		if (report.HasError())
+		CurrentProgress = report.Progress;
+		if (report.HasErrors)
 		{
 			taskbarItemInfo.ProgressState = System.Windows.Shell.TaskbarItemProgressState.Error;
 		}
@@ -80,6 +80,28 @@ public sealed partial class ProgressDialog : Window
 		{
 			SetValue(IsFinishedProperty, value);
 		}
+	}
+
+	public static readonly DependencyProperty TargetProperty = DependencyProperty.Register("Target", typeof(string), typeof(ProgressDialog), new PropertyMetadata(string.Empty));
+
+	/// <summary>
+	/// The file the job wrote, opened from the dialog's link.
+	/// </summary>
+	public string Target
+	{
+		get
+		{
+			return (string)GetValue(TargetProperty);
+		}
+		set
+		{
+			SetValue(TargetProperty, value);
+		}
+	}
+
+	private void OnTargetClick(object sender, RoutedEventArgs e)
+	{
+		System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Target) { UseShellExecute = true });
 	}
 
 	public CancellationTokenSource GetCancellationSource()
