@@ -69,7 +69,7 @@ namespace Cocktail
                     MaxValue = options.MaxValue
                 };
                 p.BindCancellationTokenSource(cts);
-                p.Target = options.IsDeterminate;
+                p.Target = options.Target;
                 p.SimpleDialog = options.SimpleDialog;
 
                 return p;
@@ -242,7 +242,7 @@ namespace Cocktail
                 progressDlg.Message = task.IsCanceled
                     ? Resources.WRN_USER_CANCELED
                     : options.CompletedMessage(statusCode);
-                progressDlg.Target = options.IsDeterminate;
+                progressDlg.Target = options.Target;
                 progressDlg.IsFinished = true;
             });
         }

@@ -64,7 +64,7 @@ namespace Cocktail.ViewModel.Export
                 if( this.Model.MaxItems > 0 && this.Model.MaxItems < totalItems )
                     totalItems = this.Model.MaxItems;
 
-                var progressData = new ProgressOptions { Message = $"Exporting as {this.Name}", MaxValue = totalItems, IsDeterminate = true };
+                var progressData = new ProgressOptions { Message = $"Exporting as {this.Name}", MaxValue = totalItems, Target = exporter.ExportFolder };
                 return new DialogUtility().RunAsyncWithDialog( progressData,
                     ( progress, ct ) => ExportDocumentAsync( setItems, progress, ct ) );
             }

@@ -84,8 +84,7 @@ namespace Cocktail.ViewModel.Export
                 var progressCommand = new ProgressOptions()
                 {
                     Message = "Creating a preview of the file(s) to be printed, this might take awhile...",
-                    MaxValue = count,
-                    IsDeterminate = true
+                    MaxValue = count
                 };
 
                 double printableAreaWidth = localPrinter.PrintableAreaWidth;

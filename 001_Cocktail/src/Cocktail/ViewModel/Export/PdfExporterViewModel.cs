@@ -71,7 +71,7 @@ namespace Cocktail.ViewModel.Export
                 total *= 2;
             }
 
-            return new DialogUtility().RunAsyncWithDialog(new ProgressOptions { Message = "Export", MaxValue = total, IsDeterminate = true },
+            return new DialogUtility().RunAsyncWithDialog(new ProgressOptions { Message = "Export", MaxValue = total, Target = (string)Model.ExportFolder },
                 (p, ct) => ExportPdfAsync(setItems, p, ct));
         }
 

@@ -65,7 +65,7 @@ namespace Cocktail.ViewModel.Export
                 total *= 2;
             }
 
-            var task = new ProgressOptions { Message = "Export", MaxValue = total, IsDeterminate = true };
+            var task = new ProgressOptions { Message = "Export", MaxValue = total, Target = (string)Model.ExportFolder };
             return new DialogUtility().RunAsyncWithDialog(task,
                 (p, ct) => ExportPsdAsync(setItems, Model.ExportBacks, Model.Language, p, ct));
         }

@@ -52,7 +52,7 @@ internal class ImagesExporterViewModel : ViewModelBase, IExporterViewModel
         int count = setItems.Aggregate(0, (a, b) => a + b.Count);
         if (Model.ExportBacks)
             count *= 2;
-        var progress = new ProgressOptions { Message = Strings.ExportProgressTitle, MaxValue = count, IsDeterminate = true };
+        var progress = new ProgressOptions { Message = Strings.ExportProgressTitle, MaxValue = count, Target = Model.ExportFolder };
 
         return new DialogUtility().RunAsyncWithDialog(progress,
             (report, ct) => ExportImagesAsync(setItems, Model.ExportBacks, Model.Language, report, ct));
