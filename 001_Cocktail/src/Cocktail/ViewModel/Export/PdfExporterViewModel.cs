@@ -491,7 +491,7 @@ namespace Cocktail.ViewModel.Export
                 return true;
             }
 
-            var path = new VectorPath { EvenOdd = drawing.Geometry is PathGeometry pg ? pg.FillRule == FillRule.EvenOdd : drawing.Geometry is GeometryGroup gg && gg.FillRule == FillRule.EvenOdd };
+            var path = new VectorPath { EvenOdd = drawing.Geometry is PathGeometry pg ? pg.FillRule == System.Windows.Media.FillRule.EvenOdd : drawing.Geometry is GeometryGroup gg && gg.FillRule == System.Windows.Media.FillRule.EvenOdd };
             if (hasFill)
             {
                 if (fill is SolidColorBrush solid && solid.Color.A == 255 && solid.Opacity == 1)
@@ -629,7 +629,7 @@ namespace Cocktail.ViewModel.Export
 
             if (!input.Lossless)
             {
-                image.Alpha(AlphaOption.Off);
+                image.Alpha(AlphaAction.Off);
                 image.Quality = (uint)Model.Quality;
                 input.ImageBytes = image.ToByteArray(MagickFormat.Jpeg);
             }
