@@ -1,25 +1,28 @@
+using System.Threading;
+
 namespace Cocktail.Utility
 {
     /// <summary>
-    /// Runs a job on a thread of its own in a single-threaded apartment, as WPF controls and
-    /// RenderTargetBitmap need (exports render off the UI thread). The task ends with the job,
-    /// faulted if the job throws.
+    /// Runs work on its own STA thread, as WPF rendering off the UI thread needs.
     /// </summary>
     public static class StaTask
     {
+        /// <summary>
+        /// Starts <paramref name="action"/> on a new STA thread; the task completes when it returns (or faults with its exception).
+        /// </summary>
         public static Task Start(Action action)
         {
-            TaskCompletionSource<object> completion = new TaskCompletionSource<object>();
-            Thread thread = new Thread(() =>
+            var completion = new TaskCompletionSource();
+            var thread = new Thread(() =>
             {
                 try
                 {
                     action();
-                    completion.SetResult(null);
+                    completion.SetResult();
                 }
-                catch (Exception ex)
+                catch (Exception e)
                 {
-                    completion.SetException(ex);
+                    completion.SetException(e);
                 }
             });
             thread.SetApartmentState(ApartmentState.STA);
