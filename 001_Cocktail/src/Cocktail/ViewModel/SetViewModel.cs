@@ -23,7 +23,7 @@ using Model = Cocktail.Model;
 
 namespace Cocktail.ViewModel
 {
-    public class SetViewModel : TabItemViewModel, IErrorViewModel, IClipboardObject, IClipboardTarget, INotifyDataErrorInfo
+    public class SetViewModel : TabItemViewModel, IErrorViewModel, IClipboardObject, IClipboardTarget, INotifyDataErrorInfo, IExportable, IPrintable
     {
         private readonly Dictionary<string, ICollection<string>> validationErrors = new Dictionary<string, ICollection<string>>();
         private ObservableCollection<FilterFieldViewModel> _filters = new ObservableCollection<FilterFieldViewModel>();
@@ -99,7 +99,7 @@ namespace Cocktail.ViewModel
             {
                 if (libraryItem.DataSourceItem != null)
                 {
-                    libraryItem.RefreshLayoutAndTemplate();
+                    libraryItem.EndDataUpdateWithUndoItem();
                 }
             }
 
@@ -203,7 +203,7 @@ namespace Cocktail.ViewModel
 
                 foreach (var item in AllItems)
                 {
-                    if (item.DataSource.Name == dataSource.Name)
+                    if (item.DataSource?.Model.UniqueId == dataSource.Model.UniqueId)
                     {
                         item.CopyDataSourceCellValues();
                         items.Add(item);
@@ -240,7 +240,7 @@ namespace Cocktail.ViewModel
                 if (viewModel != null) return viewModel;
 
                 viewModel = new SetElementViewModel(item, UndoContext);
-                viewModel.Properties["Enabled"].ValueChanged += SetItem_ValueChanged;
+                viewModel.Properties[Cocktail.Model.SetElement.countProperties].ValueChanged += SetItem_ValueChanged;
 
                 return viewModel;
             }
@@ -312,12 +312,12 @@ namespace Cocktail.ViewModel
                 {
                     foreach (var item in libraryItemsToKeep)
                     {
-                        item.ReloadItem();
+                        item.StartUpdate();
                     }
 
                     foreach (var item in libraryItemsToClear)
                     {
-                        item.ClearItem();
+                        item.EndDataUpdateWithoutUndoItem();
                     }
                 }
                 catch (Exception e)
@@ -337,7 +337,7 @@ namespace Cocktail.ViewModel
                     InitialDirectory = Globals.Instance.RootPath,
                     FileName = Model.Name ?? Resources.mnuFileNewSet,
                     DefaultExt = ".cts",
-                    Filter = "Set Files (*.cts)|*.cts|All Files (*.*)|*.*",
+                    Filter = "Set Files|*.cts|All Files|*.*",
                 };
 
                 if (saveFileDlg.ShowDialog() == true)
@@ -362,7 +362,7 @@ namespace Cocktail.ViewModel
             }
             catch (Exception e) 
             {
-              Globals.Instance.Log.Error("While saving layout '" + 
+              Globals.Instance.Log.Error("While saving set '" + 
                                          (Model.Name ?? "UNNAMED") + "' to file " +
                                          Model.FileName, e);
               return false;
@@ -442,7 +442,7 @@ namespace Cocktail.ViewModel
                     var items = AllItems.Where(a => a.DataSource == dataSource).ToList();
                     foreach (var item in items)
                     {
-                        item.ClearItem();
+                        item.EndDataUpdateWithoutUndoItem();
 
                         var indexAll = AllItems.IndexOf(item);
                         if (indexAll >= 0)
@@ -497,7 +497,7 @@ namespace Cocktail.ViewModel
                         continue;
                     }
 
-                    AllItems[index].ReloadItem();
+                    AllItems[index].StartUpdate();
                 }
             }
 
@@ -657,9 +657,9 @@ namespace Cocktail.ViewModel
         {
             foreach (var dataSource in dataSources)
             {
-                dataSource.Properties["TableName"].ValueChanged += OldDataSource_ValueChanged;
+                dataSource.Properties[nameof(DataSource.NameColumn)].ValueChanged += OldDataSource_ValueChanged;
                 dataSource.Properties["IdColumn"].ValueChanged += OldDataSource_ValueChanged;
-                dataSource.Properties["CsvFileName"].ValueChanged += OldDataSource_ValueChanged;
+                dataSource.Properties[nameof(DataSource.VariantsColumn)].ValueChanged += OldDataSource_ValueChanged;
                 dataSource.UndoContext.StateChanged += delegate (object sender, EventArgs e)
                 {
                     var undoContext = sender as UndoContext;
@@ -730,7 +730,7 @@ namespace Cocktail.ViewModel
                     {
                         if (itemIndex < AllItems.Count)
                         {
-                            AllItems[itemIndex].ReloadItem();
+                            AllItems[itemIndex].StartUpdate();
                         }
                     }
 
@@ -747,7 +747,7 @@ namespace Cocktail.ViewModel
             {
                 if (setItem?.DataSource == null)
                 {
-                    setItem?.RefreshDataSource();
+                    setItem?.SetDataSourceItem();
                 }
             }
 
@@ -755,7 +755,7 @@ namespace Cocktail.ViewModel
             {
                 if (item?.DataSource == null)
                 {
-                    item?.RefreshDataSource();
+                    item?.SetDataSourceItem();
                 }
             }
         }
@@ -854,7 +854,7 @@ namespace Cocktail.ViewModel
                     {
                         if (libraryItem.DataSourceItem != null && libraryItem.DataSourceItem.Layout == layout)
                         {
-                            libraryItem.RefreshLayoutAndTemplate();
+                            libraryItem.EndDataUpdateWithUndoItem();
                         }
 
                         _setModified = true; // Force refresh
@@ -875,8 +875,8 @@ namespace Cocktail.ViewModel
             var item = SetItems.FirstOrDefault(a => a.Model.DataSourceId == dataSource.UniqueId && a.Model.ItemId == dataSource.AllIds[index]);
             if (item != null)
             {
-                item.RefreshLayoutAndTemplate();
-                item.RefreshPreview();
+                item.EndDataUpdateWithUndoItem();
+                item.UpdateDataSourceItem();
                 Application.Current.Dispatcher.Invoke(() => AllItems.Add(item));
             }
             else
@@ -893,8 +893,8 @@ namespace Cocktail.ViewModel
                             ItemId = dataSource.AllIds[index],
                         }, undoContext);
 
-                        viewModel.RefreshLayoutAndTemplate();
-                        viewModel.Properties["Enabled"].ValueChanged += SetItem_ValueChanged;
+                        viewModel.EndDataUpdateWithUndoItem();
+                        viewModel.Properties[Cocktail.Model.SetElement.countProperties].ValueChanged += SetItem_ValueChanged;
                         AllItems.Add(viewModel);
                     });
                 }
@@ -924,9 +924,9 @@ namespace Cocktail.ViewModel
                         FilteredLibraryItems.Refresh();
                     }
                 }
-
-                UndoContext.IsPaused = false;
             }
+
+            UndoContext.IsPaused = false;
         }
 
         #region Data Validation
@@ -957,7 +957,7 @@ namespace Cocktail.ViewModel
 
                 if (setItem.HasErrors)
                 {
-                    validationErrors[setItem.Model.ItemId] = new List<string>() { setItem.GetModelErrors() };
+                    validationErrors[setItem.Model.ItemId] = new List<string>() { setItem.GetItemNotFoundErrorMessage() };
                     OnPropertyChanged(nameof(ValidationErrors));
                 }
             }
