@@ -5,6 +5,9 @@ using Cocktail.Model;
 using Cocktail.Properties;
 using Cocktail.Utility;
 using Cocktail.View;
+using ProgressDialog = App.Views.ProgressDialog;
+using DataVersionDialog = App.Views.VersionMismatchDialog;
+using LoginDialog = App.Views.EnterLicenseKey;
 
 namespace Cocktail
 {
@@ -68,14 +71,14 @@ namespace Cocktail
                     Message = options.Message,
                     MaxValue = options.MaxValue
                 };
-                p.BindCancellationTokenSource(cts);
+                p.SetCancellationSource(cts);
                 p.Target = options.Target;
                 p.SimpleDialog = options.SimpleDialog;
 
                 return p;
             });
 
-            var task = SafeRunAsyncWithProgress(f, new Progress<ProgressData>(progressDlg.UpdateProgressBar), cts.Token);
+            var task = SafeRunAsyncWithProgress(f, new Progress<ProgressData>(progressDlg.UpdateProgress), cts.Token);
 
             if (options.SimpleDialog)
             {
@@ -238,7 +241,7 @@ namespace Cocktail
             progressDlg.Dispatcher.Invoke(() =>
             {
                 int statusCode = GetTaskStatus(task);
-                progressDlg.UpdateProgressBar(new ProgressData(options.MaxValue, statusCode > 0));
+                progressDlg.UpdateProgress(new ProgressData(options.MaxValue, statusCode > 0));
                 progressDlg.Message = task.IsCanceled
                     ? Resources.WRN_USER_CANCELED
                     : options.CompletedMessage(statusCode);

@@ -99,6 +99,11 @@ public sealed partial class ProgressDialog : Window
 		}
 	}
 
+	/// <summary>
+	/// Whether the dialog is shown modeless, its job running beside the program.
+	/// </summary>
+	public bool SimpleDialog { get; set; }
+
 	private void OnTargetClick(object sender, RoutedEventArgs e)
 	{
 		System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Target) { UseShellExecute = true });
