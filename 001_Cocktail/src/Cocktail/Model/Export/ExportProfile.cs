@@ -13,7 +13,7 @@ namespace Cocktail.Model.Export
 		private ExporterType m_exporterType;
 
 		[XmlIgnore]
-		[FilePathProperty("File Name", Filter = "Export Profiles|*.ctx|All Files|*.*", ReadOnly = true)]
+		[FilePathProperty("File Name", Filter = "Export Profiles|*.cex|All Files|*.*", ReadOnly = true)]
 		public FilePath FileName { get; set; } = new FilePath();
 
 		[Property("")]
