@@ -21,6 +21,7 @@ using System.Windows.Media.Imaging;
 using System.Xml.Serialization;
 using static Cocktail.ViewModel.MainWindowViewModel;
 using Velmetix.Core.Undo;
+using ProgressDialog = App.Views.ProgressDialog;
 
 namespace Cocktail.ViewModel
 {
@@ -566,12 +567,12 @@ namespace Cocktail.ViewModel
 
                 ProgressDialog dialog;
                 dialog = new ProgressDialog() { Owner = Application.Current.MainWindow, Message = $"Generating Layout {Model.Name} and save it to {path}.", MaxValue = 1 };
-                dialog.Setup(cts);
+                dialog.SetCancellationSource(cts);
 
-                var progress = new Progress<ProgressData>(data => dialog.SetData(data));
+                var progress = new Progress<ProgressData>(data => dialog.UpdateProgress(data));
 
                 var t = ExportImageAsync(path, progress, ct);
-                t.ContinueWith(a => { Application.Current.Dispatcher.Invoke(new Action(() => { dialog.SetData(new ProgressData(1, (a.Result > 0))); if (a.Result == 0) { dialog.Message = $"Layout exported succesfully."; dialog.Target = path; dialog.IsFinished = true; } else if (a.Result > 1) { dialog.Message = $"{a.Result.ToString()} error(s) have occured."; dialog.Target = path; dialog.IsFinished = true; } else { dialog.Message = $"Unable to generate layout '{Model.Name}' and save it to {path}. See the log-file for more info."; dialog.Target = path; dialog.IsFinished = true; } })); });
+                t.ContinueWith(a => { Application.Current.Dispatcher.Invoke(new Action(() => { dialog.UpdateProgress(new ProgressData(1, (a.Result > 0))); if (a.Result == 0) { dialog.Message = $"Layout exported succesfully."; dialog.Target = path; dialog.IsFinished = true; } else if (a.Result > 1) { dialog.Message = $"{a.Result.ToString()} error(s) have occured."; dialog.Target = path; dialog.IsFinished = true; } else { dialog.Message = $"Unable to generate layout '{Model.Name}' and save it to {path}. See the log-file for more info."; dialog.Target = path; dialog.IsFinished = true; } })); });
 
                 dialog.ShowDialog();
             }
