@@ -650,6 +650,14 @@ public class DataSourceViewModel : TabItemViewModel, IClipboardObject, IClipboar
     }
 
     /// <summary>
+    /// Shows the data source's screen, where its rows are filtered by the column filters.
+    /// </summary>
+    internal void AddFilter()
+    {
+        Globals.Instance.MainWindowVM.AddTabItem(this);
+    }
+
+    /// <summary>
     /// Refresh the datasource and update data corresponding elements
     /// </summary>
     internal void Refresh(bool updateModel)
