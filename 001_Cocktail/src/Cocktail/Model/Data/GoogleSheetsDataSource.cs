@@ -206,9 +206,17 @@ namespace Cocktail.Model.Data
 
     public static bool ConnectionExists()
     {
-      // The Sheets server is replaced by the local stand-in (stubs/GoogleSheets.cs), which
-      // needs no network: there is no server to probe. A missing workbook fails the requests.
-      return true;
+      try
+      {
+        using (var client = new HttpClient())
+        {
+          return client.GetAsync("https://sheets.googleapis.com/$discovery/rest?version=v4").Result.IsSuccessStatusCode;
+        }
+      }
+      catch
+      {
+        return false;
+      }
     }
     #endregion Public Methods
 
