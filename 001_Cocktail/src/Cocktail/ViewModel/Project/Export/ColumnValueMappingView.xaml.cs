@@ -104,7 +104,7 @@ namespace App.Views
         {
             if (DataContext is Property Template)
             {
-                if (Template[nameof(Cocktail.Model.Export.TemplateExcel.BottomColumnCollection)].Value is ObservableCollection<ColumnValueToLayoutMap> Collection)
+                if (Template[nameof(DataSourceLayoutMap.ColumnToLayoutMap)].Value is ObservableCollection<ColumnValueToLayoutMap> Collection)
                 {
                     _undoContext = Template.UndoContext;
                     ColumnValueToLayoutMapCollection = new SyncedCollection<ColumnValueMapItem>(Collection, _undoContext,
@@ -129,7 +129,7 @@ namespace App.Views
                     e.Accepted = false;
                     return;
                 }
-                if (Column.Header.Equals(Cocktail.Model.Projects.Project.GetKeyInProject))
+                if (Column.Header.Equals(DataSource.nameColumn))
                 {
                     e.Accepted = false;
                     return;
