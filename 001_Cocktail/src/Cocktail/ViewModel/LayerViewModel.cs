@@ -368,6 +368,7 @@ namespace Cocktail.ViewModel
         {
             add
             {
+                base.PropertyChanged += value; // what the base classes raise (IsExpanded, Properties...)
                 PropertyChangedEventHandler handler = this.PropertyChangedEvent;
                 PropertyChangedEventHandler previous;
                 PropertyChangedEventHandler newHandler;
@@ -383,6 +384,7 @@ namespace Cocktail.ViewModel
             }
             remove
             {
+                base.PropertyChanged -= value;
                 PropertyChangedEventHandler handler = this.PropertyChangedEvent;
                 PropertyChangedEventHandler previous;
                 PropertyChangedEventHandler newHandler;
