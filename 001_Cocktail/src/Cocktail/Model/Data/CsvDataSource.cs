@@ -146,7 +146,7 @@ namespace Cocktail.Model.Data
 				if (Columns[entry.Name()] is DataSourceColumn column)
 				{
 					column.SourceIndex = entry.Index();
-					keptColumns.Add(column.Header, column);
+					keptColumns[column.Header] = column;
 					column.UniqueValues.Clear();
 				}
 				else
@@ -273,6 +273,9 @@ namespace Cocktail.Model.Data
 				IReadOnlyList<string> rowVariants = null;
 				if (variantsCol >= 0 && variantsCol < row.Length)
 					rowVariants = row[variantsCol].Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries);
+				// Localized sheets without their own variants take them from the default sheet.
+				else if (!idIsUnique && DataSource.ColumnNameValid(VariantsColumn))
+					rowVariants = VariantsFromDefaultSheet(idValue, idCol)?.ToList();
 				if (rowVariants is null || !rowVariants.Any())
 					rowVariants = new List<string> { "Default" };
 
