@@ -68,7 +68,7 @@ public class ExcelDataSource : DataSource
         string language = (string)Globals.Instance.CurrentProject.DefaultLanguage;
         if (!string.IsNullOrEmpty(language) && LocalizationSheets.Count > 0)
         {
-            LanguageSheetMap map = LocalizationSheets.FirstOrDefault(a => string.Equals(a.Language, language));
+            LanguageSheetMap map = LocalizationSheets.FirstOrDefault(a => string.Equals(a.Language, language, StringComparison.OrdinalIgnoreCase));
             if (map != null)
             {
                 sheetName = map.Sheet;

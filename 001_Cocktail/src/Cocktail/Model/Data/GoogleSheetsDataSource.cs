@@ -240,7 +240,7 @@ namespace Cocktail.Model.Data
         string language = (string)Globals.Instance.CurrentProject.DefaultLanguage;
         if (!string.IsNullOrEmpty(language) && LocalizationSheets.Count > 0)
         {
-          LanguageSheetMap sheetMap = LocalizationSheets.FirstOrDefault(a => string.Equals(a.Language, language));
+          LanguageSheetMap sheetMap = LocalizationSheets.FirstOrDefault(a => string.Equals(a.Language, language, StringComparison.OrdinalIgnoreCase));
           if (sheetMap != null)
           {
             sheetName = sheetMap.Sheet;
@@ -486,7 +486,7 @@ namespace Cocktail.Model.Data
 
         // In a single batch request, load the rows from each sheet that we need
         rowNumber = 1;
-        var sheetRequests = maps.Select(a => '\'' + a.Sheet + "'!" + rowNumber + ":" + (m_numSpreadsheetRows + 1)).ToList();
+        var sheetRequests = maps.Select(a => '\'' + a.Sheet + '\'').ToList();
         var valueRanges = BatchGetValues(sheetRequests);
         if (valueRanges == null)
         {
