@@ -66,7 +66,7 @@ namespace Cocktail.View
                         {
                             Header = h,
                             Width = Double.NaN,
-                            DisplayMemberBinding = new Binding("@" + h + "@")
+                            DisplayMemberBinding = new Binding("DataSourceCellValues[" + h + "]")
                         });
                     }
                 }
