@@ -85,6 +85,7 @@ namespace Cocktail.ViewModel.Markup {
                             }
                             else {
                                 Globals.Instance.Log.Error("Element '" + reader.Name + "' not expected within orderedList element in data source " + context.Describe() + ".");
+                                reader.ReadSubtree().Close();
                             }
                             break;
                         case XmlNodeType.EndElement:
@@ -119,6 +120,9 @@ namespace Cocktail.ViewModel.Markup {
                         case "table": return TableViewModel.FromMarkup(reader, context);
                         case "u": return UnderlineViewModel.FromMarkup(reader, context);
                         case "ul": return UnorderedListViewModel.FromMarkup(reader, context);
+                    }
+                    if (reader.Depth > 0) {
+                        reader.ReadSubtree().Close();
                     }
                     return null;
                 // Text

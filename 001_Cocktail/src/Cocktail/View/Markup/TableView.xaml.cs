@@ -57,6 +57,7 @@ namespace Cocktail.ViewModel.Markup
 
                                 default:
                                     Globals.Instance.Log.Error(Cocktail.ViewModel.Markup.MarkupStrings.ParserUnsupported + reader.Name + Cocktail.ViewModel.Markup.MarkupStrings.ParserIn + context.Describe() + MarkupStrings.ParserIgnore);
+                                    reader.ReadSubtree().Close();
                                     break;
                             }
                             break;
