@@ -19,6 +19,9 @@ namespace Cocktail.ViewModel.Markup {
 
         protected static ObservableCollection<BlockViewModel> ReadBlocks(XmlReader reader, MarkupContext context) {
             ObservableCollection<BlockViewModel> blocks = new ObservableCollection<BlockViewModel>();
+            if (reader.IsEmptyElement) {
+                return blocks;
+            }
             try {
                 IBlockContainerViewModel? textBlock = null;
                 while (reader.Read()) {
@@ -53,6 +56,9 @@ namespace Cocktail.ViewModel.Markup {
 
         protected static ObservableCollection<InlineViewModel> ReadInlines(XmlReader reader, MarkupContext context) {
             ObservableCollection<InlineViewModel> inlines = new ObservableCollection<InlineViewModel>();
+            if (reader.IsEmptyElement) {
+                return inlines;
+            }
             try {
                 while (reader.Read()) {
                     if (reader.NodeType == XmlNodeType.EndElement) {
@@ -76,6 +82,10 @@ namespace Cocktail.ViewModel.Markup {
 
         protected static ObservableCollection<ListItemViewModel> ReadListItems(XmlReader reader, MarkupContext context) {
             ObservableCollection<ListItemViewModel> items = new ObservableCollection<ListItemViewModel>();
+            _ = reader.MoveToElement();
+            if (reader.IsEmptyElement) {
+                return items;
+            }
             try {
                 while (reader.Read()) {
                     switch (reader.NodeType) {

@@ -30,7 +30,7 @@ namespace Cocktail.ViewModel.Markup
 
             try
             {
-                var done = false;
+                var done = reader.IsEmptyElement;
                 while (!done && reader.Read())
                 {
                     switch (reader.NodeType)

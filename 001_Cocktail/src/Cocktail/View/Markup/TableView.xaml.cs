@@ -32,7 +32,7 @@ namespace Cocktail.ViewModel.Markup
         {
             try
             {
-                var done = false;
+                var done = reader.IsEmptyElement;
 
                 table._rows.Clear();
                 table._columns.Clear();
