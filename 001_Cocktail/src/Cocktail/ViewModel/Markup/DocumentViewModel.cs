@@ -23,6 +23,7 @@ namespace Cocktail.ViewModel.Markup
       string markup = "<root>" + text + "</root>";
       markup = markup.Replace("\r\n", "<break/>").Replace("\r", "<break/>");
       markup = System.Text.RegularExpressions.Regex.Replace(markup, "[\\x00-\\x08\\x0B\\x0C\\x0E-\\x1F]", string.Empty);
+      markup = System.Text.RegularExpressions.Regex.Replace(markup, "&(?!(amp|lt|gt|quot|apos|#[0-9]+|#x[0-9a-fA-F]+);)", "&amp;");
 
       using (MemoryStream ms = new MemoryStream())
       {
