@@ -18,7 +18,7 @@ namespace Cocktail.ViewModel.Markup
         padding = (double)parameter;
       }
 
-      return value2 * padding;
+      return targetType == typeof(GridLength) ? new GridLength(value2 * padding) : (object)(value2 * padding);
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
