@@ -19,6 +19,9 @@ namespace Cocktail.ViewModel.Markup {
 
         protected static ObservableCollection<BlockViewModel> ReadBlocks(XmlReader reader, MarkupContext context) {
             ObservableCollection<BlockViewModel> blocks = new ObservableCollection<BlockViewModel>();
+            if (reader.IsEmptyElement) {
+                return blocks;
+            }
             try {
                 IBlockContainerViewModel? textBlock = null;
                 while (reader.Read()) {
@@ -53,6 +56,9 @@ namespace Cocktail.ViewModel.Markup {
 
         protected static ObservableCollection<InlineViewModel> ReadInlines(XmlReader reader, MarkupContext context) {
             ObservableCollection<InlineViewModel> inlines = new ObservableCollection<InlineViewModel>();
+            if (reader.IsEmptyElement) {
+                return inlines;
+            }
             try {
                 while (reader.Read()) {
                     if (reader.NodeType == XmlNodeType.EndElement) {
@@ -76,6 +82,10 @@ namespace Cocktail.ViewModel.Markup {
 
         protected static ObservableCollection<ListItemViewModel> ReadListItems(XmlReader reader, MarkupContext context) {
             ObservableCollection<ListItemViewModel> items = new ObservableCollection<ListItemViewModel>();
+            _ = reader.MoveToElement();
+            if (reader.IsEmptyElement) {
+                return items;
+            }
             try {
                 while (reader.Read()) {
                     switch (reader.NodeType) {
@@ -85,6 +95,7 @@ namespace Cocktail.ViewModel.Markup {
                             }
                             else {
                                 Globals.Instance.Log.Error("Element '" + reader.Name + "' not expected within orderedList element in data source " + context.Describe() + ".");
+                                reader.ReadSubtree().Close();
                             }
                             break;
                         case XmlNodeType.EndElement:
@@ -119,6 +130,9 @@ namespace Cocktail.ViewModel.Markup {
                         case "table": return TableViewModel.FromMarkup(reader, context);
                         case "u": return UnderlineViewModel.FromMarkup(reader, context);
                         case "ul": return UnorderedListViewModel.FromMarkup(reader, context);
+                    }
+                    if (reader.Depth > 0) {
+                        reader.ReadSubtree().Close();
                     }
                     return null;
                 // Text
