@@ -44,6 +44,9 @@ namespace Cocktail.ViewModel.Markup {
                 }
                 _ = reader.MoveToElement();
             }
+            if (!reader.IsEmptyElement) {
+                reader.ReadSubtree().Close();
+            }
 
             return imageInstance;
 

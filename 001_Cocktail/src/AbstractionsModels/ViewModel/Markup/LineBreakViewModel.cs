@@ -15,6 +15,9 @@ namespace Cocktail.ViewModel.Markup {
         #region Public static functions
 
         public static LineBreakViewModel FromMarkup(XmlReader reader, MarkupContext context) {
+            if (!reader.IsEmptyElement) {
+                reader.ReadSubtree().Close();
+            }
             return new LineBreakViewModel();
         }
 

@@ -37,6 +37,11 @@ namespace Cocktail.ViewModel.Markup
                 reader.MoveToElement();
             }
 
+            if (!reader.IsEmptyElement)
+            {
+                reader.ReadSubtree().Close();
+            }
+
             return model;
         }
 

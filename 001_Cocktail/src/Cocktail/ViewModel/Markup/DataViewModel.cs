@@ -42,6 +42,11 @@ namespace Cocktail.ViewModel.Markup
         reader.MoveToElement();
       }
 
+      if (!reader.IsEmptyElement)
+      {
+        reader.ReadSubtree().Close();
+      }
+
       return vm;
     }
 
