@@ -879,8 +879,8 @@ internal static partial class LayerOperations
         group.Properties["Height"]["DesignValue"].Value = height;
 
         // change pivot
-        group.Properties["PivotX"].Value = width;
-        group.Properties["PivotY"].Value = height;
+        group.Properties["NaturalWidth"].Value = width;
+        group.Properties["NaturalHeight"].Value = height;
 
         group.UndoContext.EndAtomicOperation();
         group.IsSelected = true;
