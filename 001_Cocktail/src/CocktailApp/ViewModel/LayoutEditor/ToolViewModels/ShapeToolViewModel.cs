@@ -87,8 +87,8 @@ public class ShapeToolViewModel : ToolViewModel
                 _newLayer.AddSubPath();
                 _newLayer.Stroke = (BrushHolder)_model.Stroke.Brush.Clone();
                 _newLayer.Fill = (BrushHolder)_model.Fill.Brush.Clone();
-                m_layout.Layers.Add(_newLayer);
                 m_layout.UndoContext.StartAtomicOperation();
+                m_layout.Layers.Add(_newLayer);
                 OnPropertyChanged(nameof(Points));
             }
             else if (_newLayer.SubPaths[0].Points.Count > 2)
