@@ -40,7 +40,7 @@ public class StackLayerViewModel : BaseGroupLayerViewModel
                             baseRect.HorizontalAlignment.DesignValue = stackNew.HorizontalContentAlignment.DesignValue;
                             baseRect.HorizontalAlignment.OnPropertyChanged("DesignValue");
                         }
-                        if (baseRect.VerticalAlignment != stackNew.VerticalContentAlignment)
+                        if (baseRect.VerticalAlignment.DesignValue != stackNew.VerticalContentAlignment.DesignValue)
                         {
                             baseRect.VerticalAlignment.DesignValue = stackNew.VerticalContentAlignment.DesignValue;
                             baseRect.VerticalAlignment.OnPropertyChanged("DesignValue");
@@ -134,7 +134,7 @@ public class StackLayerViewModel : BaseGroupLayerViewModel
 
                 if (Model is StackLayer stack)
                 {
-                    if (baseRect.VerticalAlignment != stack.VerticalContentAlignment)
+                    if (baseRect.VerticalAlignment.DesignValue != stack.VerticalContentAlignment.DesignValue)
                     {
                         baseRect.VerticalAlignment.DesignValue = stack.VerticalContentAlignment.DesignValue;
                         baseRect.VerticalAlignment.OnPropertyChanged("DesignValue");
