@@ -134,6 +134,7 @@ namespace Cocktail.ViewModel.LayoutEditor
         }
 
         private LayerViewModel m_tileLayer = null;
+        private LayoutViewModel m_tileLayout = null;
         private void RefreshBrush()
         {
             //Identify current brush model
@@ -158,6 +159,8 @@ namespace Cocktail.ViewModel.LayoutEditor
                         }
                     }
 
+                    m_tileLayout?.Release();
+                    m_tileLayout = newLayout;
                     m_tileLayer = newLayout.GetLayerById(vis.LayerId);
 
                     if (m_tileLayer != null)
