@@ -359,20 +359,29 @@ namespace Cocktail.Utility
             if (pathAsImage != null)
             {
                 if (pathAsImage.FileName.FileExists)
+                {
                     imageLinks.Add(pathAsImage.FileName.RelativePath);
+                    pathAsImage.FileName.RelativePath = ConvertPath(pathAsImage.FileName).RelativePath;
+                }
             }
             var pathAsSvg = brush.CurrentBrushModel as SvgDrawing;
             if (pathAsSvg != null)
             {
                 if (pathAsSvg.FileName.FileExists)
+                {
                     imageLinks.Add(pathAsSvg.FileName.RelativePath);
+                    pathAsSvg.FileName.RelativePath = ConvertPath(pathAsSvg.FileName).RelativePath;
+                }
             }
         }
 
         private static void PopulateImageLinks(ProjectViewModel project, LayoutViewModel layout, DataLink<FilePath> filePathLink, List<string> imageLinks)
         {
             if (filePathLink.DesignValue?.FileExists == true)
+            {
                 imageLinks.Add(filePathLink.DesignValue.RelativePath);
+                filePathLink.DesignValue.RelativePath = ConvertPath(filePathLink.DesignValue).RelativePath;
+            }
             if (filePathLink.IsLinked)
             {
                 if (filePathLink.LinkType == LinkType.Direct)
@@ -404,8 +413,11 @@ namespace Cocktail.Utility
                     foreach (var vp in filePathLink.ValueMap)
                     {
                         var fp = vp.Value as FilePath;
-                        if (fp != null)
+                        if (fp?.RelativePath != null)
+                        {
                             imageLinks.Add(fp.RelativePath);
+                            fp.RelativePath = ConvertPath(fp).RelativePath;
+                        }
                     }
                 }
             }
