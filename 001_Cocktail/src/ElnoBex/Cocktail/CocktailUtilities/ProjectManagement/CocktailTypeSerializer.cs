@@ -69,7 +69,11 @@ namespace Cocktail.Utility
                     var dataAsLayer = CocktailTypeSerializer.Deserialize(xml, typeof(Layer)) as Layer;
                     var layer = dataAsLayer as Layer;
                     if (layer != null)
+                    {
                         layer.Name += namePostfix;
+                        if (!string.IsNullOrEmpty(namePostfix)) // a copy, not a drag-move (which must keep its id)
+                            layer.UniqueId = Guid.NewGuid().ToString("B");
+                    }
                     return dataAsLayer;
                 case ClipboardType.CocktailLayout:
                     var dataAsLayout = CocktailTypeSerializer.Deserialize(xml, typeof(Layout));
