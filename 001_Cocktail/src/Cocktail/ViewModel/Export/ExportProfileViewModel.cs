@@ -228,7 +228,12 @@ namespace Cocktail.ViewModel.Export
                 await exporter.Export( mapped, containerName );
                 AddResult( result, exporter.LastResult );
             }
-            if( rest.Count > 0 )
+            if( rest.Count > 0 && DefaultExporter == null )
+            {
+                Globals.Instance.Log.Error( $"Export Profile {Model.Name ?? "Untitled"} has no exporter: {rest.Count} cards were not exported." );
+                rest.ForEach( item => result.Record( item.ItemId, CardOutcome.Failed, "The export profile has no exporter." ) );
+            }
+            else if( rest.Count > 0 )
             {
                 await DefaultExporter.Export( rest, containerName );
                 AddResult( result, DefaultExporter.LastResult );
