@@ -22,7 +22,7 @@ internal sealed partial class ActivationWindow : Window
 		InitializeComponent();
 	}
 
-	internal string Email
+	public string Email
 	{
 		get
 		{
@@ -44,7 +44,7 @@ internal sealed partial class ActivationWindow : Window
 		name = value;
 	}
 
-	internal string Code
+	public string Code
 	{
 		get
 		{
@@ -66,7 +66,7 @@ internal sealed partial class ActivationWindow : Window
 		secret = value;
 	}
 
-	internal string Result
+	public string Result
 	{
 		get
 		{
