@@ -72,7 +72,7 @@ namespace Cocktail.Utility
                     {
                         layer.Name += namePostfix;
                         if (!string.IsNullOrEmpty(namePostfix)) // a copy, not a drag-move (which must keep its id)
-                            layer.UniqueId = Guid.NewGuid().ToString("B");
+                            RenewIds(layer);
                     }
                     return dataAsLayer;
                 case ClipboardType.CocktailLayout:
@@ -113,6 +113,14 @@ namespace Cocktail.Utility
                     return null;
             }
 
+        }
+
+        private static void RenewIds(Layer layer)
+        {
+            layer.UniqueId = Guid.NewGuid().ToString("B");
+            if (layer is Cocktail.Model.Layers.GroupLayer group)
+                foreach (Layer child in group.Layers)
+                    RenewIds(child);
         }
 
         internal static object Deserialize(string xml, Type type)
