@@ -110,6 +110,8 @@ namespace Cocktail.ViewModel.LayoutEditor
                 }
             }
             m_tileLayer = null;
+            m_tileLayout?.Release();
+            m_tileLayout = null;
 
             if (Model != null)
             {
