@@ -33,7 +33,8 @@ namespace Cocktail.Model
 
         public string UniqueId { get; set; } = Guid.NewGuid().ToString("B");
 
-        public bool IsEnabled { get; set; } = true;
+        [DataLinkProperty("Enabled", InnerEditor = "BooleanTemplate")]
+        public DataLink<bool> IsEnabled { get; set; } = true;
 
         public bool IsVisible { get; set; } = true;
 
