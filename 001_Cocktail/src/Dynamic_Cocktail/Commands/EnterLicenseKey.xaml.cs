@@ -14,19 +14,19 @@ internal sealed partial class EnterLicenseKey : Window
     internal static readonly DependencyProperty ResultProperty = DependencyProperty.Register("Result", typeof(string), typeof(EnterLicenseKey), new PropertyMetadata(string.Empty));
 
 
-    internal string Email
+    public string Email
     {
         get { return (string)GetValue(EmailProperty); }
         set { SetValue(EmailProperty, value); }
     }
 
-    internal string LicenseKey
+    public string LicenseKey
     {
         get { return (string)GetValue(LicenseKeyProperty); }
         set { SetValue(LicenseKeyProperty, value); }
     }
 
-    internal string Result
+    public string Result
     {
         get { return (string)GetValue(ResultProperty); }
         set { SetValue(ResultProperty, value); }
