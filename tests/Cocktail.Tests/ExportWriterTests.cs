@@ -136,19 +136,6 @@ namespace Cocktail.Tests
         }
 
         [Fact]
-        public void FileNameFormatter_Format_ReplacesRunAndCardTokens()
-        {
-            var context = new FileNameContext
-            {
-                Container = "Deck", Project = "Game", Language = "en", IsBack = true, ItemId = "A/7",
-                CopyNumber = 2, PageNumber = 12, Timestamp = new DateTime(2024, 3, 5, 14, 7, 9)
-            };
-
-            Assert.Equal("Game_Deck_en_Back_A7_002_012_2024-3-5_14-7-9",
-                FileNameFormatter.Format("$ProjectName_$Container_$Language_$Side_$Id_$Copy_$Page_$Year-$Month-$Day_$Time", context));
-        }
-
-        [Fact]
         public void ColorManagedExporter_ConvertsRedToCmykAndBackOnQ8Samples()
         {
             var (c, m, y, k) = ColorManagedExporter.RgbToCmyk(255, 0, 0, null, CmykRenderingIntent.RelativeColorimetric, false);

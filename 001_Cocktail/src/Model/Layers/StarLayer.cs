@@ -1,5 +1,6 @@
 using Velmetix.Core.Undo;
 using Velmetix.Core;
+using App.Views;
 
 namespace Cocktail.ViewModel.LayoutEditor;
 
@@ -57,11 +58,11 @@ public class StarLayerViewModel : LayerViewModel
     {
         Manipulator = new RectangleManipulatorViewModel(this, ParentLayout)
         {
-            TopProperty = base.Properties["Top"],
-            LeftProperty = base.Properties["Left"],
-            WidthProperty = base.Properties["Width"],
-            HeightProperty = base.Properties["Height"],
-            RotationProperty = base.Properties["Rotation"]
+            TopProperty = base.Properties[ResourceStrings.Lookup(66532080)],
+            LeftProperty = base.Properties[ResourceStrings.Lookup(66532094)],
+            WidthProperty = base.Properties[ResourceStrings.Lookup(66527029)],
+            HeightProperty = base.Properties[ResourceStrings.Lookup(66527009)],
+            RotationProperty = base.Properties[ResourceStrings.Lookup(66532069)]
         };
         Fill = new BrushHolderViewModel(starLayer.Fill.DesignValue, undoContext, this);
         Stroke = new BrushHolderViewModel(starLayer.Stroke.DesignValue, undoContext, this);

@@ -14,7 +14,7 @@ namespace Cocktail.Model.Export
     public class ImageSheetExporter : Exporter, ImageSheetSettings
     {
         private FilePath m_exportFolder = ( FilePath )string.Empty;
-        private string m_fileNamePattern = "$Container_$Side_$Page"; // a sheet has no $Id or $Copy: the shared default left every page under one name
+        private string m_fileNamePattern = AF("JiojqPlhP6CVhxbqnCy+NA==");
 
         private Encoder m_encoder = new Encoder();
 
