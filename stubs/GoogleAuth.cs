@@ -1,4 +1,6 @@
-// Stands in for Google sign-in and client core (Google.Apis.Auth, Google.Apis.Core): a local user credential, no network.
+// Stands in for Google sign-in, a sign-in service that can't be had here: a local user credential, no network. Google.Apis
+// and Google.Apis.Auth are served, but Google.Apis.Sheets.v4 is not; this file holds only the few client types that the
+// data source and the Sheets stand-in call.
 using System.IO;
 using System.Net;
 using System.Threading;
