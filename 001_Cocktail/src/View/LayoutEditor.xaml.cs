@@ -180,7 +180,7 @@ namespace Cocktail.View {
 			// Prevent ScrollViewer from affecting selection when active tool is selected
 			// and the click is not on the scroll bars
 			if (e.ChangedButton == MouseButton.Left && Layout.CurrentTool != null) {
-				if (e.Source is ItemsControl || e.OriginalSource is ScrollViewer) {
+				if (e.Source == LayoutCanvas || e.Source == ManipulatorCanvas || e.OriginalSource is ScrollViewer) {
 					var h = CanvasScrollViewer.HorizontalOffset;
 					var v = CanvasScrollViewer.VerticalOffset;
 

@@ -29,7 +29,7 @@ namespace Cocktail.Model
     public class Layer : ModelBase
     {
         [StringProperty("Name")]
-        public string Name { get; set; }
+        public string Name { get; set { field = value; OnPropertyChanged(); } }
 
         public string UniqueId { get; set; } = Guid.NewGuid().ToString("B");
 
@@ -44,6 +44,6 @@ namespace Cocktail.Model
         /// The element that shows this layer on the canvas (set by the view once it is loaded).
         /// </summary>
         [XmlIgnore]
-        public FrameworkElement Visual { get; set; }
+        public FrameworkElement Visual { get; set { field = value; OnPropertyChanged(); } }
     }
 }

@@ -79,7 +79,7 @@ namespace Cocktail.View
             foreach (LayerViewModel layer in layers)
             {
                 yield return layer;
-                foreach (LayerViewModel child in AllLayers(layer.ChildLayers))
+                foreach (LayerViewModel child in AllLayers(layer.ChildLayers ?? Enumerable.Empty<LayerViewModel>()))
                     yield return child;
             }
         }
