@@ -28,6 +28,23 @@ public sealed partial class ProjectTreeView : UserControl
         set => SetValue(ProjectProperty, value);
     }
 
+    private void OnItemMouseDoubleClick(object sender, MouseButtonEventArgs e)
+    {
+        if ((sender as FrameworkElement)?.DataContext is TabItemViewModel item && !(item is ProjectViewModel))
+        {
+            Globals.Instance.MainWindowVM.AddTabItem(item);
+            e.Handled = true;
+        }
+    }
+
+    private void OnItemMouseRightButtonDown(object sender, MouseButtonEventArgs e)
+    {
+        TreeViewItem treeViewItem = (TreeViewItem)sender;
+        treeViewItem.IsSelected = true;
+        treeViewItem.Focus();
+        e.Handled = true;
+    }
+
     private void CheckCanPrint(object sender, CanExecuteRoutedEventArgs e)
     {
         e.CanExecute = true;
