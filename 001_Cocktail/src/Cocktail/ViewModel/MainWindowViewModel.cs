@@ -134,7 +134,7 @@ namespace Cocktail.ViewModel
     /// </summary>
     public void ShowLayoutEditor()
     {
-      LayoutViewModel layoutVm = SelectedLayoutVM ?? Project?.Layouts.FirstOrDefault();
+      LayoutViewModel layoutVm = Project?.Layouts.Contains(SelectedLayoutVM) == true ? SelectedLayoutVM : Project?.Layouts.FirstOrDefault();
       if (layoutVm != null)
       {
         AddTabItem(layoutVm);
