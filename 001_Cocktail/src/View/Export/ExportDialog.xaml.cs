@@ -19,7 +19,6 @@ public partial class ExportDialog
 
 	public ExportDialog()
 	{
-		InitializeComponent();
 		AllExporters = new List<IExporterViewModel>()
 		{
 			new ImagesExporterViewModel((ImagesExporter)ExporterFactory.CreateExporter(ExporterType.Images), new UndoContext(null)),
@@ -27,6 +26,7 @@ public partial class ExportDialog
 			new PsdExporterViewModel((PsdExporter)ExporterFactory.CreateExporter(ExporterType.Psd), new UndoContext(null)),
 			new PdfExporterViewModel((PdfExporter)ExporterFactory.CreateExporter(ExporterType.Pdf), new UndoContext(null)),
 		};
+		InitializeComponent();
 	}
 
 	public static readonly DependencyProperty CurrentExporterProperty = DependencyProperty.Register("CurrentExporter", typeof(IExporterViewModel), typeof(ExportDialog), new PropertyMetadata(new PropertyChangedCallback(ExporterOrProfileChanged)));
