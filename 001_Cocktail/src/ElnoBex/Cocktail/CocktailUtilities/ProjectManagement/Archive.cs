@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -128,11 +129,17 @@ namespace Cocktail.Utility
                     var workbook = new XLWorkbook();
                     if (dataSourceVM.Model.NumRows > 0)
                     {
+                        var archivedSheets = new ObservableCollection<LanguageSheetMap>();
                         foreach (var sheet in dataSourceVM.Model.LocalizationSheets)
                         {
                             var columnCountsForSheet = new int[dataSourceVM.Model.Columns.Count];
                             var rowCountsForSheet = new int[dataSourceVM.Model.NumRows];
-                            var worksheet = workbook.Worksheets.Add(sheet.Sheet);
+                            // A CSV source's sheet is its file path: the worksheet gets a name Excel accepts, and the archived language map names it.
+                            var sheetName = XLHelper.CreateSafeSheetName(sheet.Sheet);
+                            for (int n = 2; workbook.Worksheets.Contains(sheetName); n++)
+                                sheetName = XLHelper.CreateSafeSheetName(n + " " + sheet.Sheet);
+                            archivedSheets.Add(new LanguageSheetMap(sheet.Language, sheetName));
+                            var worksheet = workbook.Worksheets.Add(sheetName);
                             var colNum = 1;
                             foreach (var column in dataSourceVM.Model.Columns)
                             {
@@ -198,7 +205,7 @@ namespace Cocktail.Utility
                             DefaultBackLayoutId = dataSourceVM.Model.DefaultBackLayoutId,
                             DataSourceBackLayoutMap = dataSourceVM.Model.DataSourceBackLayoutMap,
                             DefaultExportProfileId = dataSourceVM.Model.DefaultExportProfileId,
-                            LocalizationSheets = dataSourceVM.Model.LocalizationSheets,
+                            LocalizationSheets = archivedSheets,
                             FileName = (FilePath)(dataSourceVM.Model.UniqueId + ".xlsx")
                         };
                         finalExcel.Add(finalSource);
