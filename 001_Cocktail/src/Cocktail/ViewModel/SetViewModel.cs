@@ -503,6 +503,7 @@ namespace Cocktail.ViewModel
 
             if (itemsChanged)
             {
+                CreateFilteredCollections();
                 RefreshFilters();
 
                 FilteredLibraryItems.Refresh();
