@@ -73,7 +73,7 @@ namespace Cocktail.Tests
         public void PdfDocumentBuilder_WritesTextInsideACompositingGroup()
         {
             const string font = "/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf";
-            if (!File.Exists(font)) return; // no font file on this machine to register
+            Assert.True(File.Exists(font), "the font file to register is missing: " + font);
             PdfTextFonts.Register("DejaVu Sans", false, false, File.ReadAllBytes(font));
             var text = new PdfDocumentBuilder.LayerInput
             {
@@ -95,7 +95,17 @@ namespace Cocktail.Tests
                 }
 
                 using var doc = PdfReader.Open(path, PdfDocumentOpenMode.Import);
-                Assert.Equal(1, doc.PageCount);
+                var pageXObjects = doc.Pages[0].Elements.GetDictionary("/Resources").Elements.GetDictionary("/XObject");
+                var groupForm = (PdfDictionary)((PdfSharp.Pdf.Advanced.PdfReference)pageXObjects.Elements["/F1"]).Value;
+                var groupXObjects = groupForm.Elements.GetDictionary("/Resources").Elements.GetDictionary("/XObject");
+                var textForm = (PdfDictionary)((PdfSharp.Pdf.Advanced.PdfReference)groupXObjects.Elements["/T0"]).Value;
+                var fonts = textForm.Elements.GetDictionary("/Resources").Elements.GetDictionary("/Font");
+                Assert.NotNull(fonts);
+                string fontName = Assert.Single(fonts.Elements.Keys);
+                Assert.Equal("/Font", ((PdfDictionary)((PdfSharp.Pdf.Advanced.PdfReference)fonts.Elements[fontName]).Value).Elements.GetName("/Type"));
+                string content = System.Text.Encoding.Latin1.GetString(textForm.Stream.UnfilteredValue);
+                Assert.Contains(fontName + " 12 Tf", content);
+                Assert.Contains("(Ace) Tj", content);
             }
             finally
             {
