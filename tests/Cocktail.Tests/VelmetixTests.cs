@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.Reflection;
 using Velmetix.Core;
 using Velmetix.Core.Undo;
 using Xunit;
@@ -125,6 +126,24 @@ namespace Cocktail.Tests
 
             Assert.Equal(new[] { NotifyCollectionChangedAction.Add, NotifyCollectionChangedAction.Replace, NotifyCollectionChangedAction.Reset }, actions);
             Assert.Equal("3", dictionary["b"]);
+        }
+    }
+
+    public class PropertyConversionTests
+    {
+        private static object ConvertValue(object value, Type propertyType)
+        {
+            var convert = typeof(Property).GetMethod("ConvertValue", BindingFlags.NonPublic | BindingFlags.Static);
+            return convert.Invoke(null, new[] { value, value.GetType(), propertyType });
+        }
+
+        [Fact]
+        public void TypedText_ConvertsThroughTheImplicitOperatorOfThePropertyType()
+        {
+            var language = ConvertValue("fr", typeof(Cocktail.Model.StringWrapper)) as Cocktail.Model.StringWrapper;
+
+            Assert.NotNull(language);
+            Assert.Equal("fr", language.Text);
         }
     }
 }

@@ -61,6 +61,7 @@ namespace Velmetix.Controls
             scrollViewer.PreviewMouseWheel += ScrollViewer_PreviewMouseWheel;
             
             valueColumn.CellTemplateSelector = new PropertyTemplateSelector();
+            listView.Resources["ExtendedPropertyTemplateSelector"] = new ExtendedPropertyTemplateSelector(); // the rows' extended template (Generic.xaml)
         }
 
         private void ScrollViewer_PreviewMouseWheel(object sender, MouseWheelEventArgs e)

@@ -257,7 +257,7 @@ namespace Velmetix.Core
                     {
                         var convertMethod = propertyType
                                 .GetMethods(BindingFlags.Static | BindingFlags.Public)
-                                .Where(member => member.Name == "Parse" && (member.GetParameters().Length == 1 && (member.GetParameters()[0].ParameterType == valueType)));
+                                .Where(member => member.ReturnType == propertyType && member.GetParameters().Any(param => param.ParameterType == valueType));
 
                         if (convertMethod.Any())
                         {

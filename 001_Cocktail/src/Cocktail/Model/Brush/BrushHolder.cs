@@ -56,6 +56,7 @@ namespace Cocktail.Model.BrushModel
 				SetBrushBasedOnCurrentBrushModel(value);
 				m_currentBrushModel.BrushParamsChanged += OnBrushParamsChanged;
 				UpdateBrush();
+				OnPropertyChanged("CurrentBrushModel");
 			}
 		}
 
