@@ -140,6 +140,12 @@ namespace App.Views
 							attribute.ValueMap,
 							property.UndoContext,
 							o => CreateModelView(o));
+					if (Cocktail.Globals.Instance.CurrentProject != null)
+					{
+						this.parentEditor.ItemsSource =
+							Cocktail.Globals.Instance.CurrentProject.DataSources.SelectMany(
+								o => o.Columns.Keys).Distinct().ToList();
+					}
 				}
 			}
 		}

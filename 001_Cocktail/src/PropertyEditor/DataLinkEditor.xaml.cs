@@ -29,6 +29,13 @@ namespace Cocktail.View
 
             if (e.NewValue is Property newProperty)
             {
+                // The design value in the property's inner editor, set up as ValueMapEditor.CreateModelView sets up a map entry's value
+                if (newProperty.Metadata is DataLinkPropertyAttribute linkAttribute && newProperty[DataLink.nameOf.DesignValue] is Property designValue)
+                {
+                    designValue.SetMetadata(linkAttribute);
+                    DesignValueEditor.ContentTemplate = designValue.DataTemplate = System.Windows.Application.Current.TryFindResource(linkAttribute.InnerEditor) as System.Windows.DataTemplate;
+                }
+
                 // 別プロパティでリンク種別と Editor の状態を同期しているため、リンク種別の変更時にコントロール状態を更新するためイベントを登録
                 if (newProperty[DataLink.nameOf.LinkType] != null)
                 {

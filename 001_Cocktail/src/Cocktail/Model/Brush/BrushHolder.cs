@@ -106,7 +106,7 @@ namespace Cocktail.Model.BrushModel
 				this.Brush = null;
 			}
 
-			OnPropertyChanged("BrushUpdate");
+			OnPropertyChanged("Brush");
 		}
 
 		private void SetBrushBasedOnCurrentBrushModel(BrushModel map)
