@@ -681,9 +681,10 @@ namespace Cocktail
 			if (e.AddedItems != null & e.AddedItems.Count > 0)
 			{
 				TabItemViewModel tabItemVM = e.AddedItems[0] as TabItemViewModel;
-				if (tabItemVM != null && !tabItemVM.IsSelected)
+				if (tabItemVM != null)
 				{
-					tabItemVM.IsSelected = true;
+					if (!tabItemVM.IsSelected)
+						tabItemVM.IsSelected = true;
 					Globals.Instance.CurrentTabItem = tabItemVM;
 					this.PropertiesTabControl.SelectedItem = tabItemVM;
 				}

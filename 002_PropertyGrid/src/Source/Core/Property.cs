@@ -109,14 +109,14 @@ namespace Velmetix.Core
             }
             set
             {
-                UndoContext.StartAtomicOperation();
+                var undoContext = UndoContext;
+                undoContext.StartAtomicOperation();
 
                 var oldTextValue = this.textValue;
                 var updateTextValue = true;
 
-                UndoContext.Execute(new UndoableActionPair(() =>
+                undoContext.Execute(new UndoableActionPair(() =>
                 {
-                    updateTextValue = false;
                     this.textValue = value;
                     RevalidateAsync(this.value);
 
@@ -144,7 +144,7 @@ namespace Velmetix.Core
                     }
                 }
 
-                UndoContext.EndAtomicOperation();
+                undoContext.EndAtomicOperation();
             }
         }
 

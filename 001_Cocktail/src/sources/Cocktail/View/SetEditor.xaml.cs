@@ -41,8 +41,8 @@ namespace Cocktail.View
                 SetViewModel setViewModel = this.DataContext as SetViewModel;
 
                 // force reload libraryitems
-                filteredSetLibrary_.Content = null;
-                filteredSetLibrary_.Content = setViewModel;
+                filteredSetLibrary_.SetCurrentValue(ContentControl.ContentProperty, null);
+                filteredSetLibrary_.SetCurrentValue(ContentControl.ContentProperty, setViewModel);
             }
         }
 
