@@ -239,6 +239,10 @@ public class BrushDataLinkToValueConveter : DataLinkToValueConveter
 			string? itemId = value[5] as string;
 			string? currentLanguage = value[6] as string;
 
+			// Unlinked, or no data source and item (the layout editor): the layer's own brush, soft proofed.
+			if ((linkType == LinkType.None || ds is null || itemId is null) && value[9] is System.Windows.Media.Brush layerBrush)
+				return layerBrush;
+
 			if (ds is not null && itemId is not null)
 			{
 				if (linkType == LinkType.Mapped && !string.IsNullOrEmpty(linkedColumn))
