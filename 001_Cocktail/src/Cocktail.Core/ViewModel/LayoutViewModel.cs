@@ -36,6 +36,7 @@ namespace Cocktail.ViewModel
         private double _scaleCenterY;
         private ScrollInfoViewModel _scrollInfo = new ScrollInfoViewModel();
         private readonly Dictionary<string, ICollection<string>> _validationErrors = new Dictionary<string, ICollection<string>>();
+        private readonly Dictionary<LayerViewModel, EventHandler<DataErrorsChangedEventArgs>> _layerErrorsChangedHandlers = new Dictionary<LayerViewModel, EventHandler<DataErrorsChangedEventArgs>>();
 
         public LayoutViewModel() : base(null, new UndoContext(null))
         {
@@ -63,11 +64,14 @@ namespace Cocktail.ViewModel
                             Globals.Instance.SelectedItem = null;
                         }
                         
-                        removedItem.ErrorsChanged -= (a, b) => OnErrorsChanged(a, b, removedItem.Model.Name);
+                        if (_layerErrorsChangedHandlers.Remove(removedItem, out var handler))
+                        {
+                            removedItem.ErrorsChanged -= handler;
+                        }
                         
                         foreach (KeyValuePair<string, ICollection<string>> item in _validationErrors)
                         {
-                            if (item.Key.StartsWith(removedItem.Model.Name, StringComparison.Ordinal))
+                            if (item.Key.StartsWith(removedItem.Model.Name + Globals.PropValueSeperator, StringComparison.Ordinal))
                             {
                                 _validationErrors.Remove(item.Key);
                             }
@@ -78,7 +82,9 @@ namespace Cocktail.ViewModel
                 {
                     foreach (LayerViewModel newItem in b.NewItems)
                     {
-                        newItem.ErrorsChanged += (a, b) => OnErrorsChanged(a, b, newItem.Model.Name);
+                        EventHandler<DataErrorsChangedEventArgs> handler = (a, b) => OnErrorsChanged(a, b, newItem.Model.Name);
+                        newItem.ErrorsChanged += handler;
+                        _layerErrorsChangedHandlers[newItem] = handler;
                         
                         if (newItem.HasErrors)
                         {
@@ -184,7 +190,9 @@ namespace Cocktail.ViewModel
                 {
                     foreach (LayerViewModel layer in _layers)
                     {
-                        layer.ErrorsChanged += (a, b) => OnErrorsChanged(a, b, layer.Model.Name);
+                        EventHandler<DataErrorsChangedEventArgs> handler = (a, b) => OnErrorsChanged(a, b, layer.Model.Name);
+                        layer.ErrorsChanged += handler;
+                        _layerErrorsChangedHandlers[layer] = handler;
                     }
                 }
             }
@@ -639,7 +647,7 @@ namespace Cocktail.ViewModel
         {
             _validationErrors.Clear();
 
-            foreach (KeyValuePair<string, Property> entry in Properties)
+            foreach (KeyValuePair<string, Property> entry in Properties ?? Enumerable.Empty<KeyValuePair<string, Property>>())
             {
                 var check = entry.Value;
 
@@ -652,7 +660,7 @@ namespace Cocktail.ViewModel
                 }
             }
 
-            foreach (LayerViewModel layer in Layers)
+            foreach (LayerViewModel layer in Layers ?? Enumerable.Empty<LayerViewModel>())
             {
                 if (layer.HasErrors)
                 {
@@ -696,7 +704,7 @@ namespace Cocktail.ViewModel
             {
                 var tempstring = propName + Globals.PropValueSeperator + e.PropertyName;
                 
-                if (layer.HasErrors)
+                if (layer.GetErrors(e.PropertyName) != null)
                 {
                     _validationErrors[tempstring] = (ICollection<string>)layer.GetErrors(e.PropertyName);
                 }
