@@ -97,6 +97,7 @@ namespace Cocktail.ViewModel.LayoutEditor
 
             // Follow the add/cycle/remove changes to whichever subpath is now active.
             points = shapeLayer.Points;
+            sculptSession = null;
             PointSelection?.Clear();
             OnPropertyChanged(nameof(Points));
             SelectionChanged?.Invoke(this, EventArgs.Empty);
@@ -119,6 +120,7 @@ namespace Cocktail.ViewModel.LayoutEditor
             editWholeShape = false;
             shapeLayer.ActiveSubPathIndex = index;
             points = shapeLayer.Points;
+            sculptSession = null;
             PointSelection?.Clear();
             OnPropertyChanged(nameof(WholeShapeMode));
             OnPropertyChanged(nameof(Points));
@@ -1028,7 +1030,7 @@ namespace Cocktail.ViewModel.LayoutEditor
                     new Point(prev.X + prev.OutX, prev.Y + prev.OutY),
                     new Point(current.X + current.InX, current.Y + current.InY),
                     new Point(current.X, current.Y),
-                    false));
+                    true));
             }
 
             ShapePoint last = anchors[anchors.Count - 1];
@@ -1037,7 +1039,7 @@ namespace Cocktail.ViewModel.LayoutEditor
                 new Point(last.X + last.OutX, last.Y + last.OutY),
                 new Point(first.X + first.InX, first.Y + first.InY),
                 figure.StartPoint,
-                false));
+                true));
 
             PathGeometry geometry = new PathGeometry();
             geometry.Figures.Add(figure);
