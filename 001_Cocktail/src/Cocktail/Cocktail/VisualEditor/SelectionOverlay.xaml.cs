@@ -278,6 +278,7 @@ namespace App.Views
                     if (manipulate.DataContext is CanvasItemContext doc)
                     {
                         var manipulatingScope = SearchUpTreeFindResizablePart(doc.Layer.Model.Visual);
+                        if (manipulatingScope is null) return;
                         var rect = new Rect(0, 0, manipulatingScope.ActualWidth, manipulatingScope.ActualHeight);
                         if (manipulatingScope is IBoundsProvider v)
                         {
