@@ -157,10 +157,10 @@ namespace Cocktail
          object[] result = new object[2];
          // Ignore placeholder text and invalid input instead of crashing, so a
          // half-typed value simply leaves the element unchanged on this pass.
-         if (value is string s && !s.EndsWith("-") && double.TryParse(value.ToString(), out var parsed))
+         if (value is string s && !s.EndsWith("-") && double.TryParse(value.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out var parsed))
          {
             double factor = Globals.Instance?.MainWindowVM?.Project?.PixelsPerPoint ?? 1;
-            result[0] = (parsed * factor).ToString();
+            result[0] = (parsed * factor).ToString(CultureInfo.InvariantCulture);
             result[1] = Binding.DoNothing;
          }
          else
