@@ -97,6 +97,7 @@ namespace App.Views
 					{
 						return !b1b;
 					}
+					return b1b;
 				}
 			}
 			return System.Windows.DependencyProperty.UnsetValue;
