@@ -107,7 +107,7 @@ namespace Cocktail.Model.BrushModel
 		{
 			return new Image
 			{
-				FileName = (FilePath)rhs.ImageSource.ToString(),
+				FileName = rhs.ImageSource == null ? new FilePath() : (FilePath)rhs.ImageSource.ToString(),
 				Stretch = rhs.Stretch,
 				TileMode = rhs.TileMode
 			};
