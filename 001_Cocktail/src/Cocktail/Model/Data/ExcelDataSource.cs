@@ -355,7 +355,7 @@ public class ExcelDataSource : DataSource
 
                     if (isDefaultLanguageSource)
                     {
-                        copyCells.Add(CopyId, name);
+                        copyCells[CopyId] = name;
                     }
 
                     string fullId = id + InnerRowDelimiter + name;
@@ -376,6 +376,11 @@ public class ExcelDataSource : DataSource
                         Globals.Instance.Log.Error("ID '" + fullId + "' already added to the Data Source '" + Name + "', value won't be added, the error is: ", e);
                     }
                 }
+            }
+
+            if (!isDefaultLanguageSource)
+            {
+                return;
             }
 
             DataSourceColumn copyIdColumn = Columns[CopyId];
