@@ -650,7 +650,7 @@ namespace Cocktail.Model.Data
             }
             if (isDefaultSheet)
             {
-              rowData.Add("Variant", variant);
+              rowData["Variant"] = variant;
             }
 
             // Compute the unique ID for this variant
@@ -671,6 +671,11 @@ namespace Cocktail.Model.Data
               Globals.Instance.Log.Error("A row that has the ID " + id2 + " already exists on data source " + Name + ", so skipping this row", e);
             }
           }
+        }
+
+        if (!isDefaultSheet)
+        {
+          return;
         }
 
         // Rebuild the variant column from the variants found on this sheet
