@@ -390,7 +390,7 @@ public sealed class DataSourceViewModel : DocumentBase, IModelHost, IClipboardSo
                 string value = Model.GetCellContents(Model.CountColumn, id) as string;
                 if (value != null)
                 {
-                    int count = int.Parse(value);
+                    int count = int.TryParse(value, out int parsed) ? parsed : set.Count;
                     set.Count = count;
                 }
             }
@@ -435,7 +435,7 @@ public sealed class DataSourceViewModel : DocumentBase, IModelHost, IClipboardSo
                 string value = Model.GetCellContents(Model.CountColumn, id) as string;
                 if (value != null)
                 {
-                    int count = int.Parse(value);
+                    int count = int.TryParse(value, out int parsed) ? parsed : set.Count;
                     set.Count = count;
                 }
             }
