@@ -231,10 +231,10 @@ namespace App.Views
                         int len = expr_end + 1 - expr_begin;
 
                         // super expensive!! for nested macros!!
-                        if (macroVM.RegexMatch.Match(line, expr_begin, len).Success)
+                        if (macroVM.RegexMatch != null && macroVM.RegexMatch.Match(line, expr_begin, len).Success)
                         {
                             // find all params we need
-                            Regex regex = new Regex(@"'(.*)'");
+                            Regex regex = new Regex(@"'(.*?)'");
                             MatchCollection matches = regex.Matches(macroString);
 
                             // make sure all params were used
