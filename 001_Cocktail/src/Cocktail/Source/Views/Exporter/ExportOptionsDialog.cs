@@ -143,7 +143,7 @@ namespace App.Views
         /// </summary>
         public void UpdateSelectedExporter()
         {
-            if (exportOptionType == ExportSource.PROFILE)
+            if (exportOptionType == ExportSource.PROFILE && CurrentExportProfile != null)
                 SelectedExporter = CurrentExportProfile.DefaultExporter;
             else
                 SelectedExporter = CurrentExporter;
@@ -172,6 +172,9 @@ namespace App.Views
         /// <param name="e"></param>
         void editCommand_Executed(object sender, RoutedEventArgs e)
         {
+            if (exportOptionType == ExportSource.PROFILE && CurrentExportProfile == null)
+                return;
+
             ProfileNameDialog dlg = new ProfileNameDialog();
             dlg.Owner = this;
             if (dlg.ShowDialog() == true)
