@@ -50,6 +50,7 @@ namespace App.Views
         {
             Background.Release();
             Stroke.Release();
+            Fill.Release();
             OpacityMask.Release();
 
             Background = null;
