@@ -16,7 +16,7 @@ namespace App.Views
 
         IUndoContext undoContext;
 
-        public static readonly DependencyProperty StringWrapperCollectionProperty = DependencyProperty.Register(ResourceStrings.Lookup(66534312), typeof(SyncedCollection<StringItemViewModel>), typeof(ColumnValueMappingView), new PropertyMetadata(null));
+        public static readonly DependencyProperty StringWrapperCollectionProperty = DependencyProperty.Register(ResourceStrings.Lookup(66534312), typeof(SyncedCollection<StringItemViewModel>), typeof(StringCollectionEditor), new PropertyMetadata(null));
 
         public SyncedCollection<StringItemViewModel> StringWrapperCollection
         {
