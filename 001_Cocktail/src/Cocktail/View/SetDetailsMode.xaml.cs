@@ -59,7 +59,7 @@ namespace Cocktail.View
                     var h = kvp2.Value.Header;
                     // always show the source row column, but hide the
                     // editor-internal metadata columns
-                    bool isMetadata = h.Substring(0, 1) == "@" || h.Substring(h.Length - 1) == "@";
+                    bool isMetadata = h.StartsWith("@", StringComparison.Ordinal) || h.EndsWith("@", StringComparison.Ordinal);
                     if (h == Model.Layout.SpreadsheetProtocol.SourceRowHeader || !isMetadata)
                     {
                         gv.Columns.Add(new GridViewColumn
