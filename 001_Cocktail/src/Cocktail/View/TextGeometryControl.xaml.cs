@@ -260,6 +260,11 @@ namespace Cocktail.View
                 else
                 {
                     width = alignWidth = FormattedTextSize.Width;
+
+                    if (!ShrinkToFit)
+                    {
+                        formattedText.MaxTextWidth = width;
+                    }
                 }
             }
             else
