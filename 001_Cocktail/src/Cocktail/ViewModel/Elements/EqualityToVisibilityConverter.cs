@@ -8,7 +8,7 @@ namespace App.Views
     {
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if (values[0] == values[1])
+            if (Equals(values[0], values[1]))
             {
                 return Visibility.Collapsed;
             }
