@@ -29,6 +29,7 @@ namespace Cocktail.ViewModel
         private PropertyChangedEventHandler PropertyChangedEvent;
 
         private EventHandler<DataErrorsChangedEventArgs> m_dataErrorsChanged;
+        private Dictionary<LayerViewModel, EventHandler<DataErrorsChangedEventArgs>> m_childErrorsChangedHandlers = new Dictionary<LayerViewModel, EventHandler<DataErrorsChangedEventArgs>>();
 
         public LayerViewModel(Model.Layer model, IUndoContext undoContext, ViewModelBase parent)
             : base(model, undoContext)
@@ -159,6 +160,7 @@ namespace Cocktail.ViewModel
                     foreach (var s in m_childLayers)
                     {
                         s.ErrorsChanged += m_dataErrorsChanged;
+                        m_childErrorsChangedHandlers[s] = m_dataErrorsChanged;
 
                         if (s.HasErrors)
                         {
@@ -185,13 +187,14 @@ namespace Cocktail.ViewModel
                     //Remove item from validation errors list
                     LayerViewModel layer = item;
 
-                    m_dataErrorsChanged = (s, en) => Property_ErrorsChanged(s, en, layer.Model.Name);
+                    m_childErrorsChangedHandlers.TryGetValue(layer, out m_dataErrorsChanged);
 
                     item.ErrorsChanged -= m_dataErrorsChanged;
+                    m_childErrorsChangedHandlers.Remove(layer);
 
                     foreach (var kvP in m_validationErrors.ToList())
                     {
-                        if (kvP.Key.Length >= item.Model.Name.Length && kvP.Key.Substring(0, item.Model.Name.Length) == item.Model.Name)
+                        if (kvP.Key.StartsWith(item.Model.Name + ".", StringComparison.Ordinal))
                         {
                             m_validationErrors.Remove(kvP.Key);
                             ErrorsChangedEvent?.Invoke(this, new DataErrorsChangedEventArgs(kvP.Key));
@@ -208,6 +211,7 @@ namespace Cocktail.ViewModel
                     m_dataErrorsChanged = (s, en) => Property_ErrorsChanged(s, en, item.Model.Name);
 
                     item.ErrorsChanged += m_dataErrorsChanged;
+                    m_childErrorsChangedHandlers[item] = m_dataErrorsChanged;
 
                     if (item.HasErrors)
                     {
@@ -464,7 +468,7 @@ namespace Cocktail.ViewModel
             else if (sender is LayerViewModel vm)
             {
                 var propertyName = vm.Model.Name + "." + e.PropertyName;
-                if (vm.HasErrors)
+                if (vm.GetErrors(e.PropertyName) != null)
                 {
                     m_validationErrors[propertyName] = (ICollection<string>)vm.GetErrors(e.PropertyName);
                 }
