@@ -297,6 +297,7 @@ namespace Cocktail.ViewModel.LayoutEditor
 
         private void RefreshTilePreviewDelayed()
         {
+            if (Model == null) return;
             RefreshBrush();
             m_delayUpdatingPreview = false;
         }
