@@ -30,7 +30,7 @@ namespace Cocktail.ViewModel
         {
           foreach (MacroViewModel macro in e.OldItems)
           {
-            if (!string.IsNullOrEmpty(macro.MacroRecognizer))
+            if (!string.IsNullOrEmpty(macro.MacroRecognizer) && MacroDictionary.TryGetValue(macro.MacroRecognizer, out MacroViewModel registered) && registered == macro)
             {
               MacroDictionary.Remove(macro.MacroRecognizer);
             }
@@ -173,7 +173,7 @@ namespace Cocktail.ViewModel
           if (MacroDictionary.TryGetValue(macro, out macroVm))
           {
             int length = end + 1 - index;
-            if (macroVm.RegexMatch.Match(output, index + 1, length - 2).Success)
+            if (macroVm.RegexMatch != null && macroVm.RegexMatch.Match(output, index + 1, length - 2).Success)
             {
               Regex parameterRegex = new Regex("{(.*?)}");
 
@@ -262,7 +262,7 @@ namespace Cocktail.ViewModel
         if (m_macroRecognizer != value)
         {
           // Unregister existing macro
-          if (m_macroRecognizer != null)
+          if (m_macroRecognizer != null && m_parent.MacroDictionary.TryGetValue(m_macroRecognizer, out MacroViewModel registered) && registered == this)
           {
             m_parent.MacroDictionary.Remove(m_macroRecognizer);
           }
@@ -400,11 +400,11 @@ namespace Cocktail.ViewModel
     {
       string output = input;
 
-      if (RegexMatch.IsMatch(input))
+      if (RegexMatch != null && RegexMatch.IsMatch(input))
       {
         Regex r = new Regex("{(.*?)}");
 
-        string[] parameters = r.Split(input);
+        string[] parameters = r.Matches(input).Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
 
         output = string.Format(Model.OutFormat, parameters);
       }
