@@ -262,6 +262,7 @@ namespace Cocktail.ViewModel
 			}
 
 			OnPropertyChanged(nameof(ValidationErrors));
+			ErrorsChanged?.Invoke(this, new DataErrorsChangedEventArgs(localPropertyName));
 		}
 	}
 }
