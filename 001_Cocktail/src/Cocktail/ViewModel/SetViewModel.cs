@@ -38,6 +38,7 @@ namespace Cocktail.ViewModel
         private readonly Dictionary<string, DataSourceViewModel> _dataSourcesToAdd = new Dictionary<string, DataSourceViewModel>();
         private readonly Dictionary<string, DataSourceViewModel> _dataSourcesToRemove = new Dictionary<string, DataSourceViewModel>();
         private readonly Dictionary<string, DataSourceViewModel> _changedDataSources = new Dictionary<string, DataSourceViewModel>();
+        private readonly List<DataSourceViewModel> _subscribedDataSources = new List<DataSourceViewModel>();
         private SetItemsFilter _setItemsFilter;
         private ExportProfileViewModel _defaultExportProfile;
 
@@ -585,6 +586,17 @@ namespace Cocktail.ViewModel
 
         public override void Release()
         {
+            foreach (var dataSource in _subscribedDataSources)
+            {
+                dataSource.Properties[nameof(DataSource.NameColumn)]?.ValueChanged -= OldDataSource_ValueChanged;
+                dataSource.Properties["IdColumn"]?.ValueChanged -= OldDataSource_ValueChanged;
+                dataSource.Properties[nameof(DataSource.VariantsColumn)]?.ValueChanged -= OldDataSource_ValueChanged;
+                dataSource.UndoContext.StateChanged -= DataSource_UndoContextStateChanged;
+                dataSource.Refreshed -= DataSource_Refreshed;
+            }
+
+            _subscribedDataSources.Clear();
+
             if (_dataSources != null)
             {
                 _dataSources.CollectionChanged -= DataSources_CollectionChanged;
@@ -661,36 +673,39 @@ namespace Cocktail.ViewModel
                 dataSource.Properties[nameof(DataSource.NameColumn)].ValueChanged += OldDataSource_ValueChanged;
                 dataSource.Properties["IdColumn"].ValueChanged += OldDataSource_ValueChanged;
                 dataSource.Properties[nameof(DataSource.VariantsColumn)].ValueChanged += OldDataSource_ValueChanged;
-                dataSource.UndoContext.StateChanged += delegate (object sender, EventArgs e)
-                {
-                    var undoContext = sender as UndoContext;
-                    if (undoContext != null)
-                    {
-                        var owner = undoContext.Owner as DataSourceViewModel;
-                        if (owner != null)
-                        {
-                            if (_dataSourcesToRemove.ContainsKey(owner.Model.UniqueId))
-                            {
-                                _dataSourcesToRemove.Remove(owner.Model.UniqueId);
-                            }
-
-                            if (!_dataSourcesToAdd.ContainsKey(owner.Model.UniqueId) &&
-                                !_changedDataSources.ContainsKey(owner.Model.UniqueId))
-                            {
-                                _changedDataSources.Add(owner.Model.UniqueId, owner);
-                            }
-                        }
-                    }
-
-                    if (IsSelected)
-                    {
-                        UpdateItems();
-                    }
-                };
+                dataSource.UndoContext.StateChanged += DataSource_UndoContextStateChanged;
                 dataSource.Refreshed += DataSource_Refreshed;
+                _subscribedDataSources.Add(dataSource);
 
                 await LoadDataSources(UndoContext, dataSource.Model, borrow);
                 CreateFilteredCollections();
+            }
+        }
+
+        private void DataSource_UndoContextStateChanged(object sender, EventArgs e)
+        {
+            var undoContext = sender as UndoContext;
+            if (undoContext != null)
+            {
+                var owner = undoContext.Owner as DataSourceViewModel;
+                if (owner != null)
+                {
+                    if (_dataSourcesToRemove.ContainsKey(owner.Model.UniqueId))
+                    {
+                        _dataSourcesToRemove.Remove(owner.Model.UniqueId);
+                    }
+
+                    if (!_dataSourcesToAdd.ContainsKey(owner.Model.UniqueId) &&
+                        !_changedDataSources.ContainsKey(owner.Model.UniqueId))
+                    {
+                        _changedDataSources.Add(owner.Model.UniqueId, owner);
+                    }
+                }
+            }
+
+            if (IsSelected)
+            {
+                UpdateItems();
             }
         }
 
