@@ -101,7 +101,7 @@ namespace App.Views
             using (XmlDictionaryReader reader = XmlDictionaryReader.CreateTextReader(fs, new XmlDictionaryReaderQuotas()))
             {
                 XmlSerializer serialiser = new XmlSerializer(typeof(ExportProfile), String.Empty);
-                return new ExportProfileVM(serialiser.Deserialize(fs) as ExportProfile, undoContext);
+                return new ExportProfileVM(serialiser.Deserialize(reader) as ExportProfile, undoContext);
             }
         }
 
