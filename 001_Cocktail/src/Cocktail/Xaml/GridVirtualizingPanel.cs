@@ -163,12 +163,17 @@ public sealed class GridVirtualizingPanel : VirtualizingPanel, IScrollInfo
         {
             if (this.InternalChildren[index] == visual)
             {
-                Size size = RenderSize;
-                var page2Size = new Size(
-                    size.Width,
-                    size.Height * 2 / this.InternalChildren.Count
-                );
-                SetVerticalOffset(page2Size.Height * index);
+                Int32 itemIndex = this.ItemContainerGenerator.IndexFromGeneratorPosition(new GeneratorPosition(index, 0));
+                Int32 row = itemIndex / CalculateChildrenPerRow(this.ExtentWidth);
+                Double top = row * this.ItemHeight;
+                if (top < this.VerticalOffset)
+                {
+                    SetVerticalOffset(top);
+                }
+                else if (top + this.ItemHeight > this.VerticalOffset + this.ViewportHeight)
+                {
+                    SetVerticalOffset(top + this.ItemHeight - this.ViewportHeight);
+                }
                 return rectangle;
             }
         }
