@@ -45,7 +45,7 @@ public sealed class BoundValueToColorConverter : IMultiValueConverter
         }
         if (value is String combined)
         {
-            String[] split = combined.Split(new Char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            String[] split = combined.Split(new Char[] { ';', ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
             for (Int32 i = 0; i < split.Length && i < 4; ++i)
             {
                 result[i] = split[i];
