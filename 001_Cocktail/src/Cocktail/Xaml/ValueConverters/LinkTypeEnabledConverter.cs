@@ -26,7 +26,7 @@ public sealed class LinkTypeEnabledConverter : MultiValueConverterBase
             DataSource? dataSource = values[4] as DataSource;
             String? altData = values[6] as String;
             Mapped? mapped = values[8] as Mapped;
-            if (mapped.IsEnabledOverridden)
+            if (mapped != null && mapped.IsEnabledOverridden)
             {
                 return mapped.IsEnabledOverrideValue ? Visibility.Visible : Visibility.Collapsed;
             }
