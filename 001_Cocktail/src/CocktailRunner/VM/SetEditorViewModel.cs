@@ -319,6 +319,11 @@ namespace App.Views
             }
 
             Properties = new PropertyCollection(Model, UndoContext);
+
+            SetItems = new SyncedCollection<DataSourceElementViewModel>(Model.Items, UndoContext,
+                element => CreateElementViewModel(element));
+            DefaultExportProfile = AppSession.Instance.MainWindowVM.Project.ExportProfiles.FirstOrDefault(profile => profile.Model == Model.DefaultExportProfile);
+            Properties[ResourceStrings.Lookup(66521456)].ValueChanged += OnDefaultExportProfileChanged;
         }
 
         public void ExportSet()
