@@ -69,7 +69,7 @@ namespace Cocktail.View
         }
 
         /// <summary> 選択結果 </summary>
-        public Choice Choice { get; set; }
+        public Choice Choice { get; set; } = Choice.Cancel;
 
         /// <summary> 選択肢1ボタンが押下された時の処理 </summary>
         private void Option1Button_Click(object sender, RoutedEventArgs e)
