@@ -59,7 +59,7 @@ namespace Cocktail.Utility
                     if (File.Exists(oldLocation))
                     {
                         if (oldLocation != projLocation)
-                            File.Move(oldLocation, projLocation);
+                            File.Move(oldLocation, projLocation, true);
                     }
                 }
                 return projLocation;
@@ -263,6 +263,8 @@ namespace Cocktail.Utility
                     if (string.IsNullOrEmpty(file))
                         continue;
                     var filePath = new FilePath { RelativePath = file };
+                    if (!filePath.FileExists)
+                        continue;
                     var newFilePath = ConvertPath(filePath);
                     var fileDestination = projectFileLocation + newFilePath.RelativePath;
                     EnsureFolderExists(fileDestination);
