@@ -615,9 +615,9 @@ namespace Cocktail
                 return DependencyProperty.UnsetValue;
             }
 
-            if (values.Length > 2)
+            if (values.Length > 2 && values[2] is LineStackingStrategy s)
             {
-                strategy = (LineStackingStrategy)values[2];
+                strategy = s;
             }
 
             if(strategy == LineStackingStrategy.MaxHeight)
