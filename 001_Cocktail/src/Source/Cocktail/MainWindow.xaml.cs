@@ -219,7 +219,7 @@ namespace Cocktail
 			{
 				e.CanExecute = Globals.Instance.SelectedItem.UndoContext.CanRedo;
 			}
-			else if (Globals.Instance.CurrentTabItem != null)
+			else if (Globals.Instance.CurrentTabItem != null && Globals.Instance.CurrentTabItem.UndoContext != null)
 			{
 				e.CanExecute = Globals.Instance.CurrentTabItem.UndoContext.CanRedo;
 			}
