@@ -214,8 +214,8 @@ namespace App.Views {
 						y = r.Height * .5f - child.DesiredSize.Height *
 							.5f + r.Y;
 					}
-					x += System.Windows.Controls.Canvas.GetLeft(child);
-					y += System.Windows.Controls.Canvas.GetTop(child);
+					x += double.IsNaN(System.Windows.Controls.Canvas.GetLeft(child)) ? 0 : System.Windows.Controls.Canvas.GetLeft(child);
+					y += double.IsNaN(System.Windows.Controls.Canvas.GetTop(child)) ? 0 : System.Windows.Controls.Canvas.GetTop(child);
 					Rect frect = new System.Windows.Rect(
 						x,
 						y,
@@ -242,8 +242,8 @@ namespace App.Views {
 			{
 				if (child != null)
 				{
-					double childLeft = GetLeft(child);
-					double childTop = GetTop(child);
+					double childLeft = double.IsNaN(GetLeft(child)) ? 0 : GetLeft(child);
+					double childTop = double.IsNaN(GetTop(child)) ? 0 : GetTop(child);
 					double childWidth = child.DesiredSize.Width;
 					double childHeight = child.DesiredSize.Height;
 					if (HorizontalContentAlignment ==
