@@ -10,11 +10,11 @@ namespace Cocktail.Utility
         {
             if (File.Exists(folderPath))
             {
-                Process.Start("open", new[] { "-R", folderPath });
+                Process.Start("explorer.exe", "/select,\"" + folderPath + "\"");
             }
             else if (Directory.Exists(folderPath))
             {
-                Process.Start("open", new[] { folderPath });
+                Process.Start("explorer.exe", "\"" + folderPath + "\"");
             }
         }
 
