@@ -121,7 +121,7 @@ namespace Cocktail.Utility {
 			var task = PrintDocumentAsync(printDlg.PrintableAreaWidth, printDlg.PrintableAreaHeight,
 				printDlg.PrintQueue.FullName, printDlg.PrintTicket, progress, ct);
 			task.ContinueWith(t => {
-				if (t.Result > 0) {
+				if (t.IsFaulted || ct.IsCancellationRequested) {
 					Application.Current.Dispatcher.Invoke(() => { progressDialog.Message = Strings.ModelWindow_PrintImageSet_PrintingCancelled;
 						progressDialog.IsFinished = true; });
 				} else { 
@@ -336,7 +336,9 @@ namespace Cocktail.Utility {
 			var ds = Globals.Instance.CurrentProject.DataSources.FirstOrDefault(a => a.UniqueId == item.DataSourceId);
 			if (ds != null) {
 				var l = Globals.Instance.CurrentProject.Layouts.FirstOrDefault(a => a.UniqueId == ds.GetLayoutIdFromItemId(item.ItemId));
-				// ReSharper disable once PossibleNullReferenceException
+				if (l == null) {
+					return Size.Empty;
+				}
 				return new Size(l.Width, l.Height);
 			}
 			return Size.Empty;
