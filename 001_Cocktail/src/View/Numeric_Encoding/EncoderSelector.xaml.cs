@@ -59,7 +59,7 @@ namespace Cocktail.View
 		private void UpdateExtendedDataTemplateEnabled()
 		{
 			Property prop = DataContext as Property;
-			if (prop != null)
+			if (prop != null && prop[CocktailCore.ENCODER_PROP] != null)
 			{
 				prop.ExtendedDataTemplateEnabled = prop[CocktailCore.ENCODER_PROP].ChildProperties != null && prop[CocktailCore.ENCODER_PROP].ChildProperties.Count > 0;
 			}
