@@ -89,7 +89,7 @@ namespace Cocktail.View
 						y = arrangeSize.Height - height;
 						break;
 				}
-				child.Arrange(new Rect(x + GetLeft(child), y + GetTop(child), width, height));
+				child.Arrange(new Rect(x + (double.IsNaN(GetLeft(child)) ? 0 : GetLeft(child)), y + (double.IsNaN(GetTop(child)) ? 0 : GetTop(child)), width, height));
 			}
 			return arrangeSize;
 		}
