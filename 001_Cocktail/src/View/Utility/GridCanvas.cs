@@ -183,7 +183,10 @@ namespace Cocktail.View
 					// use the element's datacontext as the key because sometimes the element's themselves can change
 					// but the element's datacontext stays the same, at least within the lifetime of what we need the
 					// cells for.
-					_children.Add(element.DataContext, new Rect(cellWidth * col, cellHeight * row, cellWidth, cellHeight));
+					if (element.DataContext != null)
+					{
+						_children[element.DataContext] = new Rect(cellWidth * col, cellHeight * row, cellWidth, cellHeight);
+					}
 					col++;
 					if (col >= numCols)
 					{
@@ -197,7 +200,7 @@ namespace Cocktail.View
 		public Rect GetCellRect(object dataContext)
 		{
 			Rect result;
-			if (_children.TryGetValue(dataContext, out result))
+			if (dataContext != null && _children.TryGetValue(dataContext, out result))
 			{
 				return result;
 			}
