@@ -295,7 +295,7 @@ namespace App.Views
 				int insertPosition;
 				if (this.dropItem == null)
 				{
-					insertPosition = ds.SetItems.Count + 1;
+					insertPosition = ds.SetItems.Count;
 				}
 				else
 				{
