@@ -60,7 +60,7 @@ namespace App.Views
                 // Lastly, just enough information about the databse and the criteria for lookup....
                 dataSource = values[8] as Cocktail.Model.Data.DataSource;
                 databaseName = values[9] as string;
-                var criteria = values[10] as string;
+                var criteria = values.Length > 10 ? values[10] as string : null;
                 var horizontalSource = horizontalFallback;
                 var verticalSource = verticalFallback;
 
