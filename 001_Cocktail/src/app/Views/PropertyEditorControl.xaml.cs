@@ -56,7 +56,7 @@ public sealed partial class PropertyEditorControl : UserControl
 		Property property = base.DataContext as Property;
 		if (property != null)
 		{
-			property.ExtendedDataTemplateEnabled = property[ResourceStrings.Lookup(66519517)].ChildProperties != null && property[ResourceStrings.Lookup(66519517)].ChildProperties.Count > 0;
+			property.ExtendedDataTemplateEnabled = property[ResourceStrings.Lookup(66519517)] != null && property[ResourceStrings.Lookup(66519517)].ChildProperties != null && property[ResourceStrings.Lookup(66519517)].ChildProperties.Count > 0;
 		}
 	}
 }
