@@ -340,7 +340,10 @@ namespace Cocktail.View
             {
                 InDragDrop = false;
 
-                dragItem_.IsInDragAndDrop = false;
+                if (dragItem_ is not null)
+                {
+                    dragItem_.IsInDragAndDrop = false;
+                }
 
                 if (dragOverItem_ is not null)
                 {
@@ -350,6 +353,12 @@ namespace Cocktail.View
 
                 MainWindow mainWnd = System.Windows.Application.Current.MainWindow as MainWindow;
                 mainWnd.HideDragAdorner();
+
+                if (dragItem_ == null)
+                {
+                    e.Handled = true;
+                    return;
+                }
 
                 dragItem_.UndoContext.StartAtomicOperation();
 
