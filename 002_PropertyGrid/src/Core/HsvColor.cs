@@ -280,7 +280,7 @@ namespace Velmetix.Core {
         /// Adds hue to hsvColor.H. Bounds it to 0-360.
         /// </summary>
         public void AddHue(float hue) {
-            H = (h + hue) % 360f;
+            H = (((h + hue) % 360f) + 360f) % 360f;
         }
 
         /// <summary>
