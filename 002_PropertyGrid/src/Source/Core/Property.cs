@@ -110,25 +110,33 @@ namespace Velmetix.Core
             set
             {
                 var undoContext = UndoContext;
-                undoContext.StartAtomicOperation();
+                undoContext?.StartAtomicOperation();
 
                 var oldTextValue = this.textValue;
                 var updateTextValue = true;
 
-                undoContext.Execute(new UndoableActionPair(() =>
+                if (undoContext != null)
+                {
+                    undoContext.Execute(new UndoableActionPair(() =>
+                    {
+                        this.textValue = value;
+                        RevalidateAsync(this.value);
+
+                    }, () =>
+                    {
+                        this.textValue = oldTextValue;
+                        RevalidateAsync(this.value);
+                    }));
+                }
+                else
                 {
                     this.textValue = value;
                     RevalidateAsync(this.value);
-
-                }, () =>
-                {
-                    this.textValue = oldTextValue;
-                    RevalidateAsync(this.value);
-                }));
+                }
 
                 if (updateTextValue)
                 {
-                    if (Metadata.Converter != null)
+                    if (Metadata?.Converter != null)
                     {
                         // The text value cannot directly be converted to an internal value
 
@@ -144,7 +152,7 @@ namespace Velmetix.Core
                     }
                 }
 
-                undoContext.EndAtomicOperation();
+                undoContext?.EndAtomicOperation();
             }
         }
 
