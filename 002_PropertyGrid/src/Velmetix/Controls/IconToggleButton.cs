@@ -60,7 +60,7 @@ namespace Velmetix.Controls
     {
       base.OnApplyTemplate();
 
-      CurrentIcon = (bool)IsChecked ? CheckedIcon : UncheckedIcon;
+      CurrentIcon = IsChecked == true ? CheckedIcon : UncheckedIcon;
     }
 
     /// <summary>
