@@ -233,11 +233,13 @@ namespace Velmetix.Controls
 
     private void OnCommand_Clear_Clicked(Object sender, RoutedEventArgs e)
     {
-      Log.ClearAll();
+      Log?.ClearAll();
     }
 
     private void OnCommand_Copy_Clicked(Object sender, RoutedEventArgs e)
     {
+      if (Log == null) return;
+
       var StringBuilder = new StringBuilder();
 
       foreach (Log.LogMessage LogMessage in Log.FilteredOutput)
