@@ -82,13 +82,13 @@ namespace Velmetix.Core
         public void Remove(TKey key)
         {
             TKey keyParam = key;
-            TValue value = (TValue)UnderlyingDictionary[keyParam];
+            object value = UnderlyingDictionary[keyParam];
             undo.Execute(new UndoableActionPair(() => UnderlyingDictionary.Remove(keyParam), () => UnderlyingDictionary.Add(keyParam, value)));
         }
 
         public void Clear()
         {
-            var items = new KeyValuePair<TKey, TValue>[UnderlyingDictionary.Count];
+            var items = new KeyValuePair<TKey, object>[UnderlyingDictionary.Count];
             UnderlyingDictionary.CopyTo(items, 0);
             undo.Execute(new UndoableActionPair(() => UnderlyingDictionary.Clear(), () => { foreach (var item in items) { UnderlyingDictionary.Add(item.Key, item.Value); } }));
         }
