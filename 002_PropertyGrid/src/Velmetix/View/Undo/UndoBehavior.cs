@@ -68,10 +68,11 @@ namespace Velmetix.Core.Undo {
 
     private static void AtomicChangeEventHandlerLostFocus (object sender, RoutedEventArgs e) {
       Framework.Instance.UndoManager.CurrentContext.PostUndo -= AtomicChangeEventHandlerUndoControlFocus;
-      if (sender is System.Windows.Controls.Control c && Framework.Instance.UndoManager.CurrentContext.InAtomicOperation) {
+      if (sender is System.Windows.Controls.Control c) {
         c.GotKeyboardFocus += AtomicChangeEventHandlerGotFocus;
         c.LostKeyboardFocus -= AtomicChangeEventHandlerLostFocus;
-        Framework.Instance.UndoManager.CurrentContext.EndAtomicOperation();
+        if (Framework.Instance.UndoManager.CurrentContext.InAtomicOperation)
+          Framework.Instance.UndoManager.CurrentContext.EndAtomicOperation();
       }
     }
     #endregion GotFocus & LostFocus
@@ -87,10 +88,11 @@ namespace Velmetix.Core.Undo {
 
     private static void AtomicChangeEventHandlerMouseUp (object sender, MouseButtonEventArgs e) {
       Framework.Instance.UndoManager.CurrentContext.PostUndo -= AtomicChangeEventHandlerUndoControlFocus;
-      if (sender is System.Windows.Controls.Control c && Framework.Instance.UndoManager.CurrentContext.InAtomicOperation) {
+      if (sender is System.Windows.Controls.Control c) {
         c.PreviewMouseDown += AtomicChangeEventHandlerMouseDown;
         c.PreviewMouseUp -= AtomicChangeEventHandlerMouseUp;
-        Framework.Instance.UndoManager.CurrentContext.EndAtomicOperation();
+        if (Framework.Instance.UndoManager.CurrentContext.InAtomicOperation)
+          Framework.Instance.UndoManager.CurrentContext.EndAtomicOperation();
       }
     }
 
@@ -108,11 +110,12 @@ namespace Velmetix.Core.Undo {
 
     private static void AtomicChangeEventHandlerFocusAndMouseLostFocus (object sender, RoutedEventArgs e) {
       Framework.Instance.UndoManager.CurrentContext.PostUndo -= AtomicChangeEventHandlerUndoControlFocus;
-      if (sender is System.Windows.Controls.Control c && Framework.Instance.UndoManager.CurrentContext.InAtomicOperation) {
+      if (sender is System.Windows.Controls.Control c) {
         c.GotKeyboardFocus += AtomicChangeEventHandlerFocusAndMouseGotFocus;
         c.PreviewMouseDown += AtomicChangeEventHandlerFocusAndMouseMouseDown;
         c.LostKeyboardFocus -= AtomicChangeEventHandlerFocusAndMouseLostFocus;
-        Framework.Instance.UndoManager.CurrentContext.EndAtomicOperation();
+        if (Framework.Instance.UndoManager.CurrentContext.InAtomicOperation)
+          Framework.Instance.UndoManager.CurrentContext.EndAtomicOperation();
       }
     }
 
@@ -127,9 +130,10 @@ namespace Velmetix.Core.Undo {
     }
 
     private static void AtomicChangeEventHandlerFocusAndMouseMouseUp (object sender, MouseButtonEventArgs e) {
-      if (sender is System.Windows.Controls.Control c && Framework.Instance.UndoManager.CurrentContext.InAtomicOperation) {
+      if (sender is System.Windows.Controls.Control c) {
         c.ReleaseMouseCapture();
-        Framework.Instance.UndoManager.CurrentContext.EndAtomicOperation();
+        if (Framework.Instance.UndoManager.CurrentContext.InAtomicOperation)
+          Framework.Instance.UndoManager.CurrentContext.EndAtomicOperation();
         if (c.IsFocused) {
           Framework.Instance.UndoManager.CurrentContext.StartAtomicOperation();
           c.LostKeyboardFocus += AtomicChangeEventHandlerFocusAndMouseLostFocus;
