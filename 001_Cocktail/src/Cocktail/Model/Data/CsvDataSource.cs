@@ -292,7 +292,7 @@ namespace Cocktail.Model.Data
 							dict.Add(kv.Key, kv.Value);
 
 					if (idIsUnique)
-						dict.Add(StandardColumns.Variants, variant);
+						dict[StandardColumns.Variants] = variant;
 
 					string key = idValue + InnerRowDelimiter + variant;
 					try
