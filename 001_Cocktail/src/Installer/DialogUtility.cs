@@ -91,7 +91,7 @@ namespace Cocktail
                 return status;
             }
 
-            task.ContinueWith(t => HandleCancelTaskOnUI(t, progressDlg, options), TaskScheduler.Default);
+            task.ContinueWith(t => HandleCancelTaskOnUI(t, progressDlg, options, cts.Token), TaskScheduler.Default);
 
             // Show the dialog modal and block this thread until dismissed
             dispatcher.Invoke(progressDlg.ShowDialog);
@@ -235,14 +235,15 @@ namespace Cocktail
         private static void HandleCancelTaskOnUI(
             Task<int> task,
             ProgressDialog progressDlg,
-            ProgressOptions options)
+            ProgressOptions options,
+            CancellationToken token)
         {
             // Setting the progressDlg.IsFinished must be the last thing this lambda expression does.
             progressDlg.Dispatcher.Invoke(() =>
             {
                 int statusCode = GetTaskStatus(task);
                 progressDlg.UpdateProgress(new ProgressData(options.MaxValue, statusCode > 0));
-                progressDlg.Message = task.IsCanceled
+                progressDlg.Message = task.IsCanceled || token.IsCancellationRequested
                     ? Resources.WRN_USER_CANCELED
                     : options.CompletedMessage(statusCode);
                 progressDlg.Target = options.Target;
