@@ -4,7 +4,7 @@ namespace App.Views
 {
     public sealed partial class ChoiceDialog : Window
     {
-        private DialogChoice m_choice;
+        private DialogChoice m_choice = DialogChoice.Cancel;
 
         public ChoiceDialog()
         {
