@@ -78,7 +78,7 @@ namespace Cocktail.Utility
                     Option2 = "No, Cancel Export",
                 };
                 choiceDialog.ShowDialog();
-                if (choiceDialog.Choice == Choice.Option2)
+                if (choiceDialog.Choice != Choice.Option1)
                     return;
                 if (!Globals.Instance.MainWindowVM.SaveAll())
                     return;
