@@ -108,6 +108,11 @@ public partial class ExportDialog
 
 	private void btnSaveChanges_Click(object sender, RoutedEventArgs e)
 	{
+		if (_exporterState == ExportDialogState.ExportProfile && CurrentExportProfile == null)
+		{
+			return;
+		}
+
 		var dlg = new ProfileNameDialog();
 		dlg.Owner = this;
 		if (dlg.ShowDialog().GetValueOrDefault() == true)
