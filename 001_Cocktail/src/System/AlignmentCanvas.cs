@@ -297,13 +297,12 @@ namespace App.Views {
 					var fe = childobj as System.Windows.FrameworkElement;
 					if (fe != null)
 					{
-						_rects.Add(
-							fe.DataContext,
-							new System.Windows.Rect(
+						if (fe.DataContext != null)
+							_rects[fe.DataContext] = new System.Windows.Rect(
 								left,
 								0,
 								rectList[index].Width,
-								rectList[index].Height));
+								rectList[index].Height);
 						left += rectList[index].Width;
 						index++;
 					}
@@ -333,13 +332,12 @@ namespace App.Views {
 					var fe = childobj as System.Windows.FrameworkElement;
 					if (fe != null)
 					{
-						_rects.Add(
-							fe.DataContext,
-							new System.Windows.Rect(
+						if (fe.DataContext != null)
+							_rects[fe.DataContext] = new System.Windows.Rect(
 								0,
 								top,
 								rectList[index].Width,
-								rectList[index].Height));
+								rectList[index].Height);
 						top += rectList[index].Height;
 						index++;
 					}
@@ -357,7 +355,7 @@ namespace App.Views {
 		public Rect GetCellRect(object o)
 		{
 			Rect r;
-			return _rects.TryGetValue(o, out r) ? r : new Rect();
+			return o != null && _rects.TryGetValue(o, out r) ? r : new Rect();
 		}
 	}
 }
