@@ -160,8 +160,8 @@ namespace Cocktail.View
 						y = cell.Height * 0.5 - element.DesiredSize.Height * 0.5 + cell.Y;
 					}
 
-					x += GetLeft(element);
-					y += GetTop(element);
+					x += double.IsNaN(GetLeft(element)) ? 0 : GetLeft(element);
+					y += double.IsNaN(GetTop(element)) ? 0 : GetTop(element);
 
 					Rect finalRect = new Rect(x, y, cellWidth, cellHeight);
 					element.Arrange(finalRect);
