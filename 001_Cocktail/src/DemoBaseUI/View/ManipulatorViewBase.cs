@@ -168,6 +168,7 @@ public abstract class ManipulatorViewBase : UserControl
             fe.DataContext is ManipulatorViewModel data)
         {
             var layerContainer = FindLayerContainer(data.Layer.Model.Visual);
+            if (layerContainer == null) return;
             var cell = new Rect(0, 0, layerContainer.ActualWidth, layerContainer.ActualHeight);
             if (layerContainer is ICellPanel cp)
                 cell = cp.GetCellRect(data!.Layer.Model.Visual.DataContext);
