@@ -27,6 +27,7 @@ public class TextGeometryLayerViewModel : LayerViewModel
     {
         this.Background.Release();
         this.Stroke.Release();
+        this.Fill.Release();
         this.OpacityMask.Release();
         this.Background = null;
         this.Stroke = null;
