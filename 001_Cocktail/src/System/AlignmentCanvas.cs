@@ -214,8 +214,8 @@ namespace App.Views {
 						y = r.Height * .5f - child.DesiredSize.Height *
 							.5f + r.Y;
 					}
-					x += System.Windows.Controls.Canvas.GetLeft(child);
-					y += System.Windows.Controls.Canvas.GetTop(child);
+					x += double.IsNaN(System.Windows.Controls.Canvas.GetLeft(child)) ? 0 : System.Windows.Controls.Canvas.GetLeft(child);
+					y += double.IsNaN(System.Windows.Controls.Canvas.GetTop(child)) ? 0 : System.Windows.Controls.Canvas.GetTop(child);
 					Rect frect = new System.Windows.Rect(
 						x,
 						y,
@@ -242,8 +242,8 @@ namespace App.Views {
 			{
 				if (child != null)
 				{
-					double childLeft = GetLeft(child);
-					double childTop = GetTop(child);
+					double childLeft = double.IsNaN(GetLeft(child)) ? 0 : GetLeft(child);
+					double childTop = double.IsNaN(GetTop(child)) ? 0 : GetTop(child);
 					double childWidth = child.DesiredSize.Width;
 					double childHeight = child.DesiredSize.Height;
 					if (HorizontalContentAlignment ==
@@ -297,13 +297,12 @@ namespace App.Views {
 					var fe = childobj as System.Windows.FrameworkElement;
 					if (fe != null)
 					{
-						_rects.Add(
-							fe.DataContext,
-							new System.Windows.Rect(
+						if (fe.DataContext != null)
+							_rects[fe.DataContext] = new System.Windows.Rect(
 								left,
 								0,
 								rectList[index].Width,
-								rectList[index].Height));
+								rectList[index].Height);
 						left += rectList[index].Width;
 						index++;
 					}
@@ -333,13 +332,12 @@ namespace App.Views {
 					var fe = childobj as System.Windows.FrameworkElement;
 					if (fe != null)
 					{
-						_rects.Add(
-							fe.DataContext,
-							new System.Windows.Rect(
+						if (fe.DataContext != null)
+							_rects[fe.DataContext] = new System.Windows.Rect(
 								0,
 								top,
 								rectList[index].Width,
-								rectList[index].Height));
+								rectList[index].Height);
 						top += rectList[index].Height;
 						index++;
 					}
@@ -357,7 +355,7 @@ namespace App.Views {
 		public Rect GetCellRect(object o)
 		{
 			Rect r;
-			return _rects.TryGetValue(o, out r) ? r : new Rect();
+			return o != null && _rects.TryGetValue(o, out r) ? r : new Rect();
 		}
 	}
 }

@@ -59,7 +59,7 @@ namespace Cocktail.Utility
                     if (File.Exists(oldLocation))
                     {
                         if (oldLocation != projLocation)
-                            File.Move(oldLocation, projLocation);
+                            File.Move(oldLocation, projLocation, true);
                     }
                 }
                 return projLocation;
@@ -78,7 +78,7 @@ namespace Cocktail.Utility
                     Option2 = "No, Cancel Export",
                 };
                 choiceDialog.ShowDialog();
-                if (choiceDialog.Choice == Choice.Option2)
+                if (choiceDialog.Choice != Choice.Option1)
                     return;
                 if (!Globals.Instance.MainWindowVM.SaveAll())
                     return;
@@ -263,6 +263,8 @@ namespace Cocktail.Utility
                     if (string.IsNullOrEmpty(file))
                         continue;
                     var filePath = new FilePath { RelativePath = file };
+                    if (!filePath.FileExists)
+                        continue;
                     var newFilePath = ConvertPath(filePath);
                     var fileDestination = projectFileLocation + newFilePath.RelativePath;
                     EnsureFolderExists(fileDestination);
