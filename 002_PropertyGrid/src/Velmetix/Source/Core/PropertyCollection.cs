@@ -71,7 +71,7 @@ namespace Velmetix.Core
 
 
 
-            // ensure auto sync Added so properties auto update when changed outside the propertyGrid (example: validation button sets a property on RunSetupModel, so this RaserlControl/Grid should update. This issue is specifically about refreshing validatorsControls)
+            // ensure auto sync Added so properties auto update when changed outside the propertyGrid (example: validation button sets a property on RunSetupModel, so this RaserlControl/Grid should update)
             obj = obj as INotifyPropertyChanged;
             if (obj != null)
             {
