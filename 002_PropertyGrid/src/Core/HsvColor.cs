@@ -107,7 +107,7 @@ namespace Velmetix.Core {
             OnPropertyChanged("H");
             OnPropertyChanged("S");
             OnPropertyChanged("V");
-            PushCmykToRgb();
+            PushCmykFromRgb();
         }
 
         private void UpdateRgb() {
@@ -148,14 +148,14 @@ namespace Velmetix.Core {
             OnPropertyChanged("G");
             OnPropertyChanged("B");
             OnPropertyChanged("A");
-            PushCmykToRgb();
+            PushCmykFromRgb();
         }
 
         /// <summary>
         /// Recompute the CMYK coordinates from RgbColor. Authored values win when we have them, otherwise
         /// the current conversion synthesizes them. Does nothing without a conversion.
         /// </summary>
-        private void PushCmykToRgb() {
+        private void PushCmykFromRgb() {
             if (updatingFromCmyk || CmykConversion.Current == null) {
                 return;
             }
@@ -231,7 +231,7 @@ namespace Velmetix.Core {
                 }
 
                 cmykAuthored = value;
-                PushCmykToRgb();
+                PushCmykFromRgb();
                 OnPropertyChanged("CmykAuthored");
             }
         }

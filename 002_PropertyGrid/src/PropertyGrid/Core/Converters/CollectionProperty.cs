@@ -14,7 +14,7 @@ namespace Velmetix.Core
         {
         }
 
-        private Dictionary<int, PropertyCollection> _jaggedArrays = new Dictionary<int, PropertyCollection>();
+        private Dictionary<int, PropertyCollection> _itemProperties = new Dictionary<int, PropertyCollection>();
 
         public new PropertyCollection this[int index]
         {
@@ -26,15 +26,15 @@ namespace Velmetix.Core
 
                     if (index >= 0 && index < list.Count)
                     {
-                        if (!_jaggedArrays.ContainsKey(index))
+                        if (!_itemProperties.ContainsKey(index))
                         {
                             var item = list[index];
                             if (item != null)
                             {
-                                _jaggedArrays[index] = new PropertyCollection(item, UndoContext);
+                                _itemProperties[index] = new PropertyCollection(item, UndoContext);
                             }
                         }
-                        return _jaggedArrays.TryGetValue(index, out var items) ? items : null;
+                        return _itemProperties.TryGetValue(index, out var items) ? items : null;
                     }
                 }
                 return null;
@@ -55,7 +55,7 @@ namespace Velmetix.Core
 
         public void ClearItemCache()
         {
-            _jaggedArrays.Clear();
+            _itemProperties.Clear();
         }
     }
 }

@@ -12,9 +12,9 @@ namespace Velmetix.Core
 {
     public class PropertyCollection : ObservableDictionary<string, Property>
     {
-        private Property lx;
-        private string ly;
-        private INotifyPropertyChanged lz; // used to auto sync which updates properties when one is changed from the outside
+        private Property m_identifier;
+        private string m_typeName;
+        private INotifyPropertyChanged m_observedObject; // used to auto sync which updates properties when one is changed from the outside
         public PropertyCollection(object obj, IUndoContext undoContext = null)
         {
             // Create property objects for each .net property object that has attribute tags specific to this program. Leave ignore anything with another attribute, like a designer.
@@ -75,17 +75,17 @@ namespace Velmetix.Core
             obj = obj as INotifyPropertyChanged;
             if (obj != null)
             {
-                lz = obj as INotifyPropertyChanged;
-                lz.PropertyChanged += UpdateProperties;
+                m_observedObject = obj as INotifyPropertyChanged;
+                m_observedObject.PropertyChanged += UpdateProperties;
             }
         }
 
         public void Release()
         {
-            if (lz != null)
+            if (m_observedObject != null)
             {
-                lz.PropertyChanged -= UpdateProperties;
-                lz = null;
+                m_observedObject.PropertyChanged -= UpdateProperties;
+                m_observedObject = null;
             }
             foreach (var kvp in m_dictionary)
             {
@@ -112,13 +112,13 @@ namespace Velmetix.Core
 
         public Property Identifier
         {
-            get { return lx; }
-            private set { lx = value; }
+            get { return m_identifier; }
+            private set { m_identifier = value; }
         }
         public string TypeName
         {
-            get { return ly; }
-            private set { ly = value; }
+            get { return m_typeName; }
+            private set { m_typeName = value; }
         }
 
         [IndexerName("Properties")]
