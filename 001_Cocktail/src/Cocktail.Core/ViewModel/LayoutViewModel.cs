@@ -26,8 +26,8 @@ namespace Cocktail.ViewModel
 {
     public class LayoutViewModel : TabItemViewModel, IClipboardObject, IClipboardTarget, INotifyDataErrorInfo, IExportable
     {
-        private Property _listAPropertyLayoutsProperty;
-        private Property _listBPropertyLayoutsProperty;
+        private Property _pixelDensityProperty;
+        private Property _baseUnitsProperty;
         private Layout _model;
         private ToolViewModel _currentTool;
         private ObservableCollection<ToolViewModel> _tools;
@@ -102,22 +102,22 @@ namespace Cocktail.ViewModel
             };
 
             PropertyCollection globalProps = Globals.Instance?.MainWindowVM?.Project?.Properties;
-            _listAPropertyLayoutsProperty = globalProps?["PixelDensity"];
-            _listBPropertyLayoutsProperty = globalProps?["Base"];
+            _pixelDensityProperty = globalProps?["PixelDensity"];
+            _baseUnitsProperty = globalProps?["Base"];
 
-            if (_listAPropertyLayoutsProperty != null)
+            if (_pixelDensityProperty != null)
             {
-                _listAPropertyLayoutsProperty.ValueChanged += OnListXPropertyLayoutsPropertyChanged;
+                _pixelDensityProperty.ValueChanged += OnPixelDensityOrBaseUnitsChanged;
             }
-            if (_listBPropertyLayoutsProperty != null)
+            if (_baseUnitsProperty != null)
             {
-                _listBPropertyLayoutsProperty.ValueChanged += OnListXPropertyLayoutsPropertyChanged;
+                _baseUnitsProperty.ValueChanged += OnPixelDensityOrBaseUnitsChanged;
             }
 
             SetupPropertyValidation();
         }
 
-        private void OnListXPropertyLayoutsPropertyChanged(object sender, ValueChangedEventArgs e)
+        private void OnPixelDensityOrBaseUnitsChanged(object sender, ValueChangedEventArgs e)
         {
             Properties["Width"].UpdateValue();
             Properties["Height"].UpdateValue();
@@ -321,15 +321,15 @@ namespace Cocktail.ViewModel
 
         public override void Release()
         {
-            if (_listAPropertyLayoutsProperty != null)
+            if (_pixelDensityProperty != null)
             {
-                _listAPropertyLayoutsProperty.ValueChanged -= OnListXPropertyLayoutsPropertyChanged;
-                _listAPropertyLayoutsProperty = null;
+                _pixelDensityProperty.ValueChanged -= OnPixelDensityOrBaseUnitsChanged;
+                _pixelDensityProperty = null;
             }
-            if (_listBPropertyLayoutsProperty != null)
+            if (_baseUnitsProperty != null)
             {
-                _listBPropertyLayoutsProperty.ValueChanged -= OnListXPropertyLayoutsPropertyChanged;
-                _listBPropertyLayoutsProperty = null;
+                _baseUnitsProperty.ValueChanged -= OnPixelDensityOrBaseUnitsChanged;
+                _baseUnitsProperty = null;
             }
 
             foreach (ToolViewModel tool in Tools)
@@ -410,74 +410,74 @@ namespace Cocktail.ViewModel
         {
             LayerViewModel result = null;
 
-            var tempDataContext = obj as RectangleLayer;
-            if (tempDataContext != null)
+            var rectangleLayer = obj as RectangleLayer;
+            if (rectangleLayer != null)
             {
-                result = new RectangleLayerViewModel(tempDataContext, UndoContext, parent);
+                result = new RectangleLayerViewModel(rectangleLayer, UndoContext, parent);
             }
 
-            var tempDataContext2 = obj as EllipseLayer;
-            if (tempDataContext2 != null)
+            var ellipseLayer = obj as EllipseLayer;
+            if (ellipseLayer != null)
             {
-                result = new EllipseLayerViewModel(tempDataContext2, UndoContext, parent);
+                result = new EllipseLayerViewModel(ellipseLayer, UndoContext, parent);
             }
 
-            var tempDataContext3 = obj as PolygonLayer;
-            if (tempDataContext3 != null)
+            var polygonLayer = obj as PolygonLayer;
+            if (polygonLayer != null)
             {
-                result = new PolygonLayerViewModel(tempDataContext3, UndoContext, parent);
+                result = new PolygonLayerViewModel(polygonLayer, UndoContext, parent);
             }
 
-            var tempDataContext4 = obj as StarLayer;
-            if (tempDataContext4 != null)
+            var starLayer = obj as StarLayer;
+            if (starLayer != null)
             {
-                result = new StarLayerViewModel(tempDataContext4, UndoContext, parent);
+                result = new StarLayerViewModel(starLayer, UndoContext, parent);
             }
 
-            var tempDataContext5 = obj as LineLayer;
-            if (tempDataContext5 != null)
+            var lineLayer = obj as LineLayer;
+            if (lineLayer != null)
             {
-                result = new LineLayerViewModel(tempDataContext5, UndoContext, parent);
+                result = new LineLayerViewModel(lineLayer, UndoContext, parent);
             }
-            else if (obj is TextLayer tempDataContext6)
+            else if (obj is TextLayer textLayer)
             {
-                result = new TextLayerViewModel(tempDataContext6, UndoContext, parent);
+                result = new TextLayerViewModel(textLayer, UndoContext, parent);
             }
-            else if (obj is TextGeometryLayer tempDataContext7)
+            else if (obj is TextGeometryLayer textGeometryLayer)
             {
-                result = new TextGeometryLayerViewModel(tempDataContext7, UndoContext, parent);
+                result = new TextGeometryLayerViewModel(textGeometryLayer, UndoContext, parent);
             }
-            else if (obj is ImageLayer tempDataContext8)
+            else if (obj is ImageLayer imageLayer)
             {
-                result = new ImageLayerViewModel(tempDataContext8, UndoContext, parent);
+                result = new ImageLayerViewModel(imageLayer, UndoContext, parent);
             }
-            else if (obj is SvgLayer tempDataContext9)
+            else if (obj is SvgLayer svgLayer)
             {
-                result = new SvgLayerViewModel(tempDataContext9, UndoContext, parent);
+                result = new SvgLayerViewModel(svgLayer, UndoContext, parent);
             }
-            else if (obj is StackLayer tempDataContext10)
+            else if (obj is StackLayer stackLayer)
             {
-                result = new StackLayerViewModel(tempDataContext10, UndoContext, parent);
+                result = new StackLayerViewModel(stackLayer, UndoContext, parent);
             }
-            else if (obj is GridLayer tempDataContext11)
+            else if (obj is GridLayer gridLayer)
             {
-                result = new GridLayerViewModel(tempDataContext11, UndoContext, parent);
+                result = new GridLayerViewModel(gridLayer, UndoContext, parent);
             }
-            else if (obj is WarpLayer tempDataContext12)
+            else if (obj is WarpLayer warpLayer)
             {
-                result = new WarpLayerViewModel(tempDataContext12, UndoContext, parent);
+                result = new WarpLayerViewModel(warpLayer, UndoContext, parent);
             }
-            else if (obj is GroupLayer tempDataContext13)
+            else if (obj is GroupLayer groupLayer)
             {
-                result = new GroupLayerViewModel(tempDataContext13, UndoContext, parent);
+                result = new GroupLayerViewModel(groupLayer, UndoContext, parent);
             }
-            else if (obj is QrCodeLayer tempDataContext14)
+            else if (obj is QrCodeLayer qrCodeLayer)
             {
-                result = new QrCodeLayerViewModel(tempDataContext14, UndoContext, parent);
+                result = new QrCodeLayerViewModel(qrCodeLayer, UndoContext, parent);
             }
-            else if (obj is ShapeLayer tempDataContext15)
+            else if (obj is ShapeLayer shapeLayer)
             {
-                result = new ShapeLayerViewModel(tempDataContext15, UndoContext, parent);
+                result = new ShapeLayerViewModel(shapeLayer, UndoContext, parent);
             }
 
             return result;
@@ -585,14 +585,14 @@ namespace Cocktail.ViewModel
             }
         }
 
-        async private Task<int> ExportImageAsync(string path, IProgress<ProgressData> progress, CancellationToken cts)
+        async private Task<int> ExportImageAsync(string path, IProgress<ProgressData> progress, CancellationToken cancellationToken)
         {
             bool threadExceptionOccurred = false;
 
-            double rzls = Globals.Instance.CurrentProject.PixelDensity;
+            double pixelDensity = Globals.Instance.CurrentProject.PixelDensity;
             await StaTask.Start(() =>
             {
-                if (cts.IsCancellationRequested)
+                if (cancellationToken.IsCancellationRequested)
                 {
                     return;
                 }
@@ -603,7 +603,7 @@ namespace Cocktail.ViewModel
                     DataSource = null,
                     ItemId = string.Empty,
                     CurrentLanguage = (string)Globals.Instance.CurrentProject.DefaultLanguage,
-                    RenderTransform = new ScaleTransform(96.0 / rzls, 96.0 / rzls)
+                    RenderTransform = new ScaleTransform(96.0 / pixelDensity, 96.0 / pixelDensity)
                 };
 
                 LayoutViewModel layout = new LayoutViewModel(Model, null);
@@ -614,7 +614,7 @@ namespace Cocktail.ViewModel
                     preview.Measure(new Size(model.Width, model.Height));
                     preview.Arrange(new Rect(new Size(model.Width, model.Height)));
                     preview.UpdateLayout();
-                    RenderTargetBitmap rtb = new RenderTargetBitmap((int)model.Width, (int)model.Height, rzls, rzls, System.Windows.Media.PixelFormats.Pbgra32);
+                    RenderTargetBitmap rtb = new RenderTargetBitmap((int)model.Width, (int)model.Height, pixelDensity, pixelDensity, System.Windows.Media.PixelFormats.Pbgra32);
                     rtb.Render(preview);
                     PngBitmapEncoder pngImage = new PngBitmapEncoder();
                     pngImage.Frames.Add(BitmapFrame.Create(rtb));

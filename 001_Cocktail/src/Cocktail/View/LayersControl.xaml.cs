@@ -235,30 +235,30 @@ namespace Cocktail.View
             bool isWarpLayer = Globals.Instance.SelectedItem is ViewModel.LayoutEditor.WarpLayerViewModel;
 
             // Suspend / resume warping
-            var normalize = menu.Items.OfType<MenuItem>().FirstOrDefault(x => x.Tag as string == "LayerIsPositioned");
+            var suspendWarpItem = menu.Items.OfType<MenuItem>().FirstOrDefault(x => x.Tag as string == "LayerIsPositioned");
 
-            if (normalize != null)
+            if (suspendWarpItem != null)
             {
-                normalize.Visibility = (isWarpLayer) ? Visibility.Visible : Visibility.Collapsed;
+                suspendWarpItem.Visibility = (isWarpLayer) ? Visibility.Visible : Visibility.Collapsed;
                 if (isWarpLayer)
                 {
                     ViewModel.LayoutEditor.WarpLayerViewModel warpVM = Globals.Instance.SelectedItem as ViewModel.LayoutEditor.WarpLayerViewModel;
-                    normalize.Header = warpVM.SuspendWarp ? Strings.Menu_ResumeWarping : Strings.Menu_SuspendWarping;
+                    suspendWarpItem.Header = warpVM.SuspendWarp ? Strings.Menu_ResumeWarping : Strings.Menu_SuspendWarping;
                 }
             }
 
             // Reset warp
-            var suspend = menu.Items.OfType<MenuItem>().FirstOrDefault(x => x.Tag as string == "LayerIsWarped");
-            if (suspend != null)
+            var resetWarpItem = menu.Items.OfType<MenuItem>().FirstOrDefault(x => x.Tag as string == "LayerIsWarped");
+            if (resetWarpItem != null)
             {
-                suspend.Visibility = (isWarpLayer) ? Visibility.Visible : Visibility.Collapsed;
+                resetWarpItem.Visibility = (isWarpLayer) ? Visibility.Visible : Visibility.Collapsed;
             }
 
             // Normalize Position
-            var normalizePos = menu.Items.OfType<MenuItem>().FirstOrDefault(x => x.Tag as string == "LayerIsWarpable");
-            if (normalizePos != null)
+            var normalizePositionItem = menu.Items.OfType<MenuItem>().FirstOrDefault(x => x.Tag as string == "LayerIsWarpable");
+            if (normalizePositionItem != null)
             {
-                normalizePos.Visibility = Globals.Instance.SelectedItem is ViewModel.LayoutEditor.ShapeLayerViewModel ? Visibility.Visible : Visibility.Collapsed;
+                normalizePositionItem.Visibility = Globals.Instance.SelectedItem is ViewModel.LayoutEditor.ShapeLayerViewModel ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
@@ -383,9 +383,9 @@ namespace Cocktail.View
                 source.IsInDragAndDrop = false;
 
                 IClipboardTarget target = null;
-                if ((sender as FrameworkElement) is FrameworkElement fe && fe.DataContext is IClipboardTarget IClip)
+                if (sender is FrameworkElement fe && fe.DataContext is IClipboardTarget dropTarget)
                 {
-                    target = IClip;
+                    target = dropTarget;
                 }
 
                 if (target == null || source == null || (source == target))
@@ -397,7 +397,7 @@ namespace Cocktail.View
                 LayerViewModel targetVm = target as LayerViewModel;
                 if (targetVm != null)
                 {
-                    if (!IsDescendantOf(targetVm, source))
+                    if (!IsOutsideOf(targetVm, source))
                     {
                         e.Handled = true;
                         return;
@@ -421,8 +421,7 @@ namespace Cocktail.View
                 {
                     e.Effects = DragDropEffects.Move;
 
-                    object cb = Globals.Instance.Clipboard.DeserializeCopy(serialized, ClipboardType.CocktailLayer, false);
-                    Layer copy = cb as Layer;
+                    Layer copy = Globals.Instance.Clipboard.DeserializeCopy(serialized, ClipboardType.CocktailLayer, false) as Layer;
                     if (copy != null)
                     {
                         LayerViewModelHelper.RenameDuplicate(copy, source, target);
@@ -497,14 +496,14 @@ namespace Cocktail.View
             e.Handled = true;
         }
 
-        private bool IsDescendantOf(LayerViewModel child, LayerViewModel parent)
+        private bool IsOutsideOf(LayerViewModel child, LayerViewModel parent)
         {
             if (child == parent)
                 return false;
 
             LayerViewModel curr = child.Parent as LayerViewModel;
 
-            return (curr == null) ? true : IsDescendantOf(curr, parent);
+            return (curr == null) ? true : IsOutsideOf(curr, parent);
         }
 
         private void layerlist_DragOver(object sender, DragEventArgs e)

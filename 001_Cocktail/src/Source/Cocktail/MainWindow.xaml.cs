@@ -86,7 +86,7 @@ namespace Cocktail
 					{
 						return;
 					}
-					vm.Project.Properties[Strings.ConfigData].Value = dialog.ProjectName; // on first load, this wasn't the chosen name
+					vm.Project.Properties[Strings.NamePropertyKey].Value = dialog.ProjectName; // on first load, this wasn't the chosen name
 				}
 				else // make a project from scratch
 				{
@@ -100,7 +100,7 @@ namespace Cocktail
 		private async void OnOpenProjectExecuted(object sender, ExecutedRoutedEventArgs e)
 		{
 			OpenFileDialog openFileDialog = new OpenFileDialog {};
-			openFileDialog.Filter = Strings.Filtert_ocktailP_rojectFilt;
+			openFileDialog.Filter = Strings.ProjectFileFilter;
 			if (openFileDialog.ShowDialog() == true)
 			{
 				MainWindowViewModel viewModel = this.DataContext as MainWindowViewModel;
@@ -123,12 +123,12 @@ namespace Cocktail
 
 		}
 
-		private void OnSaveForExecute(object sender, CanExecuteRoutedEventArgs e)
+		private void OnSaveCanExecute(object sender, CanExecuteRoutedEventArgs e)
 		{
 			e.CanExecute = (Globals.Instance.CurrentTabItem != null);
 		}
 
-		private void OnSaveCopyExecute(object sender, CanExecuteRoutedEventArgs e)
+		private void OnSaveCopyCanExecute(object sender, CanExecuteRoutedEventArgs e)
 		{
 			e.CanExecute = (Globals.Instance.CurrentTabItem != null);
 		}
@@ -337,8 +337,8 @@ namespace Cocktail
 				{
 					ChoiceDialog cd = new ChoiceDialog()
 					{
-						Message = Strings._YouHaveUnsavedCh,
-						Option1 = Strings.Discard_AndClose,
+						Message = Strings.UnsavedChanges,
+						Option1 = Strings.DiscardAndClose,
 						Option2 = Strings.Save,
 						IsCancelEnabled = true
 					};
@@ -816,7 +816,7 @@ namespace Cocktail
 			e.CanExecute = (vm != null && vm.Project != null);
 		}
 
-		private async void OnSubmitTemplateExecut(object sender, ExecutedRoutedEventArgs e)
+		private async void OnSubmitTemplateExecuted(object sender, ExecutedRoutedEventArgs e)
 		{
 			MainWindowViewModel vm = this.DataContext as MainWindowViewModel;
 
@@ -824,8 +824,8 @@ namespace Cocktail
 			{
 				InitialDirectory = Globals.Instance.RootPath,
 				FileName = !string.IsNullOrEmpty(vm.Project.Model.Name) ? vm.Project.Model.Name : "CustomCocktailTemplate",
-				DefaultExt = Strings.XCs,
-				Filter = Strings.CocktailTemplate_X
+				DefaultExt = Strings.TemplateExtension,
+				Filter = Strings.TemplateFileFilter
 			};
 
 			if (saveFileDialog.ShowDialog() == true)

@@ -8,11 +8,11 @@ namespace Cocktail
 		public const string InvalidProjectDirectory2 = "\".";
 		public const string ExtractProjectFromTemplateFailed1 = "Unable to extract a project from the template \"";
 		public const string ExtractFromTemplateFailed2 = "\". Check that the file is a valid Cocktail template.";
-		public const string ConfigData = "Name";
+		public const string NamePropertyKey = "Name";
 		public const string CocktailExtension = ".cocktail";
-		public const string Filtert_ocktailP_rojectFilt = "Cocktail Projects|*.cocktail|All Files|*.*";
-		public const string _YouHaveUnsavedCh = "You have unsaved changes.";
-		public const string Discard_AndClose = "Discard and Close";
+		public const string ProjectFileFilter = "Cocktail Projects|*.cocktail|All Files|*.*";
+		public const string UnsavedChanges = "You have unsaved changes.";
+		public const string DiscardAndClose = "Discard and Close";
 		public const string Save = "Save";
 		public const string spreadsheets_d = "spreadsheets/d";
 		public const string spreadsheets_d_ = "/d/";
@@ -20,8 +20,8 @@ namespace Cocktail
 		public const string httpsGitHubComDaltaRoCocktailOverview = "https://GitHub.com/DaltaRo/Cocktail#overview";
 		public const string SendingInfoFailed = "Sending the system information failed: ";
 		public const string httpsGithubComDaltaRoCocktail = "https://github.com/DaltaRo/Cocktail";
-		public const string XCs = ".kmp";
-		public const string CocktailTemplate_X = "Cocktail Template|*.kmp";
+		public const string TemplateExtension = ".kmp";
+		public const string TemplateFileFilter = "Cocktail Template|*.kmp";
 
 		// ImagePrinter
 		public const string ModelWindow_PrintImageSet_Sending = "Sending ";

@@ -340,7 +340,7 @@ namespace App.Views
                 if (dropTarget is LayerViewModel targetLvm)
                 {
                     // Check if one node is a descendant of the other
-                    if (!IsDescendantOf(targetLvm, tvm))
+                    if (!IsOutsideOf(targetLvm, tvm))
                     {
                         e.Handled = true;
                         return;
@@ -455,7 +455,7 @@ namespace App.Views
             e.Handled = true;
         }
 
-        private bool IsDescendantOf(LayerViewModel node, LayerViewModel potentialParent)
+        private bool IsOutsideOf(LayerViewModel node, LayerViewModel potentialParent)
         {
             if (node == potentialParent)
             {
@@ -467,7 +467,7 @@ namespace App.Views
                 return true;
             }
 
-            return IsDescendantOf(lg, potentialParent);
+            return IsOutsideOf(lg, potentialParent);
         }
 
         private void Border_OnDragEnter(object sender, DragEventArgs e)
