@@ -146,7 +146,7 @@ public class BoolDataLinkToVisibilityConverter : DataLinkToValueConveter
 			var retValue = value[1];
 
 			string? linkedColumn = value[2] as string;
-			string? csvItemFilter = value[6] as string;
+			string? currentLanguage = value[6] as string;
 
 			// A layer's enabled override takes precedence over any link configured on this property.
 			if (value[8] is Cocktail.ViewModel.LayerViewModel layer && layer.IsEnabledOverridden)
@@ -158,7 +158,7 @@ public class BoolDataLinkToVisibilityConverter : DataLinkToValueConveter
 				{
 					if (value[3] is IEnumerable<Model.ValueMap> vm)
 					{
-						var cellValue = ds.GetCell(linkedColumn, itemId, csvItemFilter, true) as string;
+						var cellValue = ds.GetCell(linkedColumn, itemId, currentLanguage, true) as string;
 						if (cellValue is not null)
 						{
 							var map = vm.FirstOrDefault(x => x.ColumnValue == cellValue);
@@ -169,7 +169,7 @@ public class BoolDataLinkToVisibilityConverter : DataLinkToValueConveter
 				}
 				else if (linkType == LinkType.Direct && !string.IsNullOrEmpty(linkedColumn))
 				{
-					var cellValue = ds.GetCell(linkedColumn, itemId, csvItemFilter, true) as string;
+					var cellValue = ds.GetCell(linkedColumn, itemId, currentLanguage, true) as string;
 					if (cellValue is not null && bool.TryParse(cellValue, out var parsed))
 						retValue = parsed;
 					// Otherwise leave retValue unchanged so the property reverts to its design value.
@@ -426,8 +426,7 @@ public class ColumnNameToColumnConveter : IMultiValueConverter
 {
 	public object Convert(object[] value, Type targetType, object parameter, CultureInfo culture)
 	{
-		object? value0 = value[0];
-		if (value0 is string columnName)
+		if (value[0] is string columnName)
 		{
 			if (value[1] is IEnumerable<Model.Data.DataSourceColumn> columns)
 				return columns.FirstOrDefault(x => x.Header == columnName);
@@ -524,9 +523,7 @@ public class DataLinkBinding : MarkupExtension
 					multiBinding.Bindings.Add(binding);
 				}
 
-				var result = multiBinding.ProvideValue(serviceProvider);
-
-				return result;
+				return multiBinding.ProvideValue(serviceProvider);
 			}
 		}
 
@@ -553,7 +550,7 @@ public class DataLinkToValueConveter : IMultiValueConverter
 			var retValue = value[1];
 
 			string? linkedColumn = value[2] as string;
-			string? csvItemFilter = value[6] as string;
+			string? currentLanguage = value[6] as string;
 
 			if (value[4] is Model.Data.DataSource ds && value[5] is string itemId)
 			{
@@ -562,7 +559,7 @@ public class DataLinkToValueConveter : IMultiValueConverter
 					// Indexed: first match wins
 					if (value[3] is IEnumerable<Model.ValueMap> vm)
 					{
-						var cellValue = ds.GetCell(linkedColumn, itemId, csvItemFilter, true) as string;
+						var cellValue = ds.GetCell(linkedColumn, itemId, currentLanguage, true) as string;
 						if (cellValue is not null)
 						{
 							var map = vm.FirstOrDefault(x => x.ColumnValue == cellValue);
@@ -573,7 +570,7 @@ public class DataLinkToValueConveter : IMultiValueConverter
 				}
 				else if (linkType == LinkType.Direct && !string.IsNullOrEmpty(linkedColumn))
 				{
-					var cellValue = ds.GetCell(linkedColumn, itemId, csvItemFilter, true) as string;
+					var cellValue = ds.GetCell(linkedColumn, itemId, currentLanguage, true) as string;
 					if (cellValue is not null && !string.IsNullOrEmpty(cellValue))
 						retValue = cellValue;
 					// Otherwise leave retValue unchanged so the property reverts to its design value.

@@ -109,12 +109,12 @@ namespace Cocktail
             || !BindingValue.TryDouble(values[2], out var percent))
             return DependencyProperty.UnsetValue;
 
-         double num1 = System.Convert.ToDouble(width1);
-         double num2 = System.Convert.ToDouble(width2);
-         if (num1 <= 0 || num2 <= 0)
+         double size = System.Convert.ToDouble(width1);
+         double baseSize = System.Convert.ToDouble(width2);
+         if (size <= 0 || baseSize <= 0)
             return 0d;
 
-         return num1 / num2 * percent;
+         return size / baseSize * percent;
       }
 
       public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)

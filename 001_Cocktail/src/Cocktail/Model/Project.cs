@@ -370,7 +370,7 @@ namespace Cocktail.Model {
                     InvokeOnDispatcher(() =>
                     {
                         try {
-                            dataSource.LoadLogo();
+                            dataSource.OnLoadedFromProject();
                             DataSources.Add(dataSource);
                         } catch (Exception ex) {
                             Velmetix.Core.Log.Current?.Error(
@@ -413,41 +413,41 @@ namespace Cocktail.Model {
 
         // Counts the elements that ReadXml reports progress for, so a progress report
         // can be scaled to [1, totalSteps].
-        internal int CountProjectElements(XmlReader a) {
+        internal int CountProjectElements(XmlReader reader) {
             int count = 0;
-            a.MoveToContent();
-            while (a.Read()) {
-                if (a.NodeType != XmlNodeType.Element) continue;
-                switch (a.Name) {
+            reader.MoveToContent();
+            while (reader.Read()) {
+                if (reader.NodeType != XmlNodeType.Element) continue;
+                switch (reader.Name) {
                     case "Version":
                     case "DefaultLanguage":
                     case "MacroStore":
                         count++;
                         break;
                     case "Languages":
-                        if (a.ReadToDescendant("Language")) {
-                            do { count++; } while (a.ReadToNextSibling("Language"));
+                        if (reader.ReadToDescendant("Language")) {
+                            do { count++; } while (reader.ReadToNextSibling("Language"));
                         }
                         break;
                     case "Profiles":
-                        if (a.ReadToDescendant("Profile")) {
-                            do { count++; } while (a.ReadToNextSibling("Profile"));
+                        if (reader.ReadToDescendant("Profile")) {
+                            do { count++; } while (reader.ReadToNextSibling("Profile"));
                         }
                         break;
                     case "Layouts":
-                        if (a.ReadToDescendant("Layout")) {
-                            do { count++; } while (a.ReadToNextSibling("Layout"));
+                        if (reader.ReadToDescendant("Layout")) {
+                            do { count++; } while (reader.ReadToNextSibling("Layout"));
                         }
                         break;
                     case "DataSources":
-                        if (a.ReadToDescendant(Cocktail.Model.Data.DataSource.ElementName)) {
+                        if (reader.ReadToDescendant(Cocktail.Model.Data.DataSource.ElementName)) {
                             do { count++; } while (
-                                    a.ReadToNextSibling(Cocktail.Model.Data.DataSource.ElementName));
+                                    reader.ReadToNextSibling(Cocktail.Model.Data.DataSource.ElementName));
                         }
                         break;
                     case "Sets":
-                        if (a.ReadToDescendant("Set")) {
-                            do { count++; } while (a.ReadToNextSibling("Set"));
+                        if (reader.ReadToDescendant("Set")) {
+                            do { count++; } while (reader.ReadToNextSibling("Set"));
                         }
                         break;
                 }
@@ -549,12 +549,12 @@ namespace Cocktail.Model {
 
                             if (r.ReadToDescendant("Language")) {
                                 do {
-                                    StringWrapper locProfileFile = new StringWrapper();
+                                    StringWrapper language = new StringWrapper();
                                     progress?.Report(new ProgressData(++progressSteps,false));
-                                    locProfileFile.Text = r.GetAttribute("Name")!;
+                                    language.Text = r.GetAttribute("Name")!;
                                     InvokeOnDispatcher(() =>
                                     {
-                                        Languages.Add(locProfileFile);
+                                        Languages.Add(language);
                                     });
                                 } while (
                                         r.ReadToNextSibling("Language"));

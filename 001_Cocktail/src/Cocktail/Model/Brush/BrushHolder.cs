@@ -78,27 +78,27 @@ namespace Cocktail.Model.BrushModel
 			SolidColor? solidColor = this.CurrentBrushModel as SolidColor;
 			if (solidColor != null)
 			{
-				this.Brush = (SolidColor)solidColor;
+				this.Brush = solidColor;
 			}
 			LinearGradient? linearGradient = this.CurrentBrushModel as LinearGradient;
 			if (linearGradient != null)
 			{
-				this.Brush = (LinearGradient)linearGradient;
+				this.Brush = linearGradient;
 			}
 			RadialGradient? radialGradient = this.CurrentBrushModel as RadialGradient;
 			if (radialGradient != null)
 			{
-				this.Brush = (RadialGradient)radialGradient;
+				this.Brush = radialGradient;
 			}
 			Image? image = this.CurrentBrushModel as Image;
 			if (image != null)
 			{
-				this.Brush = (Image)image;
+				this.Brush = image;
 			}
 			SvgDrawing? svgDrawing = this.CurrentBrushModel as SvgDrawing;
 			if (svgDrawing != null)
 			{
-				this.Brush = (SvgDrawing)svgDrawing;
+				this.Brush = svgDrawing;
 			}
 			Visual? visual = this.CurrentBrushModel as Visual;
 			if (visual != null)

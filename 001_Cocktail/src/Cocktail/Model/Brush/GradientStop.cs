@@ -22,11 +22,11 @@ namespace Cocktail.Model.BrushModel
 			var cmyk = CmykConversion.RgbToAuthoredCmyk(this.Color);
 			if (cmyk.HasValue)
 			{
-				(double c, double m, double y, double h) = cmyk.Value;
+				(double c, double m, double y, double k) = cmyk.Value;
 				this.AuthoredC = c;
 				this.AuthoredM = m;
 				this.AuthoredY = y;
-				this.AuthoredK = h;
+				this.AuthoredK = k;
 			}
 		}
 

@@ -614,7 +614,7 @@ public abstract class DataSource : ModelBase
     }
 
     // Runs once a data source read from the project file is initialized
-    public void LoadLogo() => SyncColumnValueMapReferences();
+    public void OnLoadedFromProject() => SyncColumnValueMapReferences();
 
     // Runs once a pasted data source is initialized
     public void ReloadData() => SyncColumnValueMapReferences();

@@ -78,16 +78,16 @@ public class ExcelDataSource : DataSource
         List<DataSourceColumn> added = new List<DataSourceColumn>();
         Dictionary<string, DataSourceColumn> unadded = new Dictionary<string, DataSourceColumn>();
 
-        DataSourceColumn idColumn = Columns[nameColumn];
-        if (idColumn != null)
+        DataSourceColumn nameCol = Columns[nameColumn];
+        if (nameCol != null)
         {
-            unadded.Add(idColumn.Header, idColumn);
+            unadded.Add(nameCol.Header, nameCol);
         }
         else
         {
-            idColumn = new DataSourceColumn() { Header = nameColumn, SourceIndex = -1 };
-            added.Add(idColumn);
-            idColumn.UniqueValues.Add(Name);
+            nameCol = new DataSourceColumn() { Header = nameColumn, SourceIndex = -1 };
+            added.Add(nameCol);
+            nameCol.UniqueValues.Add(Name);
         }
 
         var ws = workbook.Worksheet(sheetName);

@@ -654,21 +654,21 @@ namespace Cocktail.Model.Data
             }
 
             // Compute the unique ID for this variant
-            string id2 = id + InnerRowDelimiter + variant;
+            string fullId = id + InnerRowDelimiter + variant;
 
             // Add it!
             try
             {
-              cachedRowsMap.Add(id2, rowData);
+              cachedRowsMap.Add(fullId, rowData);
               if (isDefaultSheet)
               {
-                AllIds.Add(id2);
+                AllIds.Add(fullId);
                 ++NumRows;
               }
             }
             catch (Exception e)
             {
-              Globals.Instance.Log.Error("A row that has the ID " + id2 + " already exists on data source " + Name + ", so skipping this row", e);
+              Globals.Instance.Log.Error("A row that has the ID " + fullId + " already exists on data source " + Name + ", so skipping this row", e);
             }
           }
         }
