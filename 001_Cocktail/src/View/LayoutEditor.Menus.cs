@@ -151,7 +151,7 @@ namespace Cocktail.View {
 		/// <summary>
 		/// Shift + click on the selected shape: the next sub-path becomes the one being edited.
 		/// </summary>
-		private bool TryCycleWarpSubPath(MouseButtonEventArgs e) {
+		private bool TryCycleShapeSubPath(MouseButtonEventArgs e) {
 			if (Globals.Instance.SelectedItem is not ShapeLayerViewModel shapeVM || shapeVM.SubPathCount < 2
 				|| !ShapeContainsPoint(shapeVM, e.GetPosition(LayoutCanvas))) {
 				return false;

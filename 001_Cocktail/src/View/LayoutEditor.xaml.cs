@@ -151,7 +151,7 @@ namespace Cocktail.View {
 					return;
 				}
 				// Shift + Left-click: cycle through sub-paths
-				if ((Keyboard.Modifiers & ModifierKeys.Shift) == ModifierKeys.Shift && TryCycleWarpSubPath(e)) {
+				if ((Keyboard.Modifiers & ModifierKeys.Shift) == ModifierKeys.Shift && TryCycleShapeSubPath(e)) {
 					e.Handled = true;
 					return;
 				}
@@ -199,7 +199,7 @@ namespace Cocktail.View {
 		}
 
 		private void CocktailWindow_DragOver(object sender, DragEventArgs e) {
-			e.Effects = GetDroppedSvgFiles(e).Count > 0 ? DragDropEffects.Copy : DragDropEffects.None;
+			e.Effects = GetDroppedFiles(e).Count > 0 ? DragDropEffects.Copy : DragDropEffects.None;
 			e.Handled = true;
 		}
 
@@ -207,7 +207,7 @@ namespace Cocktail.View {
 			if (Layout == null) {
 				return;
 			}
-			var files = GetDroppedSvgFiles(e);
+			var files = GetDroppedFiles(e);
 			if (files.Count == 0) {
 				return;
 			}
@@ -215,7 +215,7 @@ namespace Cocktail.View {
 			e.Handled = true;
 		}
 
-		private static List<string> GetDroppedSvgFiles(DragEventArgs e) {
+		private static List<string> GetDroppedFiles(DragEventArgs e) {
 			if (!e.Data.GetDataPresent(DataFormats.FileDrop) || e.Data.GetData(DataFormats.FileDrop) is not string[] paths) {
 				return new List<string>();
 			}
@@ -384,11 +384,11 @@ namespace Cocktail.View {
 			if (vm?.Model?.Visual is not FrameworkElement visual || vm.Model is not ShapeLayer shapeLayer || shapeLayer.SubPaths == null) {
 				return false;
 			}
-			var toCanvasTransform = visual.TransformToVisual(LayoutCanvas)?.Inverse;
-			if (toCanvasTransform == null) {
+			var canvasToLocalTransform = visual.TransformToVisual(LayoutCanvas)?.Inverse;
+			if (canvasToLocalTransform == null) {
 				return false;
 			}
-			var localPoint = toCanvasTransform.Transform(point);
+			var localPoint = canvasToLocalTransform.Transform(point);
 			var geometry = new PathGeometry { FillRule = FillRule.Nonzero };
 			foreach (var subPath in shapeLayer.SubPaths) {
 				var pts = subPath.Points;
@@ -713,10 +713,10 @@ namespace Cocktail.View {
 			if (Layout != null && CanvasScrollViewer != null && CanvasScrollViewer.IsMouseOver) {
 				var mousePosition = e.GetPosition(LayoutCanvas);
 				var preMousePosition = ZoomTransform.Transform(mousePosition);
-				double zoom_step = (double)(e.Delta * 0.001) + (double)Layout.Properties[PropertyNames.Zoom].Value;
-				if (zoom_step > 4) zoom_step = 4;
-				else if (zoom_step < 0.1) zoom_step = 0.1;
-				Layout.Properties[PropertyNames.Zoom].Value = zoom_step;
+				double zoom = e.Delta * 0.001 + (double)Layout.Properties[PropertyNames.Zoom].Value;
+				if (zoom > 4) zoom = 4;
+				else if (zoom < 0.1) zoom = 0.1;
+				Layout.Properties[PropertyNames.Zoom].Value = zoom;
 				var postMousePosition = ZoomTransform.Transform(mousePosition);
 				Vector delta = postMousePosition - preMousePosition;    // Scroll towards the mouse
 				CanvasScrollViewer.ScrollToVerticalOffset(CanvasScrollViewer.VerticalOffset + delta.Y);
@@ -853,11 +853,11 @@ namespace Cocktail.View {
 			}
 		}
 
-		private void EditCut_CanExecute(object sender, CanExecuteRoutedEventArgs e) {
+		private void Delete_CanExecute(object sender, CanExecuteRoutedEventArgs e) {
 			e.CanExecute = Globals.Instance.SelectedItem is LayerViewModel;
 		}
 
-		private void EditCut_Executed(object sender, ExecutedRoutedEventArgs e) {
+		private void Delete_Executed(object sender, ExecutedRoutedEventArgs e) {
 			if (Globals.Instance.SelectedItem is ShapeLayerViewModel shapeVM) {
 				if (shapeVM.Manipulator is ShapeManipulatorViewModel pointsVM && pointsVM.SelectedCount > 0) {
 					pointsVM.DeleteSelectedPoints();

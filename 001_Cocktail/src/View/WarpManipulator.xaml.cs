@@ -26,7 +26,7 @@ namespace Cocktail.View
 
 		private readonly ObservableCollection<TransformedWarpPoint> m_transformedPoints = new ObservableCollection<TransformedWarpPoint>();
 		private GeneralTransform m_mouseTransform;
-		private bool m_isResizing;
+		private bool m_isRotating;
 		private Point m_centreVisual;
 		private double m_angle0;
 
@@ -510,13 +510,13 @@ namespace Cocktail.View
 			Matrix matrix = transform.Matrix;
 			double scaleX = Math.Sqrt((matrix.M11 * matrix.M11) + (matrix.M12 * matrix.M12));
 			double scaleY = Math.Sqrt((matrix.M21 * matrix.M21) + (matrix.M22 * matrix.M22));
-			double nineTransformedRotation = Math.Atan2(matrix.M12, matrix.M11) * 180 / Math.PI;
+			double screenRotation = Math.Atan2(matrix.M12, matrix.M11) * 180 / Math.PI;
 
 			BoxLeft = screenLeftTop.X;
 			BoxTop = screenLeftTop.Y;
 			BoxWidth = width * scaleX;
 			BoxHeight = height * scaleY;
-			BoxRotation = nineTransformedRotation;
+			BoxRotation = screenRotation;
 			BoxVisibility = Visibility.Visible;
 		}
 
@@ -726,8 +726,8 @@ namespace Cocktail.View
 
 			viewModel.BeginBoxDrag(hitHandle, MapInput(e.GetPosition(SelectionView)));
 
-			m_isResizing = hitHandle == ManipulatorHandle.Rotation;
-			if (m_isResizing && viewModel.TryGetModelFrame(out double modelX, out double modelY, out double modelWidth, out double modelHeight, out _))
+			m_isRotating = hitHandle == ManipulatorHandle.Rotation;
+			if (m_isRotating && viewModel.TryGetModelFrame(out double modelX, out double modelY, out double modelWidth, out double modelHeight, out _))
 			{
 				// Rotate around the box centre, measured in selection-view coordinates.
 				var boxCentreModel = new Point(modelX + (modelWidth / 2.0), modelY + (modelHeight / 2.0));
@@ -821,7 +821,7 @@ namespace Cocktail.View
 			}
 
 			Point mouse = e.GetPosition(SelectionView);
-			if (m_isResizing)
+			if (m_isRotating)
 			{
 				// Use the angle from the box centre to the original mouse position.
 				double angle = Math.Atan2(mouse.Y - m_centreVisual.Y, mouse.X - m_centreVisual.X) * 180 / Math.PI;
@@ -856,7 +856,7 @@ namespace Cocktail.View
 				{
 					viewModel.EndDrag();
 				}
-				m_isResizing = false;
+				m_isRotating = false;
 				m_mouseTransform = null;
 				PointHandles.ReleaseMouseCapture();
 				e.Handled = true;
@@ -913,9 +913,9 @@ namespace Cocktail.View
 				return false;
 			}
 
-			double pi = BoxRotation * (Math.PI / 180);
-			double cos = Math.Cos(pi);
-			double sin = Math.Sin(pi);
+			double radians = BoxRotation * (Math.PI / 180);
+			double cos = Math.Cos(radians);
+			double sin = Math.Sin(radians);
 
 			// Local box coordinates: corners, edge midpoints and rotation grip, 30 px above the top.
 			double w = BoxWidth;

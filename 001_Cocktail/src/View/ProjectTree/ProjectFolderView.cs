@@ -54,7 +54,7 @@ namespace Cocktail.ViewModel
         /// Assigns or removes the name change handlers when items are added to or removed from
         /// the items collection.
         /// </summary>
-        private void OnLayerCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void OnItemsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             // If items were added, assign value changed event handlers to each
             if (e.Action == NotifyCollectionChangedAction.Add)
@@ -115,7 +115,7 @@ namespace Cocktail.ViewModel
                 // If value is a collection, update sorting when collection is changed
                 if (value is INotifyCollectionChanged collection)
                 {
-                    collection.CollectionChanged += this.OnLayerCollectionChanged;
+                    collection.CollectionChanged += this.OnItemsCollectionChanged;
                 }
 
 

@@ -16,7 +16,7 @@ namespace Cocktail.View
 		/// <summary>
 		/// Keeps track of the cells of the children. The key is the DataContext of each child.
 		/// </summary>
-		private readonly Dictionary<object, Rect> _children = new Dictionary<object, Rect>();
+		private readonly Dictionary<object, Rect> _cells = new Dictionary<object, Rect>();
 
 		public static readonly DependencyProperty ColumnsProperty = DependencyProperty.Register("Columns", typeof(int), typeof(GridCanvas), new FrameworkPropertyMetadata(1, FrameworkPropertyMetadataOptions.AffectsMeasure));
 
@@ -105,7 +105,7 @@ namespace Cocktail.View
 
 			foreach (object el in InternalChildren)
 			{
-				element = el as UIElement as FrameworkElement;
+				element = el as FrameworkElement;
 				if (element != null)
 				{
 					cell = GetCellRect(element.DataContext);
@@ -172,12 +172,12 @@ namespace Cocktail.View
 
 		private void GenerateChildCells(double cellWidth, double cellHeight, int numCols)
 		{
-			_children.Clear();
+			_cells.Clear();
 			int row = 0;
 			int col = 0;
 			foreach (UIElement child in base.InternalChildren)
 			{
-				FrameworkElement element = child as UIElement as FrameworkElement;
+				FrameworkElement element = child as FrameworkElement;
 				if (element != null)
 				{
 					// use the element's datacontext as the key because sometimes the element's themselves can change
@@ -185,7 +185,7 @@ namespace Cocktail.View
 					// cells for.
 					if (element.DataContext != null)
 					{
-						_children[element.DataContext] = new Rect(cellWidth * col, cellHeight * row, cellWidth, cellHeight);
+						_cells[element.DataContext] = new Rect(cellWidth * col, cellHeight * row, cellWidth, cellHeight);
 					}
 					col++;
 					if (col >= numCols)
@@ -200,7 +200,7 @@ namespace Cocktail.View
 		public Rect GetCellRect(object dataContext)
 		{
 			Rect result;
-			if (dataContext != null && _children.TryGetValue(dataContext, out result))
+			if (dataContext != null && _cells.TryGetValue(dataContext, out result))
 			{
 				return result;
 			}

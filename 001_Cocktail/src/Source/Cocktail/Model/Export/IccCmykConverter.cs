@@ -21,7 +21,7 @@ namespace Cocktail.Model.Export
         private readonly Dictionary<int, (double C, double M, double Y, double K)> m_rgbToCmykCache = new Dictionary<int, (double, double, double, double)>();
         private readonly Dictionary<int, Color> m_cmykToRgbCache = new Dictionary<int, Color>();
         private readonly Dictionary<int, Color> m_proofCache = new Dictionary<int, Color>();
-        private string m_lastProfileRelativePath;
+        private string m_lastProfileFullPath;
         private string m_profilePath; // the working profile when it is a CMYK one, else null (plain CMYK conversion)
         private CmykRenderingIntent m_lastIntent;
         private bool m_lastBpc;
@@ -42,11 +42,11 @@ namespace Cocktail.Model.Export
             CmykRenderingIntent currentIntent = project?.WorkingRenderingIntent ?? CmykRenderingIntent.RelativeColorimetric;
             bool currentBpc = project?.WorkingBlackPointCompensation ?? true;
 
-            if (current != m_lastProfileRelativePath ||
+            if (current != m_lastProfileFullPath ||
                 currentIntent != m_lastIntent ||
                 currentBpc != m_lastBpc)
             {
-                m_lastProfileRelativePath = current;
+                m_lastProfileFullPath = current;
                 m_lastIntent = currentIntent;
                 m_lastBpc = currentBpc;
                 m_rgbToCmykCache.Clear();
