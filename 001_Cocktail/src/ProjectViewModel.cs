@@ -334,8 +334,7 @@ namespace Cocktail.ViewModel
         /// </returns>
         public LayoutViewModel FindLayout(Layout layout)
         {
-            Layout _layout = layout;
-            return Layouts.FirstOrDefault(x => x.Model == _layout);
+            return Layouts.FirstOrDefault(x => x.Model == layout);
         }
         /// <summary>
         /// Finds the view model that wraps the specified set.
@@ -359,8 +358,7 @@ namespace Cocktail.ViewModel
         /// </returns>
         public DataSourceViewModel FindDataSource(DataSource source)
         {
-            DataSource _source = source;
-            return DataSources.FirstOrDefault(x => x.Model == _source);
+            return DataSources.FirstOrDefault(x => x.Model == source);
         }
         /// <summary>
         /// Removes the layout.
@@ -603,8 +601,7 @@ namespace Cocktail.ViewModel
             Layout layout = x as Layout;
             if(layout != null)
             {
-                LayoutViewModel returnValue = new LayoutViewModel(layout, new UndoContext());
-                return returnValue;
+                return new LayoutViewModel(layout, new UndoContext());
             }
             return null;
         }

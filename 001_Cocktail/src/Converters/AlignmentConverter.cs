@@ -16,17 +16,17 @@ public sealed class AlignedSizeConverter : IMultiValueConverter
     /// <returns>The size to use.</returns>
     public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
-        double left = (double)values[0];
+        double size = (double)values[0];
         double available = (double)values[1];
-        object obj = values[2];
-        if (obj is HorizontalAlignment)
+        object alignmentValue = values[2];
+        if (alignmentValue is HorizontalAlignment)
         {
-            HorizontalAlignment horizontalAlignment = (HorizontalAlignment)obj;
-            if (horizontalAlignment == HorizontalAlignment.Stretch && left == double.PositiveInfinity)
+            HorizontalAlignment horizontalAlignment = (HorizontalAlignment)alignmentValue;
+            if (horizontalAlignment == HorizontalAlignment.Stretch && size == double.PositiveInfinity)
             {
                 return available;
             }
-            return left;
+            return size;
         }
 		return DependencyProperty.UnsetValue;
     }

@@ -66,7 +66,7 @@ namespace Cocktail.Utility
             switch (dataType)
             {
                 case ClipboardType.CocktailLayer:
-                    var dataAsLayer = CocktailTypeSerializer.Deserialize(xml, typeof(Layer)) as Layer;
+                    var dataAsLayer = CocktailTypeSerializer.Deserialize(xml, typeof(Layer));
                     var layer = dataAsLayer as Layer;
                     if (layer != null)
                     {

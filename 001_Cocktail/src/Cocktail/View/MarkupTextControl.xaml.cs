@@ -197,16 +197,16 @@ public class MarkupTextWidthConverter : IMultiValueConverter
 
     public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
-        var w3 = (double)values[0];
-        var w2 = (double)values[1];
+        var width = (double)values[0];
+        var fallbackWidth = (double)values[1];
 
         if (values[2] is HorizontalAlignment alignment)
         {
-            if (alignment == HorizontalAlignment.Stretch && w3 == double.PositiveInfinity)
+            if (alignment == HorizontalAlignment.Stretch && width == double.PositiveInfinity)
             {
-                return w2;
+                return fallbackWidth;
             }
-            return w3;
+            return width;
         }
 
         return DependencyProperty.UnsetValue;

@@ -217,7 +217,7 @@ namespace Cocktail.View
             }
 
             //formattedText calculations for ShrinkToFit
-            double Fsize = 1;
+            double shrinkScale = 1;
             double alignWidth = 0;
             FormattedTextSize = new Size(formattedText.Width, formattedText.Height);
 
@@ -248,14 +248,14 @@ namespace Cocktail.View
 
                     if (ShrinkToFit)
                     {
-                        Fsize = constraint.Width / FormattedTextSize.Width;
+                        shrinkScale = constraint.Width / FormattedTextSize.Width;
                     }
                     else
                     {
                         formattedText.MaxTextWidth = constraint.Width;
                     }
 
-                    alignWidth = Fsize < 1 ? FormattedTextSize.Width : width;
+                    alignWidth = shrinkScale < 1 ? FormattedTextSize.Width : width;
                 }
                 else
                 {
@@ -273,14 +273,14 @@ namespace Cocktail.View
 
                 if (ShrinkToFit)
                 {
-                    Fsize = this.Width / FormattedTextSize.Width;
+                    shrinkScale = this.Width / FormattedTextSize.Width;
                 }
                 else
                 {
                     formattedText.MaxTextWidth = width;
                 }
 
-                alignWidth = Fsize < 1 ? FormattedTextSize.Width : width;
+                alignWidth = shrinkScale < 1 ? FormattedTextSize.Width : width;
             }
 
             // apply textposition matching textalignment
@@ -306,9 +306,9 @@ namespace Cocktail.View
             Geometry = formattedText.BuildGeometry(textPosition);
 
             // apply scaling if shrinking is enabled
-            if (Fsize < 1)
+            if (shrinkScale < 1)
             {
-                Geometry.Transform = new ScaleTransform(Fsize, 1);
+                Geometry.Transform = new ScaleTransform(shrinkScale, 1);
             }
 
             // clip to the measured area extended by the padding

@@ -737,7 +737,7 @@ namespace Cocktail.ViewModel
 
                 for (int i = 0; i < dataSource.NumRows; ++i)
                 {
-                    ViewImage(i, dataSource, undoContext);
+                    AddRowItem(i, dataSource, undoContext);
                 }
 
                 if (borrow)
@@ -884,7 +884,7 @@ namespace Cocktail.ViewModel
             _setModified = true; // Force refresh
         }
 
-        private void ViewImage(int index, Model.Data.DataSource dataSource, IUndoContext undoContext)
+        private void AddRowItem(int index, Model.Data.DataSource dataSource, IUndoContext undoContext)
         {
             if (index >= dataSource.NumRows) return;
 

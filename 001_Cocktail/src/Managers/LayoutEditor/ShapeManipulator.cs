@@ -684,7 +684,7 @@ namespace Cocktail.View
                     GeneralTransform transform = SelectionView.TransformToVisual(Visual);
                     // Undo the shape's rotation-in-progress so drags happen in its un-rotated frame.
                     if (transform is Transform selectionToVisual
-                        && (DataContext as ShapeManipulatorViewModel) is ShapeManipulatorViewModel model
+                        && DataContext is ShapeManipulatorViewModel model
                         && model.TryGetFocusedRotation(out double focusedRotation, out Point focusedCenter)
                         && System.Math.Abs(focusedRotation) > 1e-9)
                     {
@@ -706,7 +706,7 @@ namespace Cocktail.View
         {
             // Mirror the pre-rotation a rotation-in-progress puts on the visual, so the ring,
             // anchors and pivot stay screen-aligned while the shape spins.
-            if ((DataContext as ShapeManipulatorViewModel) is ShapeManipulatorViewModel model
+            if (DataContext is ShapeManipulatorViewModel model
                 && model.TryGetFocusedRotation(out double focusedRotation, out Point focusedCenter)
                 && System.Math.Abs(focusedRotation) > 1e-9)
             {

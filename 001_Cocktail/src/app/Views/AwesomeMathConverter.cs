@@ -13,14 +13,14 @@ public sealed class AwesomeMathConverter : IMultiValueConverter
     {
         if (value[0] != DependencyProperty.UnsetValue && value[1] != DependencyProperty.UnsetValue)
         {
-            double l1;
-            double l2;
+            double width;
+            double height;
 
             
-            l1 = (double)value[0];
-            l2 = (double)value[1];
+            width = (double)value[0];
+            height = (double)value[1];
             
-            return new Rect(0, 0, l1, l2);
+            return new Rect(0, 0, width, height);
         }
         return new Rect(0, 0, 0, 0);
     }

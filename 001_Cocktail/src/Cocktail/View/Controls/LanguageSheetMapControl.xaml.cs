@@ -201,11 +201,9 @@ namespace Cocktail.View
 					if (languageSheetMapViewModel != null)
 					{
 						//--Configure the open file dialog box
-						OpenFileDialog openFileDialog = new OpenFileDialog();
-						openFileDialog.Filter = "Excel Files|*.xlsx;*.xls;*.xlsm;*.xltx;*.xltm;*.csv;*.ods|" +
+						OpenFileDialog dlg = new OpenFileDialog();
+						dlg.Filter = "Excel Files|*.xlsx;*.xls;*.xlsm;*.xltx;*.xltm;*.csv;*.ods|" +
 												"All Files|*.*";
-
-						OpenFileDialog dlg = openFileDialog;
 
 						//--Which directory to start in
 						string layoutPath = Globals.Instance.RootPath;

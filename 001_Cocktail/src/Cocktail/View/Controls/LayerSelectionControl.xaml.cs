@@ -25,13 +25,13 @@ namespace Cocktail.View
 
 			public static readonly DependencyProperty SelectedLayerProperty = DependencyProperty.Register("SelectedLayer", typeof(Layer), typeof(LayerSelectionControl), new PropertyMetadata(null, (item, args) => 
 			{
-				LayerSelectionControl obj = item as LayerSelectionControl;
-				if (obj != null)
+				LayerSelectionControl control = item as LayerSelectionControl;
+				if (control != null)
 				{
 					Layer model = args.NewValue as Layer;
 					if (model != null)
 					{
-						obj.SelectedLayerId = model.UniqueId;
+						control.SelectedLayerId = model.UniqueId;
 					}
 				}
 			}));

@@ -8,9 +8,9 @@ namespace App.Views
 {
     public sealed class SelectionOverlayCanvas : Canvas
     {
-        private Matrix __matrix;
-        private bool __updateTransform;
-        private bool __updateQueued;
+        private Matrix _lastMatrix;
+        private bool _forceUpdate;
+        private bool _updateQueued;
         
         public SelectionOverlayCanvas() { }
 
@@ -118,16 +118,16 @@ namespace App.Views
         {
             if (sender is SelectionOverlayCanvas overlay)
             {
-                overlay.__updateTransform = true;
+                overlay._forceUpdate = true;
                 overlay.QueueUpdate();
             }
         }
 
         private void QueueUpdate()
         {
-            if (!this.__updateQueued)
+            if (!this._updateQueued)
             {
-                this.__updateQueued = true;
+                this._updateQueued = true;
                 this.Dispatcher.BeginInvoke(new Action(ProcessQueuedUpdate), DispatcherPriority.Loaded);
             }
         }
@@ -139,10 +139,10 @@ namespace App.Views
                 try
                 {
                     var matrix = ((Transform)this.LayoutView.TransformToVisual(this.SelectionView)).Value;
-                    if (this.__updateTransform || !matrix.Equals(this.__matrix))
+                    if (this._forceUpdate || !matrix.Equals(this._lastMatrix))
                     {
-                        this.__updateTransform = false;
-                        this.__matrix = matrix;
+                        this._forceUpdate = false;
+                        this._lastMatrix = matrix;
                         VisualTransform = new MatrixTransform(matrix);
 
                         var startPoint = VisualTransform.Transform(new Point(this.SrcLeft, this.SrcTop));
@@ -164,7 +164,7 @@ namespace App.Views
         private void ProcessQueuedUpdate()
         {
             UpdateTransform();
-            this.__updateQueued = false;
+            this._updateQueued = false;
         }
     }
 }

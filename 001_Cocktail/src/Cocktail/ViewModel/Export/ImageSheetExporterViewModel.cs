@@ -100,17 +100,17 @@ namespace Cocktail.ViewModel.Export
                     List<SetElement> flattened = GetExpandedSet( setItems ).ToList();
 
                     bool newPageNeeded = true;
-                    bool isBackPageNeeded = true;
+                    bool newRow = true;
                     Size previousItemSize = Size.Empty;
-                    int backItemsOnPage = 0;
-                    int placementsOnPage = 0;
+                    int currentRow = 0;
+                    int currentColumn = 0;
                     Canvas page = null;
                     Canvas backPage = null;
                     int columns = 0;
                     int rows = 0;
                     int pageIndex = 0;
-                    double lastItemOffsetX = 0;
-                    double lastItemOffsetY = 0;
+                    double currentX = 0;
+                    double currentY = 0;
                     double horizontalMargin = Model.HorizontalPageMargin;
                     double verticalMargin = Model.VerticalPageMargin;
                     // Convert the project-DPI output scale into the target-DPI scale so the numbers the user entered
@@ -140,7 +140,7 @@ namespace Cocktail.ViewModel.Export
                             if( itemSize != previousItemSize )
                             {
                                 newPageNeeded = true;
-                                isBackPageNeeded = true;
+                                newRow = true;
                             }
 
                             // This code could presumably be simplified, but it's using a flag to do the initial work to set up the page for the first time.
@@ -178,7 +178,7 @@ namespace Cocktail.ViewModel.Export
                                 pageHeight = pageHeight * Model.Scale + (verticalMargin * 2);
                             }
 
-                            CreatePageItem( result, resolved, pageWidth, pageHeight, itemScale, ref newPageNeeded, ref isBackPageNeeded, ref backItemsOnPage, ref placementsOnPage, ref page, ref backPage, ref columns, ref rows, ref lastItemOffsetX, ref lastItemOffsetY, horizontalMargin / Model.Scale, verticalMargin / Model.Scale, i, ref itemSize );
+                            CreatePageItem( result, resolved, pageWidth, pageHeight, itemScale, ref newPageNeeded, ref newRow, ref currentRow, ref currentColumn, ref page, ref backPage, ref columns, ref rows, ref currentX, ref currentY, horizontalMargin / Model.Scale, verticalMargin / Model.Scale, i, ref itemSize );
                         }
 
                         // Save after the last item

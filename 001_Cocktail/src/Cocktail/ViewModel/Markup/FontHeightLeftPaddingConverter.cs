@@ -9,7 +9,7 @@ namespace Cocktail.ViewModel.Markup
 
     public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
-      var value2 = (double)value;
+      var fontHeight = (double)value;
 
       double padding = 1;
 
@@ -18,7 +18,7 @@ namespace Cocktail.ViewModel.Markup
         padding = (double)parameter;
       }
 
-      return new Thickness(value2 * padding, 0, 0, 0);
+      return new Thickness(fontHeight * padding, 0, 0, 0);
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

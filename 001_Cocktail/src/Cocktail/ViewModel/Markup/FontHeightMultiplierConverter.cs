@@ -9,7 +9,7 @@ namespace Cocktail.ViewModel.Markup
 
     public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
-      var value2 = (double)value;
+      var fontHeight = (double)value;
 
       double padding = 1;
 
@@ -18,7 +18,7 @@ namespace Cocktail.ViewModel.Markup
         padding = (double)parameter;
       }
 
-      return targetType == typeof(GridLength) ? new GridLength(value2 * padding) : (object)(value2 * padding);
+      return targetType == typeof(GridLength) ? new GridLength(fontHeight * padding) : (object)(fontHeight * padding);
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

@@ -305,9 +305,9 @@ namespace Cocktail.Model
         {
             foreach (var font in Globals.Instance.FontsList.Keys)
             {
-                if (((FontFamily)font).Source == text)
+                if (font.Source == text)
                 {
-                    value = (FontFamily)font;
+                    value = font;
                     return true;
                 }
             }

@@ -284,14 +284,14 @@ public sealed partial class ProjectTreeView : UserControl
             DataSourceViewModel? dataSource = element.DataContext as DataSourceViewModel;
             if (dataSource != null)
             {
-                GoogleSheetsDataSource? gsds = (object)dataSource.Model as GoogleSheetsDataSource;
+                GoogleSheetsDataSource? gsds = dataSource.Model as GoogleSheetsDataSource;
                 if (gsds != null)
                 {
                     Process.Start(new ProcessStartInfo("https://docs.google.com/spreadsheets/d/" + gsds.SpreadsheetId) { UseShellExecute = true });
                     return;
                 }
 
-                ExcelDataSource? eds = (object)dataSource.Model as ExcelDataSource;
+                ExcelDataSource? eds = dataSource.Model as ExcelDataSource;
                 if (eds != null)
                 {
                     Process.Start(new ProcessStartInfo(eds.FileName.FullPath) { UseShellExecute = true });

@@ -82,11 +82,11 @@ public class StackLayerViewModel : BaseGroupLayerViewModel
             // Re-enable the alignment properties of removed children
             foreach (var item in e.OldItems)
             {
-                var newItem = item as LayerViewModel;
-                if (newItem != null && newItem.Model is BaseRectangleLayer baseRect)
+                var oldItem = item as LayerViewModel;
+                if (oldItem != null && oldItem.Model is BaseRectangleLayer baseRect)
                 {
-                    newItem.Properties["HorizontalAlignment"]["DesignValue"].Enabled = true;
-                    newItem.Properties["VerticalAlignment"]["DesignValue"].Enabled = true;
+                    oldItem.Properties["HorizontalAlignment"]["DesignValue"].Enabled = true;
+                    oldItem.Properties["VerticalAlignment"]["DesignValue"].Enabled = true;
                 }
             }
         }

@@ -34,7 +34,7 @@ public class SvgToolViewModel : RectangleToolViewModel
             Top = this.Top,
             Width = this.Width,
             Height = this.Height,
-            FileName = (Cocktail.Model.FilePath)_model.FileName.Clone(),
+            FileName = _model.FileName.Clone(),
             Stretch = _model.Stretch,
             StretchDirection = _model.StretchDirection
         };

@@ -168,18 +168,18 @@ internal class ImagesExporterViewModel : ViewModelBase, IExporterViewModel
 
             // handle orientation
             TransformGroup group = new();
-            var tr = false;
+            var rotated = false;
             if (layout.Orientation == OrientationMode.Landscape)
             {
                 if (Model.RotateLandscape == RotationType.Clockwise90)
                 {
-                    tr = true;
+                    rotated = true;
                     group.Children.Add(new RotateTransform(90));
                     group.Children.Add(new TranslateTransform(height, 0));
                 }
                 if (Model.RotateLandscape == RotationType.CounterClockwise90)
                 {
-                    tr = true;
+                    rotated = true;
                     group.Children.Add(new RotateTransform(-90));
                     group.Children.Add(new TranslateTransform(0, width));
                 }
@@ -193,13 +193,13 @@ internal class ImagesExporterViewModel : ViewModelBase, IExporterViewModel
             control.Arrange(new Rect(new Size(width, height)));
             control.UpdateLayout();
 
-            int w = tr ? (int)(height * scale) : (int)(width * scale);
-            int h = tr ? (int)(width * scale) : (int)(height * scale);
+            int w = rotated ? (int)(height * scale) : (int)(width * scale);
+            int h = rotated ? (int)(width * scale) : (int)(height * scale);
             if (w <= 0 || h <= 0)
             {
-                string p = Strings.Export_Error_BadExportSize1(itemId, dataSource.Name, w, h);
-                result.Record(itemId, CardOutcome.Failed, p, back);
-                Globals.Instance.Log.Error(p);
+                string message = Strings.Export_Error_BadExportSize1(itemId, dataSource.Name, w, h);
+                result.Record(itemId, CardOutcome.Failed, message, back);
+                Globals.Instance.Log.Error(message);
                 return;
             }
 
