@@ -170,8 +170,6 @@ public class WarpManipulatorViewModel : ManipulatorViewModel, ISculptManipulator
 
   public void NudgeSelected(double dx, double dy)
   {
-    double num = dx;
-    double num2 = dy;
     if(points == null || GetSelection().Count == 0)
     {
       return;
@@ -183,13 +181,13 @@ public class WarpManipulatorViewModel : ManipulatorViewModel, ISculptManipulator
         if(IsValidIndex(index))
         {
           PointViewModel pointViewModel = points![index];
-          SetLocal(pointViewModel, co.zv(1382831419), GetLocal(pointViewModel, co.zv(1382831419)) + num);
-          SetLocal(pointViewModel, co.zv(1382831395), GetLocal(pointViewModel, co.zv(1382831395)) + num2);
+          SetLocal(pointViewModel, co.zv(1382831419), GetLocal(pointViewModel, co.zv(1382831419)) + dx);
+          SetLocal(pointViewModel, co.zv(1382831395), GetLocal(pointViewModel, co.zv(1382831395)) + dy);
         }
       }
-      foreach(int index2 in GetSelection().Snapshot())
+      foreach(int index in GetSelection().Snapshot())
       {
-        ApplySymmetry(index2);
+        ApplySymmetry(index);
       }
     });
   }
@@ -216,17 +214,17 @@ public class WarpManipulatorViewModel : ManipulatorViewModel, ISculptManipulator
       {
         if(IsValidIndex(index))
         {
-          int num = index / cols;
-          int num2 = index % cols;
+          int row = index / cols;
+          int col = index % cols;
           PointViewModel pointViewModel = points![index];
-          SetLocal(pointViewModel, co.zv(1382855867), (num2 > 0) ? (0.0 - handleX) : 0.0);
+          SetLocal(pointViewModel, co.zv(1382855867), (col > 0) ? (0.0 - handleX) : 0.0);
           SetLocal(pointViewModel, co.zv(1382855853), 0.0);
-          SetLocal(pointViewModel, co.zv(1382855767), (num2 < cols - 1) ? handleX : 0.0);
+          SetLocal(pointViewModel, co.zv(1382855767), (col < cols - 1) ? handleX : 0.0);
           SetLocal(pointViewModel, co.zv(1382855770), 0.0);
           SetLocal(pointViewModel, co.zv(1382854840), 0.0);
-          SetLocal(pointViewModel, co.zv(1382854818), (num > 0) ? (0.0 - handleY) : 0.0);
+          SetLocal(pointViewModel, co.zv(1382854818), (row > 0) ? (0.0 - handleY) : 0.0);
           SetLocal(pointViewModel, co.zv(1382854740), 0.0);
-          SetLocal(pointViewModel, co.zv(1382854744), (num < rows - 1) ? handleY : 0.0);
+          SetLocal(pointViewModel, co.zv(1382854744), (row < rows - 1) ? handleY : 0.0);
         }
       }
     });
@@ -234,13 +232,13 @@ public class WarpManipulatorViewModel : ManipulatorViewModel, ISculptManipulator
 
   private void RunAtomic(Action action)
   {
-    bool flag = Layout.UndoContext.InAtomicOperation;
-    if(!flag)
+    bool wasInAtomicOperation = Layout.UndoContext.InAtomicOperation;
+    if(!wasInAtomicOperation)
     {
       Layout.UndoContext.StartAtomicOperation();
     }
     action();
-    if(!flag)
+    if(!wasInAtomicOperation)
     {
       Layout.UndoContext.EndAtomicOperation();
     }
@@ -602,10 +600,10 @@ public class WarpManipulatorViewModel : ManipulatorViewModel, ISculptManipulator
   {
     if (relaxing)
     {
-      long tickCount64 = Environment.TickCount64;
-      if(tickCount64 - lastRelaxTick >= 33)
+      long now = Environment.TickCount64;
+      if(now - lastRelaxTick >= SculptRelax.StepIntervalMs)
       {
-        lastRelaxTick = tickCount64;
+        lastRelaxTick = now;
         RelaxAt(modelPoint, radiusModel);
         return;
       }
@@ -636,7 +634,7 @@ public class WarpManipulatorViewModel : ManipulatorViewModel, ISculptManipulator
         int r = c / cols;
         int col = c % cols;
         PointViewModel pointViewModel = points[c];
-        double strength = rawStrength * 0.08;
+        double strength = rawStrength * SculptRelax.HandleStrength;
         if(col > 0 && col < cols - 1)
         {
           double dx = (array[c + 1].X - array[c - 1].X) / 6.0;
@@ -668,9 +666,9 @@ public class WarpManipulatorViewModel : ManipulatorViewModel, ISculptManipulator
         }
         if(neighborCount > 0)
         {
-          double strength2 = rawStrength * 0.02;
-          SetLocal(pointViewModel, co.zv(1382831419), array[c].X + (anchorXNeighborhoodTotal / neighborCount - array[c].X) * strength2);
-          SetLocal(pointViewModel, co.zv(1382831395), array[c].Y + (anchorYNeighborhoodTotal / neighborCount - array[c].Y) * strength2);
+          double anchorStrength = rawStrength * SculptRelax.AnchorStrength;
+          SetLocal(pointViewModel, co.zv(1382831419), array[c].X + (anchorXNeighborhoodTotal / neighborCount - array[c].X) * anchorStrength);
+          SetLocal(pointViewModel, co.zv(1382831395), array[c].Y + (anchorYNeighborhoodTotal / neighborCount - array[c].Y) * anchorStrength);
         }
       }
     }
@@ -720,11 +718,11 @@ public class WarpManipulatorViewModel : ManipulatorViewModel, ISculptManipulator
     }
   }
 
-  private List<SculptPointPlan> PlanSculpt(Point a)
+  private List<SculptPointPlan> PlanSculpt(Point modelPoint)
   {
     int cols = this.Cols;
     int rows = this.Rows;
-    List<SculptPointPlan> list = new List<SculptPointPlan>(this.points!.Count);
+    List<SculptPointPlan> plans = new List<SculptPointPlan>(this.points!.Count);
     for(int i = 0; i < this.points.Count; i++)
     {
       int r = (cols > 0) ? (i / cols) : 0;
@@ -733,22 +731,22 @@ public class WarpManipulatorViewModel : ManipulatorViewModel, ISculptManipulator
       SculptPointPlan sculptPointPlan = new SculptPointPlan
       {
         Anchor = point,
-        AnchorDist = (point - a).Length,
+        AnchorDist = (point - modelPoint).Length,
         Handles = new List<SculptHandle>(4)
       };
       if (c > 0)
-        sculptPointPlan.Handles.Add(this.CreateHandle(i, co.zv(1382855867), co.zv(1382855853), this.SegmentDistance(i - 1, i, false, false, a)));
+        sculptPointPlan.Handles.Add(this.CreateHandle(i, co.zv(1382855867), co.zv(1382855853), this.SegmentDistance(i - 1, i, false, false, modelPoint)));
       if (c < cols - 1)
-        sculptPointPlan.Handles.Add(this.CreateHandle(i, co.zv(1382855767), co.zv(1382855770), this.SegmentDistance(i, i + 1, false, true, a)));
+        sculptPointPlan.Handles.Add(this.CreateHandle(i, co.zv(1382855767), co.zv(1382855770), this.SegmentDistance(i, i + 1, false, true, modelPoint)));
       if (r > 0)
-        sculptPointPlan.Handles.Add(this.CreateHandle(i, co.zv(1382854840), co.zv(1382854818), this.SegmentDistance(i - cols, i, true, false, a)));
+        sculptPointPlan.Handles.Add(this.CreateHandle(i, co.zv(1382854840), co.zv(1382854818), this.SegmentDistance(i - cols, i, true, false, modelPoint)));
       if(r < rows - 1)
       {
-        sculptPointPlan.Handles.Add(this.CreateHandle(i, co.zv(1382854740), co.zv(1382854744), this.SegmentDistance(i, i + cols, true, true, a)));
+        sculptPointPlan.Handles.Add(this.CreateHandle(i, co.zv(1382854740), co.zv(1382854744), this.SegmentDistance(i, i + cols, true, true, modelPoint)));
       }
-      list.Add(sculptPointPlan);
+      plans.Add(sculptPointPlan);
     }
-    return list;
+    return plans;
   }
 
   private double GetLocalAt(int i, string str)
@@ -930,9 +928,9 @@ public class WarpManipulatorViewModel : ManipulatorViewModel, ISculptManipulator
     {
       return false;
     }
-    int num = index % cols + dCol;
-    int num2 = index / cols + dRow;
-    if(num >= 0 && num < cols && num2 >= 0 && num2 < rows)
+    int col = index % cols + dCol;
+    int row = index / cols + dRow;
+    if(col >= 0 && col < cols && row >= 0 && row < rows)
     {
       return true;
     }
