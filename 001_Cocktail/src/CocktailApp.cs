@@ -66,7 +66,7 @@ namespace App.Views {
     }
 
 #if EDITION_B_COPY // edition-B SVG tool (its twin: SvgToolViewModel), out of the build
-    public sealed class SvgLayerTool : dje_zJJUH7M7GNDVLASUDR8DRTSXY3UBZZZJSYNF7KZAH_ejd
+    public sealed class SvgLayerTool : RectangleTool
     {
         public SvgLayerTool(LayoutViewModel Parent) : base(Parent)
         {
@@ -83,7 +83,7 @@ namespace App.Views {
             Properties = new Velmetix.Core.PropertyCollection(_Svg, Velmetix.Core.Undo.UndoManager.NullContext);
         }
 
-        protected override Cocktail.Model.Layers.BaseRectangleLayer __n6529542da799eaaca0b33287()
+        protected override Cocktail.Model.Layers.BaseRectangleLayer GetNewLayerModel()
         {
             return new Cocktail.Model.Layers.SvgLayer()
             {
@@ -91,7 +91,7 @@ namespace App.Views {
                 Top = Top,
                 Width = GetWidth(),
                 Height = GetHeight(),
-                FileName = _Svg.FileName.cjz(),
+                FileName = _Svg.FileName.Clone(),
 				Stretch = _Svg.Stretch,
 				StretchDirection = _Svg.StretchDirection,
             };
@@ -273,7 +273,7 @@ namespace App.Views {
     }
 
 #if EDITION_B_COPY // edition-B copy of the SVG layer view model (CocktailApp/ViewModel/LayoutEditor/LayerViewModels/SvgLayerViewModel.cs), out of the build
-    public sealed class SvgLayerViewModel : dje_zBSYV7XHG2NZTV34FW7KP7J98UNMHAD9MES_ejd
+    public sealed class SvgLayerViewModel : LayerViewModel
     {
         public SvgLayerViewModel(Cocktail.Model.Layers.SvgLayer model, Velmetix.Core.Undo.IUndoContext undoContext, Velmetix.Core.ViewModelBase parent) : base(model, undoContext, parent)
         {
@@ -467,7 +467,7 @@ namespace App.Views {
     }
 
 #if EDITION_B_COPY // edition-B copy of Cocktail.ViewModel.LayoutEditor.ImageLayerViewModel, out of the build
-    public sealed class ImageLayerViewModel : dje_zBSYV7XHG2NZTV34FW7KP7J98UNMHAD9MES_ejd
+    public sealed class ImageLayerViewModel : LayerViewModel
     {
         public ImageLayerViewModel(Cocktail.Model.Layers.ImageLayer model, Velmetix.Core.Undo.IUndoContext undoContext, Velmetix.Core.ViewModelBase parent) : base(model, undoContext, parent)
         {

@@ -30,11 +30,11 @@ namespace App.Views
         {
             Manipulator = new BoundsDragManipulator(this, ParentLayout)
             {
-                TopProperty = Properties[nameof(Layer_M.Top)],
-                LeftProperty = Properties[nameof(Layer_M.Left)],
+                TopProperty = Properties[nameof(BaseRectangleLayer.Top)],
+                LeftProperty = Properties[nameof(BaseRectangleLayer.Left)],
                 WidthProperty = Properties[nameof(TextGeometryLayer.NominalWidth)],
                 HeightProperty = Properties[nameof(TextGeometryLayer.NominalHeight)],
-                RotationProperty = Properties[nameof(Layer_M.Rotation)]
+                RotationProperty = Properties[nameof(BaseRectangleLayer.Rotation)]
             };
 
             Background = new BrushPropertyViewModel(model.Background.DesignValue, context, this);

@@ -29,11 +29,11 @@ namespace App.Views
         {
             Manipulator = new BoundsDragManipulator(this, ParentLayout)
             {
-                TopProperty = Properties[nameof(Layer_M.Top)],
-                LeftProperty = Properties[nameof(Layer_M.Left)],
+                TopProperty = Properties[nameof(BaseRectangleLayer.Top)],
+                LeftProperty = Properties[nameof(BaseRectangleLayer.Left)],
                 WidthProperty = Properties[nameof(PolygonLayer.Width)],
                 HeightProperty = Properties[nameof(PolygonLayer.Height)],
-                RotationProperty = Properties[nameof(Layer_M.Rotation)]
+                RotationProperty = Properties[nameof(BaseRectangleLayer.Rotation)]
             };
 
             Fill = new BrushPropertyViewModel(model.Fill.DesignValue, context, this);

@@ -21,7 +21,7 @@ namespace App.Views
             {
                 if (child.Model is BaseRectangleLayer)
                 {
-                    InitialFromOrientationTouChildLayers(child);
+                    SetReadWrite(child);
                 }
             }
 
@@ -110,7 +110,7 @@ namespace App.Views
             {
                 if (child.Model is BaseRectangleLayer BaseRectangleLayer)
                 {
-                    InitialFromOrientationTouChildLayers(child);
+                    SetReadWrite(child);
                     if (Model is StackLayer StackLayer)
                     {
                         if (BaseRectangleLayer.HorizontalAlignment.DesignValue != StackLayer.HorizontalContentAlignment.DesignValue)
@@ -134,7 +134,7 @@ namespace App.Views
             {
                 if (child.Model is BaseRectangleLayer BaseRectangleLayer)
                 {
-                    InitialFromOrientationTouChildLayers(child);
+                    SetReadWrite(child);
                     if (Model is StackLayer StackLayer)
                     {
                         if (BaseRectangleLayer.HorizontalAlignment.DesignValue != StackLayer.HorizontalContentAlignment.DesignValue)
@@ -153,7 +153,7 @@ namespace App.Views
             {
                 if (child.Model is BaseRectangleLayer BaseRectangleLayer)
                 {
-                    InitialFromOrientationTouChildLayers(child);
+                    SetReadWrite(child);
                     if (Model is StackLayer StackLayer)
                     {
                         if (BaseRectangleLayer.VerticalAlignment != StackLayer.VerticalContentAlignment)
@@ -166,7 +166,7 @@ namespace App.Views
             }
         }
 
-        private void InitialFromOrientationTouChildLayers(BaseLayerVM BaseLayer)
+        private void SetReadWrite(BaseLayerVM BaseLayer)
         {
             if (Model is StackLayer StackLayer)
             {

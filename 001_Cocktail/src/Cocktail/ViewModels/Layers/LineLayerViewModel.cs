@@ -4,7 +4,7 @@ using Velmetix.Core.Undo;
 
 namespace App.Views
 {
-    public sealed class LineLayerViewModel : Mapped
+    public sealed class LineLayerViewModel : LayerViewModel
     {
         private BrushPropertyViewModel stroke;
 

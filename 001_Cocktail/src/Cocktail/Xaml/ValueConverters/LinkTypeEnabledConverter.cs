@@ -12,7 +12,7 @@ public sealed class LinkTypeEnabledConverter : MultiValueConverterBase
     /// <summary>
     /// Handles null checking of values, resolving mappings etc.
     /// </summary>
-    /// <param name="values">Contains linkType, direct value, data column, mapping items, dataSource, data table, altData and, at index 8, a Mapped instance</param>
+    /// <param name="values">Contains linkType, direct value, data column, mapping items, dataSource, data table, altData and, at index 8, a LayerViewModel instance</param>
     public override Object? Convert(
         [NotNull, AllowNull] Object?[] values,
         Type targetType,
@@ -25,10 +25,10 @@ public sealed class LinkTypeEnabledConverter : MultiValueConverterBase
             String? dataColumn = values[2] as String;
             DataSource? dataSource = values[4] as DataSource;
             String? altData = values[6] as String;
-            Mapped? mapped = values[8] as Mapped;
-            if (mapped != null && mapped.IsEnabledOverridden)
+            LayerViewModel? layer = values[8] as LayerViewModel;
+            if (layer != null && layer.IsEnabledOverridden)
             {
-                return mapped.IsEnabledOverrideValue ? Visibility.Visible : Visibility.Collapsed;
+                return layer.IsEnabledOverrideValue ? Visibility.Visible : Visibility.Collapsed;
             }
             Object? v = directValue;
             if (dataSource != null)
