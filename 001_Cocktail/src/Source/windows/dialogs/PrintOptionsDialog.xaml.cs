@@ -7,7 +7,7 @@ using Cocktail.ViewModel.Export;
 
 namespace Cocktail.View {
     /// <summary>
-    /// Interaction logic for PrintSizeChooser.xaml
+    /// Interaction logic for PrintOptionsDialog.xaml
     /// </summary>
     public sealed partial class PrintOptionsDialog : Window {
         public static readonly DependencyProperty PrinterProperty = DependencyProperty.Register(nameof(Printer), typeof(ImageSheetPrinterViewModel), typeof(PrintOptionsDialog), new PropertyMetadata(null));
