@@ -66,7 +66,7 @@ namespace App.Views
                 }
                 if (Layout.CurrentTool != null)
                 {
-                    Layout.CurrentTool.OnMouseMove(e.GetPosition(this.layerList));
+                    Layout.CurrentTool.OnMouseUp(e.GetPosition(this.layerList));
                 }
             }
         }
@@ -89,7 +89,7 @@ namespace App.Views
             }
             if (Layout.CurrentTool != null)
             {
-                Layout.CurrentTool.OnMouseUp(e.GetPosition(this.layerList));
+                Layout.CurrentTool.OnMouseMove(e.GetPosition(this.layerList));
             }
         }
 
